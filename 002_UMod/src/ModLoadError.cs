@@ -1,0 +1,11 @@
+namespace UMod
+{
+  public enum ModLoadError
+  {
+    NoError, UnknownError,
+    LocalStreamingFailed, RemoteStreamingFailed,
+    InvalidMod, InvalidPath, ModNotFound, MissingResources, MissingReferences,
+    UModVersionIncompatibility, UModGameIncompatibility, UnityVersionIncompatibility,
+    SecurityError
+  }
+}

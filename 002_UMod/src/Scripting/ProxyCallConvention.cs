@@ -1,0 +1,9 @@
+namespace UMod.Scripting
+{
+  public enum ProxyCallConvention
+  {
+    StandardMethod,
+    UnityCoroutine,
+    Any
+  }
+}

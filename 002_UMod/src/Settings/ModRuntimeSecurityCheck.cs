@@ -1,0 +1,9 @@
+namespace UMod.Settings
+{
+  public enum ModRuntimeSecurityCheck
+  {
+    NoCodeValidation,
+    OnlyValidateUncheckedCode,
+    AlwaysValidateCode
+  }
+}

@@ -1,0 +1,12 @@
+using Unity.Services.Analytics;
+
+namespace FireworksMania.Common
+{
+    internal class AnalyticsFriendInviteJoinedEvent : Event
+    {
+        public AnalyticsFriendInviteJoinedEvent()
+            : base("friendInviteJoined")
+        {
+        }
+    }
+}

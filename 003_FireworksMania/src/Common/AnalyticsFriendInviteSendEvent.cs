@@ -1,0 +1,12 @@
+using Unity.Services.Analytics;
+
+namespace FireworksMania.Common
+{
+    internal class AnalyticsFriendInviteSendEvent : Event
+    {
+        public AnalyticsFriendInviteSendEvent()
+            : base ("friendInviteSend")
+        {
+        }
+    }
+}

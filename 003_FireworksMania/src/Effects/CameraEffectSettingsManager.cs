@@ -1,0 +1,40 @@
+using FireworksMania.Common;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+
+namespace FireworksMania.Effects
+{
+    public class CameraEffectSettingsManager : MonoBehaviour
+    {
+        private PostProcessVolume _cc;
+        private PostProcessEffectSettings _motionBlurEffectSettings;
+
+        private void Start()
+        {
+            _cc = GetComponentInChildren<PostProcessVolume>();
+
+            _motionBlurEffectSettings =
+                _cc.profile.settings.Find(p => p is MotionBlur);
+
+            SettingsManager.Instance.OnSettingChanged += SettingsManagerOnSettingChanged;
+            SettingsManagerOnSettingChanged(new OnSettingChangedArgs(SettingsManager.Instance, null));
+        }
+
+        private void OnDestroy()
+        {
+            SettingsManager.Instance.OnSettingChanged -= SettingsManagerOnSettingChanged;
+        }
+
+        private void SettingsManagerOnSettingChanged(OnSettingChangedArgs args)
+        {
+            if (_motionBlurEffectSettings != null)
+                switch (args.PropertyName)
+                {
+                    case nameof(args.SettingsManager.EnableMotionBlur):
+                    case null:
+                        _motionBlurEffectSettings.active = args.SettingsManager.EnableMotionBlur;
+                        break;
+                }
+        }
+    }
+}

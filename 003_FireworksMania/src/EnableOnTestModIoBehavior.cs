@@ -1,0 +1,13 @@
+using FireworksMania.Assets.FireworksMania.Scripts.Common;
+using UnityEngine;
+
+namespace FireworksMania
+{
+    public class EnableOnTestModIoBehavior : MonoBehaviour
+    {
+        private void Start()
+        {
+            gameObject.SetActive(ConsoleCommands.ModIoEnvironment == ConsoleCommands.ModIoEnvironmentEnum.Test);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FireworksMania.Initialization
+{
+    public class DedicatedServerManager : MonoBehaviour
+    {
+
+    }
+}
