@@ -1,0 +1,52 @@
+// Stand-in for mod.io's ModIO.ModManager: the server side holds no remote mods, so queries answer empty and downloads finish at once; installed mods live under DataStorage.INSTALLATION_DIRECTORY.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace ModIO
+{
+    public static class ModManager
+    {
+        public static void GetModProfiles(IEnumerable<int> modIds, Action<IEnumerable<ModProfile>> onSuccess, Action<WebRequestError> onError)
+        {
+            onSuccess?.Invoke(new List<ModProfile>());
+        }
+
+        public static string GetModInstallDirectory(int modId, int modfileId)
+        {
+            return Path.Combine(DataStorage.INSTALLATION_DIRECTORY, $"{modId}_{modfileId}");
+        }
+
+        public static IEnumerator DownloadAndUpdateMods_Coroutine(List<int> modIds, Action onCompleted)
+        {
+            onCompleted?.Invoke();
+            yield break;
+        }
+
+        public static void UninstallMod(int modId, Action<bool> onComplete)
+        {
+            bool succeeded = true;
+            foreach (string directory in Directory.GetDirectories(DataStorage.INSTALLATION_DIRECTORY, $"{modId}_*"))
+            {
+                try
+                {
+                    Directory.Delete(directory, true);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning($"[mod.io] Unable to delete '{directory}': {e.Message}");
+                    succeeded = false;
+                }
+            }
+            onComplete?.Invoke(succeeded);
+        }
+
+        public static void GetModLogo(ModProfile profile, LogoSize size, Action<Texture2D> onLogoReceived, Action<WebRequestError> onError)
+        {
+            onError?.Invoke(new WebRequestError { errorMessage = $"The mod.io server holds no logo for mod {profile?.id}" });
+        }
+    }
+}

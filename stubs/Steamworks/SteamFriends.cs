@@ -1,0 +1,29 @@
+// Stand-in for Steamworks.SteamFriends: the local user has no friends in-process; the overlay is not available.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Steamworks.Data;
+using UnityEngine;
+
+namespace Steamworks
+{
+    public static class SteamFriends
+    {
+#pragma warning disable CS0067 // raised by the Steam client on events outside the game's own calls, none of which happen in-process
+        public static event Action<Lobby, SteamId> OnGameLobbyJoinRequested;
+        public static event Action<bool> OnGameOverlayActivated;
+        public static event Action<Friend, string> OnGameRichPresenceJoinRequested;
+        public static event Action<Friend> OnPersonaStateChange;
+#pragma warning restore CS0067
+
+        public static IEnumerable<Friend> GetFriends()
+        {
+            return Enumerable.Empty<Friend>();
+        }
+
+        public static void OpenWebOverlay(string url, bool modal = false)
+        {
+            Application.OpenURL(url);
+        }
+    }
+}

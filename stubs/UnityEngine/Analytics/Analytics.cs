@@ -1,0 +1,18 @@
+// Stand-in for Unity's legacy UnityEngine.Analytics: custom events are logged, not sent.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            string data = eventData == null ? "" : string.Join(", ", eventData.Select(p => $"{p.Key}={p.Value}"));
+            Debug.Log($"Analytics event '{customEventName}' {data}");
+            return AnalyticsResult.Ok;
+        }
+    }
+}
