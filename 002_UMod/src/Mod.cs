@@ -204,7 +204,7 @@ namespace UMod
             {
                 return ModAsyncOperation<ModHost[]>.Error("No mods in specified mod directory");
             }
-            return LoadBatchAsync(paths, true);
+            return LoadBatchAsync(paths, autoActivate);
         }
         public static void UnloadAllMods(bool destroyHosts = true)
         {
@@ -490,7 +490,7 @@ namespace UMod
                             Log.Error("unexpected error", sub.Result.LoadResult.Message);
                             success = false;
                         }
-                        subOperations.Remove(sub);
+                        subOperations.RemoveAt(i--);
                         continue;
                     }
                     else

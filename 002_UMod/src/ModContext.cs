@@ -111,8 +111,8 @@ namespace UMod
 		public void InitializeAssets(List<ModHost> hostDependencies, ModBundleResource resource)
 		{
 			AssetBundle bundle = null;
-			string modFolderLocation = string.Empty;
-			string[] metaPaths = new string[0];
+			string modFolderLocation = null;
+			string[] metaPaths = null;
 
 			if (resource != null)
 			{
@@ -144,8 +144,8 @@ namespace UMod
 		public void InitializeScenes(List<ModHost> hostDependencies, ModBundleResource resource)
 		{
 			AssetBundle bundle = null;
-			string modFolderLocation = string.Empty;
-			string[] metaPaths = new string[0];
+			string modFolderLocation = null;
+			string[] metaPaths = null;
 
 			if (resource != null)
 			{
@@ -177,9 +177,7 @@ namespace UMod
 		public void Dispose()
 		{
 			assets?.Dispose();
-			sharedAssets?.Dispose();
 			scenes?.Dispose();
-			sharedScenes?.Dispose();
 
 			owner = null;
 			path = null;

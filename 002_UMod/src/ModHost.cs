@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UMod.Building;
 using UMod.AssetSharing;
 using UMod.Debugging;
-using UMod.Resources;
 using UMod.Scripting;
 using UMod.Settings;
 using UMod.Shared;
@@ -350,8 +349,6 @@ namespace UMod
 			{
 				if (!isDestroying)
 				{
-					ModBehaviour.InvokeModUnloadEvent(this);
-
 					// Destroy any game objects we are hosting (Script Views, or leftovers)
 					foreach (Transform child in gameObject.transform)
 						Destroy(child.gameObject);
@@ -635,7 +632,7 @@ namespace UMod
 			if (archiveStream == null)
 			{
 				error = client.IsRemoteStream ?
-					ModLoadError.NetworkError : ModLoadError.ModNotFound;
+					ModLoadError.RemoteStreamingFailed : ModLoadError.ModNotFound;
 
 				Log.Error(this, "Failed to open mod archive for reading");
 			}
@@ -960,7 +957,7 @@ namespace UMod
 			if (archiveStream == null)
 			{
 				error = client.IsRemoteStream ?
-					ModLoadError.NetworkError : ModLoadError.ModNotFound;
+					ModLoadError.RemoteStreamingFailed : ModLoadError.ModNotFound;
 
 				Log.Error(this, "Failed to open mod archive for reading");
 			}
@@ -1157,10 +1154,10 @@ namespace UMod
 				{
 					sceneAssetsResource = new ModBundleResource();
 					async.Status = "Loading Scene Resources";
-					yield return StartCoroutine(loadedArchive.GetArchiveResourceAsync(ModArchive.ModArchiveEntry.SceneAssets, ref sceneAssetsResource, this, (progress) =>
+					yield return loadedArchive.GetArchiveResourceAsync(ModArchive.ModArchiveEntry.SceneAssets, ref sceneAssetsResource, this, (progress) =>
 					{
 						async.Progress = Mathf.Lerp(0.75f, 0.85f, progress);
-					}));
+					});
 
 					if (sceneAssetsResource == null)
 					{

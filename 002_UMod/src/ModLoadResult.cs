@@ -50,6 +50,7 @@ namespace UMod
 		internal ModLoadResult(ModLoadError error, TimeSpan elapsed)
 		{
 			this.error = error;
+			elapsedLoadTime = elapsed;
 			success = error == ModLoadError.NoError;
 
 			if (success)

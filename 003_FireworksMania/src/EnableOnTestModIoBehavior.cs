@@ -1,4 +1,5 @@
 using FireworksMania.Assets.FireworksMania.Scripts.Common;
+using FireworksMania.Common;
 using UnityEngine;
 
 namespace FireworksMania
@@ -7,7 +8,7 @@ namespace FireworksMania
     {
         private void Start()
         {
-            gameObject.SetActive(ConsoleCommands.ModIoEnvironment == ConsoleCommands.ModIoEnvironmentEnum.Test);
+            gameObject.SetActive(ConsoleCommands.ModIoEnvironment == ConsoleCommands.ModIoEnvironmentEnum.Beta);
         }
     }
 }

@@ -1,5 +1,6 @@
 using FireworksMania.Modding;
 using System.Collections;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -45,12 +46,12 @@ namespace FireworksMania
 				Destroy(transform.gameObject);
 			}
 
-			yield return ModManager.Instance.LoadModsWithCustomMap();
+			yield return ModManager.Instance.RefreshMapModDataItems();
 			_mapButtonListScrollview.SetActive(true);
 			_mapLoadingPanel.SetActive(false);
 			_currentRunningCoroutine = null;
 
-			foreach(var mapDefinition in ModManager.Instance.MapDefinitions)
+			foreach(var mapDefinition in ModManager.Instance.MapDataItems.Where(x => x.BuildIn != null).Select(x => x.BuildIn.MapDefinition))
 			{
 				Instantiate(_mapSelectButtonPrefab, _mapButtonListContainer.transform).Setup(mapDefinition);
 				yield return new WaitForSeconds(0.05f);

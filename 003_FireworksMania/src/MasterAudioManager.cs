@@ -1,5 +1,6 @@
 using DarkTonic.MasterAudio;
 using FireworksMania.Common.Extensions;
+using FireworksMania.Common;
 using FireworksMania.Core.Definitions;
 using FireworksMania.Core.Messaging;
 using FireworksMania.Core.Utilities;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using FireworksMania.Core.Behaviors.Fireworks;
 using FireworksMania.Core.Utilities;
+using FireworksMania.Common;
 using FireworksMania.Interactions.Tools;
 using Unity.Netcode;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using FireworksMania.Core.Messaging;
+using FireworksMania.Common;
 using FireworksMania.Input;
 using Unity.Netcode;
 using UnityEngine;

@@ -24,7 +24,7 @@ namespace Cysharp.Threading.Tasks
 
         public Task AsTask() => _task ?? Task.CompletedTask;
 
-        public TaskAwaiter GetAwaiter() => AsTask().GetAwaiter();
+        public Awaiter GetAwaiter() => new Awaiter(AsTask());
 
         /// <summary>Completes on the next frame.</summary>
         public static UniTask Yield(CancellationToken cancellationToken = default)
@@ -86,28 +86,36 @@ namespace Cysharp.Threading.Tasks
         }
 
         /// <summary>Continues on the engine loop's main thread (at once when already there).</summary>
-        public static UniTask SwitchToMainThread(CancellationToken cancellationToken = default)
-        {
-            if (SynchronizationContext.Current == EngineLoop.Context)
-            {
-                return default;
-            }
-            var source = new TaskCompletionSource();
-            EngineLoop.Context.Post(_ =>
-            {
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    source.TrySetCanceled(cancellationToken);
-                }
-                else
-                {
-                    source.TrySetResult();
-                }
-            }, null);
-            return new UniTask(source.Task);
-        }
+        public static SwitchToMainThreadAwaitable SwitchToMainThread(CancellationToken cancellationToken = default) => new SwitchToMainThreadAwaitable(cancellationToken);
 
         public static SwitchToThreadPoolAwaitable SwitchToThreadPool() => default;
+
+        /// <summary>
+        /// Like UniTask, a continuation runs on the thread that completes the task (frame waits
+        /// complete on the main loop), capturing no context.
+        /// </summary>
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly Task _task;
+
+            public Awaiter(Task task)
+            {
+                _task = task;
+            }
+
+            public bool IsCompleted => _task.IsCompleted;
+
+            public void GetResult() => _task.GetAwaiter().GetResult();
+
+            public void OnCompleted(Action continuation) => ContinueInline(_task, continuation);
+
+            public void UnsafeOnCompleted(Action continuation) => ContinueInline(_task, continuation);
+        }
+
+        internal static void ContinueInline(Task task, Action continuation)
+        {
+            task.ContinueWith(_ => continuation(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+        }
 
         internal static UniTask FromCanceled(CancellationToken cancellationToken) => new UniTask(Task.FromCanceled(cancellationToken));
 
@@ -156,7 +164,47 @@ namespace Cysharp.Threading.Tasks
 
         public Task<T> AsTask() => _task ?? Task.FromResult(default(T));
 
-        public TaskAwaiter<T> GetAwaiter() => AsTask().GetAwaiter();
+        public Awaiter GetAwaiter() => new Awaiter(AsTask());
+
+        /// <summary>Continues on the thread that completes the task, without capturing a context.</summary>
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly Task<T> _task;
+
+            public Awaiter(Task<T> task)
+            {
+                _task = task;
+            }
+
+            public bool IsCompleted => _task.IsCompleted;
+
+            public T GetResult() => _task.GetAwaiter().GetResult();
+
+            public void OnCompleted(Action continuation) => UniTask.ContinueInline(_task, continuation);
+
+            public void UnsafeOnCompleted(Action continuation) => UniTask.ContinueInline(_task, continuation);
+        }
+    }
+
+    /// <summary>Awaiting it continues on the main loop: the continuation itself is posted to EngineLoop.Context.</summary>
+    public readonly struct SwitchToMainThreadAwaitable : ICriticalNotifyCompletion
+    {
+        private readonly CancellationToken _cancellationToken;
+
+        public SwitchToMainThreadAwaitable(CancellationToken cancellationToken)
+        {
+            _cancellationToken = cancellationToken;
+        }
+
+        public SwitchToMainThreadAwaitable GetAwaiter() => this;
+
+        public bool IsCompleted => SynchronizationContext.Current == EngineLoop.Context;
+
+        public void GetResult() => _cancellationToken.ThrowIfCancellationRequested();
+
+        public void OnCompleted(Action continuation) => EngineLoop.Context.Post(_ => continuation(), null);
+
+        public void UnsafeOnCompleted(Action continuation) => EngineLoop.Context.Post(_ => continuation(), null);
     }
 
     /// <summary>Awaiting it continues on a thread-pool thread.</summary>

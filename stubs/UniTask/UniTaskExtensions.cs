@@ -1,7 +1,6 @@
 // Stand-in for UniTask's extensions (coroutine/AsyncOperation bridges, Forget, destroy tokens, DOTween await): run on the engine stand-in's loop.
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using DG.Tweening;
@@ -27,9 +26,9 @@ namespace Cysharp.Threading.Tasks
             return asyncOperation.isDone ? default : UniTask.WaitFrames(() => asyncOperation.isDone, default);
         }
 
-        public static TaskAwaiter GetAwaiter(this AsyncOperation asyncOperation) => asyncOperation.ToUniTask().GetAwaiter();
+        public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation) => asyncOperation.ToUniTask().GetAwaiter();
 
-        public static TaskAwaiter GetAwaiter(this IEnumerator enumerator) => enumerator.ToUniTask().GetAwaiter();
+        public static UniTask.Awaiter GetAwaiter(this IEnumerator enumerator) => enumerator.ToUniTask().GetAwaiter();
 
         /// <summary>A coroutine that waits for the task; a fault is logged.</summary>
         public static IEnumerator ToCoroutine(this UniTask task)

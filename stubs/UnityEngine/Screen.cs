@@ -1,4 +1,4 @@
-// Stand-in for Unity's display settings (Screen, Resolution, DisplayInfo, QualitySettings): one 1920x1080 60 Hz window and Unity's default quality levels, keeping what is set.
+// Stand-in for Unity's display and cursor settings (Screen, Resolution, DisplayInfo, QualitySettings, Cursor): one 1920x1080 60 Hz window and Unity's default quality levels, keeping what is set.
 using System;
 
 namespace UnityEngine
@@ -59,5 +59,16 @@ namespace UnityEngine
         public static int GetQualityLevel() => s_Level;
 
         public static void SetQualityLevel(int index) => s_Level = Math.Clamp(index, 0, names.Length - 1);
+    }
+}
+
+namespace UnityEngine
+{
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor
+    {
+        public static CursorLockMode lockState { get; set; }
+        public static bool visible { get; set; } = true;
     }
 }

@@ -23,6 +23,7 @@ namespace UMod.Moddable
         {
             get { return content != null; }
         }
+        public T GetContentAs<T>() where T : UnityEngine.Object { return content as T; }
 
         public ModdableComponentContent(UnityEngine.Object content)
         {

@@ -12,7 +12,7 @@ namespace UMod.Scripting
     /// </summary>
     internal static class ScriptMasterDomain
     {
-        static Dictionary<ModIdentity, ScriptDomain> domains;
+        static Dictionary<ModIdentity, ScriptDomain> domains = new Dictionary<ModIdentity, ScriptDomain>();
 
         public static IEnumerable<ScriptDomain> AllDomains
         {

@@ -106,7 +106,7 @@ namespace UMod.Streaming
 		/// If the object is a DownloadSpeed then <see cref="Equals(DownloadSpeed)"/> is returned,
 		/// otherwise the base implementation decides.
 		/// </summary>
-		public override bool Equals(Object obj)
+		public override bool Equals(object obj)
 		{
 			if (obj is DownloadSpeed) {
 				var memoryObj = (DownloadSpeed)obj;

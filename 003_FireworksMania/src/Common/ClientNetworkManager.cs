@@ -141,7 +141,7 @@ namespace FireworksMania.Common
 
             UINotificationManager.Instance.ShowOkModalPopup("Disconnected", $"{disconnectReason}", "Ok", null);
 
-            SceneLoadingManager.Instance.LoadMainMenu(fadeOut: true);
+            SceneLoadingManager.Instance.LoadMainMenu(useLoadingScene: true);
         }
     }
 }

@@ -2,6 +2,7 @@ using Doozy.Engine.UI;
 using Doozy.Engine.UI.Animation;
 using FireworksMania.Core;
 using FireworksMania.Core.Messaging;
+using FireworksMania.Initialization;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.Audio;

@@ -7,6 +7,7 @@ using FireworksMania.UI;
 using Netcode.Transports.Facepunch;
 using Newtonsoft.Json;
 using QFSW.QC;
+using QFSW.QC.Suggestors;
 using System;
 using System.Collections;
 using System.Linq;

@@ -129,12 +129,12 @@ namespace FireworksMania.Common
             MessengerEventToolMenuItemSelected.ToolMenuItemType itemType = arg.Type;
             switch (itemType)
             {
-                 case MessengerEventToolMenuItemSelected.ToolMenuItemType.DoesNotUsesToolMenu:
-                 case MessengerEventToolMenuItemSelected.ToolMenuItemType.Selected:
-                     _is3rdPersonDistanceChangeAllowed = true;
+                 case MessengerEventToolMenuItemSelected.ToolMenuItemType.FuseConnectionTool:
+                 case MessengerEventToolMenuItemSelected.ToolMenuItemType.DayNightTimeTool:
+                     _is3rdPersonDistanceChangeAllowed = false;
                      break;
                  default:
-                     _is3rdPersonDistanceChangeAllowed = false;
+                     _is3rdPersonDistanceChangeAllowed = true;
                      break;
             }
         }

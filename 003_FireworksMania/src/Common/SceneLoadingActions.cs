@@ -47,7 +47,7 @@ namespace FireworksMania.Common
         public void LoadUnableToConnectScene() {
             // This goes straight to SceneLoadingManager, skipping the Messenger and the loading
             // screen.
-            SceneLoadingManager.Instance.LoadSceneWithOutLoadingScreen(SceneIndexes.UnableToConnect.ToString());
+            SceneLoadingManager.Instance.LoadSingleScene(SceneIndexes.UnableToConnect.ToString(), false);
         }
     }
 }

@@ -11,6 +11,7 @@ using FireworksMania.Inventory;
 using FireworksMania.Modding;
 using FireworksMania.UI;
 using ModIO;
+using ModManager = FireworksMania.Modding.ModManager;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -65,6 +66,8 @@ namespace FireworksMania.Common
 
             Messenger.MarkAsPermanent<MessengerEventLoadSceneProgress>();
             Messenger.MarkAsPermanent<MessengerEventModLoadingProgress>();
+            Messenger.MarkAsPermanent<MessengerEventLoadScene>();
+            Messenger.AddListener<MessengerEventLoadScene>(OnMessengerEventLoadScene);
 
             Preconditions.CheckNotNull(_loadingSceneLocalizedString, this);
         }
@@ -73,6 +76,11 @@ namespace FireworksMania.Common
         {
             MasterAudio.StopEverything();
             DOTween.Clear(false);
+        }
+
+        private void OnMessengerEventLoadScene(MessengerEventLoadScene arg)
+        {
+            LoadSingleScene(arg.SceneName);
         }
 
         public void LoadMainMenu(bool useLoadingScene = true)
@@ -240,7 +248,7 @@ namespace FireworksMania.Common
             try
             {
                 _isBusyLoadingScene = true;
-                CoreSettings.IsMultiplayer = config.HostConfig.ConnectionType != ConnectionType.SinglePlayer;
+                CoreSettings.IsMultiplayer = config.HostConfig.ConnectionType != ConnectionTypes.Singleplayer;
                 await SceneManager.LoadSceneAsync(_loadingSceneName, LoadSceneMode.Single);
 
                 await UniTask.Delay(500);
@@ -289,7 +297,7 @@ namespace FireworksMania.Common
 
         private async UniTask StartHostNetworkManager(GameHostConfig config)
         {
-            if (config.HostConfig.ConnectionType == ConnectionType.SinglePlayer)
+            if (config.HostConfig.ConnectionType == ConnectionTypes.Singleplayer)
                 await HostNetworkManager.Instance.StartSingleplayerHostAsync(config);
             else
                 await HostNetworkManager.Instance.StartHostAsync(config);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using FireworksMania.Assets.FireworksMania.Scripts.Common;
 using FireworksMania.Core;
 using FireworksMania.Core.Utilities;
 using FireworksMania.Core.Utilities.SingletonScripts;

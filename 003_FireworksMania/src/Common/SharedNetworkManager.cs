@@ -13,6 +13,7 @@ using FireworksMania.Core.Utilities.Services;
 using FireworksMania.GamePlay;
 using FireworksMania.UI;
 using QFSW.QC;
+using QFSW.QC.Suggestors;
 
 namespace FireworksMania.Common
 {

@@ -17,6 +17,7 @@ namespace FireworksMania.Initialization
     {
         private static SteamManager _instance;
         public static SteamManager Instance => _instance;
+        public static bool Initialized => SteamClient.IsValid;
 
         private const uint SteamAppId = 0; // Steam App ID placeholder
         private const string JoinCodeParamKey = "JoinCode:";

@@ -49,7 +49,7 @@ namespace FireworksMania.Modding
         {
             foreach (int id in LocalUser.SubscribedModIds)
             {
-                ModManager.UninstallMod(id,  _ => { });
+                ModIO.ModManager.UninstallMod(id,  _ => { });
                 LocalUser.QueuedUnsubscribes.Add(id);
             }
             

@@ -51,6 +51,7 @@ namespace Doozy.Runtime.UIManager.Containers
 
         public void ShowFromQueue()
         {
+            _queue.RemoveAll(popup => !popup);
             _queue.Add(this);
             if (_queue[0] == this)
             {

@@ -44,6 +44,7 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static List<Func<bool>> s_FrameCallbacks = new List<Func<bool>>();
+        private static readonly object s_FrameCallbacksLock = new object();
         private static readonly List<(Object obj, float time)> s_PendingDestroys = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -63,7 +64,7 @@ namespace UnityEngine
         /// <summary>Calls the callback once a frame (in the Update phase) until it returns false.</summary>
         public static void AddFrameCallback(Func<bool> callback)
         {
-            lock (s_FrameCallbacks) s_FrameCallbacks.Add(callback);
+            lock (s_FrameCallbacksLock) s_FrameCallbacks.Add(callback);
         }
 
         public static void RunFrames(int count, float deltaTime = 1f / 60f)
@@ -173,7 +174,7 @@ namespace UnityEngine
         private static void RunFrameCallbacks()
         {
             List<Func<bool>> callbacks;
-            lock (s_FrameCallbacks)
+            lock (s_FrameCallbacksLock)
             {
                 callbacks = s_FrameCallbacks;
                 s_FrameCallbacks = new List<Func<bool>>();
@@ -190,7 +191,7 @@ namespace UnityEngine
                     Debug.LogException(e);
                 }
             }
-            lock (s_FrameCallbacks) s_FrameCallbacks.InsertRange(0, keep);
+            lock (s_FrameCallbacksLock) s_FrameCallbacks.InsertRange(0, keep);
         }
 
         private static void RunDestroys()
@@ -375,7 +376,7 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Coroutines.Clear();
             s_PendingDestroys.Clear();
-            lock (s_FrameCallbacks) s_FrameCallbacks.Clear();
+            lock (s_FrameCallbacksLock) s_FrameCallbacks.Clear();
             while (s_Context.Queue.TryDequeue(out _)) { }
             Time.frameCount = 0;
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;

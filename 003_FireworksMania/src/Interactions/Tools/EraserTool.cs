@@ -172,7 +172,7 @@ namespace FireworksMania.Interactions.Tools
 
 			removable.Erase();
 
-			if (networkObject.GetComponent<Common.Player>() == null)
+			if (networkObject.GetComponent<global::Player>() == null)
 			{
 				networkObject.gameObject.DestroyOrDespawn();
 			}

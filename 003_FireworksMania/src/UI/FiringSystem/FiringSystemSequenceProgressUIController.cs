@@ -55,7 +55,7 @@ namespace FireworksMania.UI.FiringSystem
 
         private void FiringSystemManager_OnSequenceExecutionStatusChanged(FiringSystemManager.SequenceExecutionStatusChangedEventArgs args)
         {
-            if (args.State == FiringSystemManager.SequenceExecutionStatusChangedEventArgs.SequenceExecutionState.Countdown && args.Time % 1 == 0)
+            if (args.State == FiringSystemManager.SequenceExecutionStatusChangedEventArgs.ExecutionStates.Countdown && args.Time % 1 == 0)
             {
                 _sequenceProgressText.text = TimeSpan.FromSeconds(args.Time).ToString("ss");
                 _sequenceProgressText.transform.DOPunchScale(Vector3.one * 0.5f, 0.15f, 1, 0.1f);

@@ -90,7 +90,7 @@ namespace FireworksMania.UI.Host
                     hostConfig.HostConfig.IsPrivate = true;
                     hostConfig.HostConfig.Name = "Singleplayer";
                     hostConfig.HostConfig.Description = "Singleplayer Game";
-                    hostConfig.HostConfig.ConnectionType = ConnectionTypes.Local;
+                    hostConfig.HostConfig.ConnectionType = ConnectionTypes.Singleplayer;
                     hostConfig.HostConfig.MaxPlayers = 1;
                     hostConfig.GameConfig.MinTimeBetweenPlayerSpawnInSeconds = 0.0f;
                     hostConfig.GameConfig.MaxAllowedPlayerSpawnedFireworks = -1;

@@ -105,7 +105,7 @@ namespace FireworksMania.UI.Host
             }
 
             _isRefreshingModProfiles = true;
-            ModManager.GetModProfiles(LocalUser.SubscribedModIds,
+            ModIO.ModManager.GetModProfiles(LocalUser.SubscribedModIds,
                 (modProfiles) =>
                 {
                     _modProfiles.Clear();

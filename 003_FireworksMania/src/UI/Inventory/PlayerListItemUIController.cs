@@ -159,13 +159,13 @@ namespace FireworksMania.UI.Inventory
         
         public void RequestPlayerBan()
         {
-            UINotificationManager.Instance.ShowBanPlayerModalPopup(header: $"Ban player '{_data.Username}'",
+            UINotificationManager.Instance.ShowBanPlayerModalPopup(title: $"Ban player '{_data.Username}'",
                 message: $"Are you sure you want to ban '{_data.Username}' from joining your game sessions?",
                 (reason) =>
                 {
                     HostNetworkManager.Instance.BanPlayer(_data.ClientNetworkId, reason);
                 },
-                onCancelCallback: null // No specific callback needed for cancel
+                cancelAction: null // No specific callback needed for cancel
             );
         }
         

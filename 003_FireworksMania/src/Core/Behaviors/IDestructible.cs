@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Behaviors
+{
+    public interface IDestructible
+    {
+        void ApplyDamage(float damage);
+    }
+}

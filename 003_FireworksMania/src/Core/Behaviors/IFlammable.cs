@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Behaviors
+{
+    public interface IFlammable
+    {
+        void ApplyFireForce(float fireForce);
+    }
+}

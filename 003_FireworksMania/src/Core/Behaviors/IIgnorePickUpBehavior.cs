@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Behaviors
+{
+    public interface IIgnorePickUpBehavior
+    {
+        bool ShouldBeIgnored { get; }
+    }
+}

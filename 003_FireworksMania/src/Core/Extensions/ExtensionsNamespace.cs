@@ -1,0 +1,9 @@
+namespace FireworksMania.Core.Extensions
+{
+    /// <summary>
+    /// Declares the namespace that InventoryDiameterFilterUIController imports; nothing of it is used yet.
+    /// </summary>
+    internal static class ExtensionsNamespace
+    {
+    }
+}

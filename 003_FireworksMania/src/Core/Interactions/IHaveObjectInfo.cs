@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Interactions
+{
+    public interface IHaveObjectInfo
+    {
+        string Name { get; }
+    }
+}

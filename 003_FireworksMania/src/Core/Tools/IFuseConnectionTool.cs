@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FireworksMania.Core.Tools
+{
+    public interface IFuseConnectionTool
+    {
+        GameObject CurrentGameObject { get; }
+    }
+}
