@@ -44,3 +44,31 @@ public class ModLoadingProgressUIController : MonoBehaviour
         Messenger.RemoveListener<MessengerEventModLoadingProgress>(ModLoadingProgressUIController_ModLoadingProgress);
     }
 }
+
+namespace FireworksMania
+{
+	using Doozy.Engine.Progress;
+
+	public class ModLoadingProgressUIController : MonoBehaviour
+	{
+		[SerializeField]
+		private TMP_Text _progressText;
+		[SerializeField] 
+		private Progressor _progressor;
+		private void Start()
+		{
+			Messenger.AddListener<MessengerEventModLoadingProgress>(ModLoadingProgressUIController_ModLoadingProgress);
+		}
+
+		private void ModLoadingProgressUIController_ModLoadingProgress(MessengerEventModLoadingProgress arg)
+		{
+			_progressText.text = arg.Message;
+			_progressor.SetProgress(arg.Progress);
+		}
+
+		private void OnDestroy()
+		{
+			Messenger.RemoveListener<MessengerEventModLoadingProgress>(ModLoadingProgressUIController_ModLoadingProgress);
+		}
+	}
+}

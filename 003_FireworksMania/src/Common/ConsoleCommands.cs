@@ -23,6 +23,7 @@ namespace FireworksMania.Common
         }
 
         [CommandDescription("Get or set the Mod.IO target environment. Requieres restart after changing the environment.")]
+        [Command]
         public static ModIoEnvironmentEnum ModIoEnvironment
         {
             get
@@ -36,6 +37,7 @@ namespace FireworksMania.Common
             }
         }
 
+        [Command]
         public static void TotalCountOfLoadedFireworks()
         {
             var inventory = DependencyResolver.Instance.Get<EntityDefinitionRepository>();
@@ -46,6 +48,7 @@ namespace FireworksMania.Common
             Debug.Log($"There is a total of '{count}' loaded pieces of fireworks in the inventory right now");
         }
 
+        [Command]
         public static float PlayerWalkSpeed
         {
             // With no enabled controller, FirstOrDefault yields null and reading or writing the
@@ -54,6 +57,7 @@ namespace FireworksMania.Common
             set => Object.FindObjectsOfType<FMCharacterController>().FirstOrDefault(x => x.enabled).WalkStableMoveSpeed = value;
         }
 
+        [Command]
         public static float PlayerRunSpeed
         {
             // Uses the same first-enabled-controller lookup as PlayerWalkSpeed, with the same
@@ -62,6 +66,7 @@ namespace FireworksMania.Common
             set => Object.FindObjectsOfType<FMCharacterController>().FirstOrDefault(x => x.enabled).RunStableMoveSpeed = value;
         }
 
+        [Command]
         public static void ListNetworkManagerPrefabs()
         {
             // Without a NetworkManager this logs nothing.
@@ -75,6 +80,7 @@ namespace FireworksMania.Common
             }
         }
 
+        [Command]
         public static void LookUpGlobalHashIdInNetworkManagerPrefabs(uint globalObjectIdHash)
         {
             if (NetworkManager.Singleton != null)
@@ -95,6 +101,7 @@ namespace FireworksMania.Common
             }
         }
 
+        [Command]
         public static void ListInSceneNetworkObjects()
         {
             // Sorted by instance ID so repeated listings come out in a stable order.
@@ -106,6 +113,7 @@ namespace FireworksMania.Common
             }
         }
 
+        [Command]
         public static void AudioSourceCount()
         {
             // Passing true includes inactive objects. DistinctBy groups by clip, so sources
@@ -115,6 +123,7 @@ namespace FireworksMania.Common
             Debug.Log($"Currently {allAudioSources.Length} AudioSources in the hierarchy (both enabled and disabled) with {distinctAudioSources.Count()} distinct audioclips");
         }
 
+        [Command]
         public static void HostMessage(string message, string header = "Message from Host")
         {
             if (NetworkManager.Singleton != null)

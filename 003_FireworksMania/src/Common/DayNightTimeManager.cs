@@ -170,6 +170,7 @@ namespace FireworksMania.Common
         }
 
         [QFSW.QC.CommandDescription("Set the time of day in hours. (12.5 = 12:30). dayNightTimeSpeedIndex sets how fast time pass by, values from 0 to 7 where 0 means time is not simulated.")]
+        [QFSW.QC.Command]
         void SetTimeOfDay(float timeOfDay, int dayNightTimeSpeedIndex = 1)
         {
             // Only the host may assign the NetworkVariable.

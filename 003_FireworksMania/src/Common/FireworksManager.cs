@@ -38,6 +38,7 @@ namespace FireworksMania.Common
         private IDictionary<ulong, PlayerSpawnData> _playerSpawnedObjects = new Dictionary<ulong, PlayerSpawnData>();
 
         [CommandDescription("Minimum time in seconds allowed between player spawns")]
+        [Command]
         public float MinTimeBetweenSpawn
         {
             get
@@ -64,6 +65,7 @@ namespace FireworksMania.Common
         }
 
         [CommandDescription("Maximum allowed amount of fireworks each player can have in game")]
+        [Command]
         public int MaxAllowedFireworksSpawnedPerPlayer
         {
             get
@@ -90,6 +92,7 @@ namespace FireworksMania.Common
         }
 
         [CommandDescription("Maximum allowed amount of objects each player can have in game")]
+        [Command]
         public int MaxAllowedPropsSpawnedPerPlayer
         {
             get
@@ -460,6 +463,7 @@ namespace FireworksMania.Common
         }
 
         [CommandDescription("Removes all spawned fireworks and objects")]
+        [Command]
         public void ClearFireworks()
         {
             if (!IsServer)

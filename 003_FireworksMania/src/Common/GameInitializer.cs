@@ -27,7 +27,7 @@ namespace FireworksMania.Common
         /// </summary>
         private void Awake()
         {
-            if (IsSteamManagerEnabled_Really())
+            if (IsSteamManagerEnabled_Really() && SteamManager.Instance == null)
             {
                 gameObject.AddComponent<SteamManager>();
             }

@@ -503,6 +503,7 @@ namespace FireworksMania.Common
             }
         }
 
+        [Command]
         public void AddLockedItem([InventoryEntityId] string entityId)
         {
             if (!NetworkManager.Singleton.IsServer)
@@ -514,6 +515,7 @@ namespace FireworksMania.Common
             SharedNetworkManager.Instance.AddLockedItem(entityId);
         }
 
+        [Command]
         public void RemoveLockedItem([InventoryEntityId] string entityId)
         {
             if (!NetworkManager.Singleton.IsServer)

@@ -273,6 +273,7 @@ namespace FireworksMania.Common
             return null;
         }
 
+        [QFSW.QC.Command]
         private void SetCharacterDefinitionId([CharacterSuggestor] string characterDefinitionId)
         {
             if (IsOwner)

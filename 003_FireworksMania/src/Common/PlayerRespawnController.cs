@@ -30,6 +30,7 @@ namespace FireworksMania.Common
             }
         }
         
+        [QFSW.QC.Command("fm-player-respawn")]
         public void RespawnAtStartPosition()
         {
             if (IsOwner)

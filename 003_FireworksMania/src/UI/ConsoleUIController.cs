@@ -55,6 +55,7 @@ namespace FireworksMania.UI
         }
 
         [CommandDescription("Opens the games persistent data folder. This contains player.log, blueprints folder, mods folder etc.")]
+        [Command]
         public static void OpenLogFolder()
         {
             Application.OpenURL(Application.persistentDataPath);

@@ -25,6 +25,7 @@ namespace FireworksMania.UI
             BottomRight
         }
 
+        [QFSW.QC.Command]
         public void SetNetworkDebugVisibility(Position position = Position.BottomLeft)
         {
             switch (position)

@@ -91,6 +91,7 @@ namespace UnityEngine
             Time.unscaledTime += deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
+            RunDestroys();
 
             List<MonoBehaviour> behaviours = s_Behaviours.ToList();
             foreach (MonoBehaviour mb in behaviours)
@@ -327,29 +328,28 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs every [RuntimeInitializeOnLoadMethod] static method of the given load type in the loaded assemblies.</summary>
+        /// <summary>Runs every [RuntimeInitializeOnLoadMethod] static method of the given load type in the loaded assemblies,
+        /// in the order of their classes' names (Unity leaves the order open).</summary>
         public static void RunInitializeOnLoadMethods(RuntimeInitializeLoadType loadType)
         {
+            var methods = new List<MethodInfo>();
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;
                 try { types = assembly.GetTypes(); }
                 catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                foreach (Type type in types)
+                methods.AddRange(types.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == loadType));
+            }
+            foreach (MethodInfo method in methods.OrderBy(m => m.DeclaringType.Name, StringComparer.Ordinal).ThenBy(m => m.Name, StringComparer.Ordinal))
+            {
+                try
                 {
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (attribute == null || attribute.loadType != loadType) continue;
-                        try
-                        {
-                            method.Invoke(null, null);
-                        }
-                        catch (TargetInvocationException e)
-                        {
-                            Debug.LogException(e.InnerException ?? e);
-                        }
-                    }
+                    method.Invoke(null, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
                 }
             }
         }

@@ -54,7 +54,7 @@ namespace UnityEngine
         {
             if (s_Registered.TryGetValue(path, out Object asset) && asset) return Matching(asset, systemTypeInstance);
             string file = FindFile(path);
-            return file == null ? null : FromFile(file, systemTypeInstance);
+            return file == null ? null : FromFile(file, systemTypeInstance, false);
         }
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
@@ -76,7 +76,7 @@ namespace UnityEngine
             {
                 foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
                 {
-                    Object loaded = FromFile(file, systemTypeInstance);
+                    Object loaded = FromFile(file, systemTypeInstance, true);
                     if (loaded != null) result.Add(loaded);
                 }
             }
@@ -124,7 +124,9 @@ namespace UnityEngine
             return Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(name, StringComparison.OrdinalIgnoreCase));
         }
 
-        private static Object FromFile(string file, Type type)
+        /// <summary>A .json file is a ScriptableObject of the type its "$type" names (of the requested type when it names none and one
+        /// file is asked for); any other file is a TextAsset.</summary>
+        private static Object FromFile(string file, Type type, bool requireTypeName)
         {
             string text = File.ReadAllText(file);
             Object asset;
@@ -133,6 +135,7 @@ namespace UnityEngine
                 JObject json = JObject.Parse(text);
                 Type concrete = type;
                 string typeName = (string)json["$type"];
+                if (typeName == null && requireTypeName) return null;
                 if (typeName != null)
                 {
                     concrete = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);

@@ -23,7 +23,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsInitOnly || f.IsNotSerialized) continue;
+                        if (f.IsInitOnly || f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                         if (!IsSerializableType(f.FieldType)) continue;
                         list.Add(f);
@@ -45,7 +45,7 @@ namespace UnityEngine
 
         private static bool IsSerializableClass(Type type) =>
             !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-            && (type.IsSerializable || (type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
+            && (type.GetCustomAttribute<SerializableAttribute>() != null || (type.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
             && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>));
 
         /// <summary>Fills null serialized fields declared outside the stand-ins: "" for strings, empty arrays and lists, new [Serializable]
