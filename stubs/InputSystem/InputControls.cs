@@ -30,6 +30,7 @@ namespace UnityEngine.InputSystem.Controls
         public ControlState(bool resetsEachFrame)
         {
             _resetsEachFrame = resetsEachFrame;
+            EngineLoop.Resetting += _changes.Clear;
         }
 
         public void Set(T value)

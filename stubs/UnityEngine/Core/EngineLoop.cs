@@ -333,7 +333,8 @@ namespace UnityEngine
         public static void RunInitializeOnLoadMethods(RuntimeInitializeLoadType loadType)
         {
             var methods = new List<MethodInfo>();
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            string engine = typeof(Object).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == engine)))
             {
                 Type[] types;
                 try { types = assembly.GetTypes(); }
@@ -363,10 +364,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Raised by Reset, for stand-ins that keep per-frame state (input devices).</summary>
+        internal static event Action Resetting;
+
         /// <summary>Tests: destroys every object and clears the loop, time, scenes, prefs cache and registered resources.</summary>
         public static void Reset()
         {
             EnsureContext();
+            Resetting?.Invoke();
             foreach (GameObject go in GameObject.s_Live.ToList())
             {
                 if (go && go.transform.parent == null) go.DestroyNow();

@@ -125,7 +125,7 @@ namespace FireworksMania.UI.Settings
 
         private void RefreshFrameLimitSlider()
         {
-            _fpsLimitSlider.value = Application.targetFrameRate;
+            _fpsLimitSlider.value = SettingsManager.Instance.FrameRateLimit;
         }
 
         private void MarkAsDirty()

@@ -1,0 +1,67 @@
+using System.IO;
+using System.Reflection;
+using FireworksMania.Common;
+using FireworksMania.Initialization;
+using FireworksMania.UI;
+using ModIO;
+using QFSW.QC;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using InputManager = FireworksMania.Input.InputManager;
+using ModManager = FireworksMania.Modding.ModManager;
+
+namespace FireworksMania.Tests.Startup
+{
+    public class BootstrapTests : GameTest
+    {
+        /// <summary>The start's prefab table (stubs/Player).</summary>
+        internal static void RegisterStartPrefabs() =>
+            Assembly.Load("Player").GetType("Player.Prefabs").GetMethod("Register", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+
+        /// <summary>What the start does before its frame loop: its prefab table, the BeforeSceneLoad methods (by class name), the first scene.</summary>
+        internal static void StartGame()
+        {
+            RegisterStartPrefabs();
+            Bootstrapper.LoadMain();
+            MainLoader.LoadMain();
+            SceneManager.LoadScene("Splash", LoadSceneMode.Single);
+            EngineLoop.Step();
+        }
+
+        [Fact]
+        public void StartCreatesTheGlobalManagersThatOutliveSceneLoads()
+        {
+            StartGame();
+            SceneManager.LoadScene("MainMenu", LoadSceneMode.Single);
+            EngineLoop.RunFrames(2);
+
+            Assert.All(new Object[]
+            {
+                UINotificationManager.Instance, BadWordManager.Instance, SettingsManager.Instance, BannedPlayersManager.Instance,
+                SteamManager.Instance, SceneLoadingManager.Instance, InputManager.Instance, ModManager.Instance
+            }, manager => Assert.True(manager != null));
+            Assert.Single(Object.FindObjectsOfType<ModManager>());
+            Assert.False(QuantumConsole.Instance.IsActive);
+        }
+
+        [Fact]
+        public void LegacyModCacheIsClearedOnlyOnce()
+        {
+            string legacyMod = Directory.CreateDirectory(Path.Combine(DataStorage.INSTALLATION_DIRECTORY, "123")).FullName;
+            Directory.CreateDirectory(DataStorage.CACHE_DIRECTORY);
+
+            StartGame();
+
+            Assert.False(Directory.Exists(legacyMod));
+            Assert.False(Directory.Exists(DataStorage.CACHE_DIRECTORY));
+            Assert.True(SettingsManager.Instance.HaveClearedModCache2024_12_6);
+
+            // Next launch: mods subscribed since then stay.
+            EngineLoop.Reset();
+            string newMod = Directory.CreateDirectory(Path.Combine(DataStorage.INSTALLATION_DIRECTORY, "456")).FullName;
+            StartGame();
+            Assert.True(Directory.Exists(newMod));
+        }
+    }
+}
