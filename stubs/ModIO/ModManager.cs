@@ -1,9 +1,10 @@
-// Stand-in for mod.io's ModIO.ModManager: the server side holds no remote mods, so queries answer empty and downloads finish at once; installed mods live under DataStorage.INSTALLATION_DIRECTORY.
+// Stand-in for mod.io's ModIO.ModManager: the server side holds no remote mods, so profiles come only from the plug-in's cache (DataStorage.CACHE_DIRECTORY/mods/<id>/profile.json) and downloads finish at once; installed mods live under DataStorage.INSTALLATION_DIRECTORY.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace ModIO
@@ -12,7 +13,16 @@ namespace ModIO
     {
         public static void GetModProfiles(IEnumerable<int> modIds, Action<IEnumerable<ModProfile>> onSuccess, Action<WebRequestError> onError)
         {
-            onSuccess?.Invoke(new List<ModProfile>());
+            var profiles = new List<ModProfile>();
+            foreach (int modId in modIds)
+            {
+                string file = Path.Combine(DataStorage.CACHE_DIRECTORY, "mods", modId.ToString(), "profile.json");
+                if (File.Exists(file))
+                {
+                    profiles.Add(JsonConvert.DeserializeObject<ModProfile>(File.ReadAllText(file)));
+                }
+            }
+            onSuccess?.Invoke(profiles);
         }
 
         public static string GetModInstallDirectory(int modId, int modfileId)

@@ -3,6 +3,7 @@ using System.Reflection;
 using DarkTonic.MasterAudio;
 using FireworksMania;
 using FireworksMania.Common;
+using FireworksMania.Core.Definitions;
 using FireworksMania.Initialization;
 using FireworksMania.Modding;
 using FireworksMania.Persistance;
@@ -35,7 +36,8 @@ namespace Player
             Resources.RegisterPrefab("Prefabs/SceneLoadingManager", typeof(SceneLoadingManager));
             Resources.RegisterPrefab("Prefabs/MasterAudio", typeof(MasterAudio), typeof(MasterAudioManager));
             Resources.RegisterPrefab("Prefabs/QuantumConsoleManager", typeof(QuantumConsole), typeof(ConsoleUIController));
-            Resources.RegisterPrefab("Prefabs/ModManager", typeof(ModManager));
+            var modManager = Resources.RegisterPrefab("Prefabs/ModManager", typeof(ModManager)).GetComponent<ModManager>();
+            Set(modManager, "_buildInMapDefinitions", new[] { Resources.Load<MapDefinition>("Maps/Flat") });
             Resources.RegisterPrefab("Prefabs/InputManager", typeof(InputManager));
             Resources.RegisterPrefab("Prefabs/Main Prefab", typeof(GameInitializer));
             Resources.RegisterPrefab("Prefabs/Quantum Console Variant Prefab", typeof(QuantumConsole));

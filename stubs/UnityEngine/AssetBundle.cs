@@ -58,7 +58,8 @@ namespace UnityEngine
                 return null;
             }
 
-            Object asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            // A GameObject in a bundle is a prefab: an asset in no scene.
+            Object asset = type == typeof(GameObject) ? EngineLoop.CreatePrefab(name) : typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(name);
             m_Loaded[name] = asset;
             foreach (JProperty field in (description["fields"] as JObject ?? new JObject()).Properties())

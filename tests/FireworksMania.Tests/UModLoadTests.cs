@@ -1,8 +1,7 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Reflection;
-using System.Text;
+using FireworksMania.Tests.Mods;
 using UMod;
 using UMod.Interface;
 using UMod.Interface.Runtime;
@@ -114,38 +113,9 @@ namespace FireworksMania.Tests
         /// </summary>
         private string WriteMod(string name, string identifier, string coreVersion = "2.9.3", string dependency = null, bool withScript = false)
         {
-            string file = Path.Combine(ModsDirectory, name + ".mod");
-            string references = dependency == null ? "[]" : $$"""[{"name":"{{dependency}}","version":"1.0.0"}]""";
-            string content = withScript ? """["Assets","Scripts"]""" : """["Assets"]""";
-            string assetPath = $"Assets/{name}/Defs/Rocket.asset";
-
-            using (ZipArchive zip = ZipFile.Open(file, ZipArchiveMode.Create))
-            {
-                AddEntry(zip, "ModInfo", $$"""
-                    {"name":"{{name}}","version":"1.0.0","author":"Tester","modToolsVersion":"2024.1.0","coreVersion":"{{coreVersion}}",
-                     "unityVersion":"{{Application.unityVersion}}","content":{{content}},"identifier":"{{identifier}}","references":{{references}},"lock":null}
-                    """);
-                AddEntry(zip, "SharedAssets", $$$"""
-                    {"assets":[{"name":"{{{assetPath}}}","type":"{{{typeof(ProbeDefinition).AssemblyQualifiedName}}}","fields":{"title":"Big Rocket","count":3}}]}
-                    """);
-                AddEntry(zip, "SharedAssetsMeta", $$"""{"folder":"Assets/{{name}}","paths":["{{assetPath}}"]}""");
-
-                if (withScript)
-                {
-                    AddEntry(zip, "AssemblyInfo", """[{"name":"Probe","image":"Assemblies/Probe.dll","symbols":null}]""");
-                    AddEntry(zip, "Assemblies/Probe.dll", File.ReadAllBytes(typeof(UModLoadTests).Assembly.Location));
-                }
-            }
-
-            return file;
-        }
-
-        private static void AddEntry(ZipArchive zip, string name, string text) => AddEntry(zip, name, Encoding.UTF8.GetBytes(text));
-
-        private static void AddEntry(ZipArchive zip, string name, byte[] data)
-        {
-            using (Stream stream = zip.CreateEntry(name).Open())
-                stream.Write(data, 0, data.Length);
+            string[] content = withScript ? new[] { "Assets", "Scripts" } : new[] { "Assets" };
+            var rocket = new ModFile.Asset("Defs/Rocket.asset", typeof(ProbeDefinition), new { title = "Big Rocket", count = 3 });
+            return ModFile.Write(ModsDirectory, name, identifier, content, new[] { rocket }, coreVersion, dependency, withScript ? typeof(UModLoadTests).Assembly : null);
         }
 
         /// <summary>

@@ -183,6 +183,7 @@ namespace FireworksMania.Common
             _dayNightTimeToolState.Value = new DayNightTimeToolState()
             {
                 TimeOfDay = timeOfDay,
+                Month = EnviroManager.instance.Time.months,
                 DayNightTimeSpeedIndex = dayNightTimeSpeedIndex,
             };
         }

@@ -100,8 +100,8 @@ namespace FireworksMania.Common
 
         private void AddToPool(GameObject gameObjectPrefab)
         {
-            // Prefabs that are already registered are skipped with a warning.
-            if (_prefabs.Contains(gameObjectPrefab))
+            // Prefabs that are already registered or queued are skipped with a warning.
+            if (_prefabs.Contains(gameObjectPrefab) || _pooledPrefabsList.Exists(x => x.Prefab == gameObjectPrefab))
             {
                 Debug.LogWarning(gameObjectPrefab.name + " already added to DestructionObjectPool so skipped adding it again", gameObjectPrefab);
                 return;

@@ -155,7 +155,7 @@ namespace FireworksMania.FiringSystem
             Debug.Log($"Start ExecuteSequence with {_sequenceItems.Count} items");
             float maxTime = _sequenceItems.Count > 0 ? _sequenceItems.Max(item => item.Time) : 0f;
             float pastTime = 0;
-            foreach (var item in _sequenceItems)
+            foreach (var item in _sequenceItems.ToList())
             {
                 while(pastTime < item.Time)
                 {

@@ -258,7 +258,7 @@ namespace FireworksMania.Modding
             FileSystemWatcher watcher = new FileSystemWatcher
             {
                 Path = rootDirectoryPath,
-                NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Size,
+                NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Size,
                 Filter = "*.mod"
             };
             watcher.Renamed += ModFileWatcher_Renamed;
@@ -803,7 +803,7 @@ namespace FireworksMania.Modding
         
         public IEnumerator UnloadModsMarkedAsDisabled()
         {
-            var allModHosts = ModHost.AllModHosts;
+            var allModHosts = ModHost.AllModHosts.Where(x => x.CurrentModPath != null);
             var normalizedEnabledDirctories = _modDirectories.Select(x => new DirectoryInfo(x).FullName).ToHashSet();
             foreach (ModHost modHost in allModHosts)
             {

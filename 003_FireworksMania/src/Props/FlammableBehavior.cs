@@ -80,6 +80,14 @@ namespace FireworksMania.Props
 
         public void ApplyFireForce(float fireForce)
         {
+            _currentFlammableAmount = Mathf.Clamp(_currentFlammableAmount + fireForce, 0, _maxFlammableAmount);
+            enabled = true;
+        }
+
+        private void Update()
+        {
+            UpdateCurrentFlammableAmount();
+            UpdateNumberOfActiveFires();
         }
 
         private void UpdateNumberOfActiveFires()
@@ -99,11 +107,27 @@ namespace FireworksMania.Props
 
         private IEnumerator StopActiveFires(int numberOfFiresToStop)
         {
-            yield return null;
+            // Taken off the list at once, so the next frames do not stop them again.
+            var firesToStop = _currentActiveFires.GetRange(_currentActiveFires.Count - numberOfFiresToStop, numberOfFiresToStop);
+            _currentActiveFires.RemoveRange(_currentActiveFires.Count - numberOfFiresToStop, numberOfFiresToStop);
+
+            foreach (var fire in firesToStop)
+            {
+                if (fire != null)
+                {
+                    yield return fire.ExtinguishFire(true);
+                }
+            }
         }
 
         private void StartActiveFires(int numberOfFiresToStart)
         {
+            for (var i = 0; i < numberOfFiresToStart; i++)
+            {
+                var fire = Instantiate(GetFirePrefabToSpawn(), GetFirePositionTransform());
+                fire.IgniteFire();
+                _currentActiveFires.Add(fire);
+            }
         }
 
         private Transform GetFirePositionTransform()

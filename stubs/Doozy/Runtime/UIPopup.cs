@@ -18,6 +18,8 @@ namespace Doozy.Runtime.UIManager.Containers
         public static UIPopup Get(string popupName)
         {
             var popupObject = new GameObject(string.IsNullOrEmpty(popupName) ? "Popup" : popupName);
+            // Popups show on the start-up popup canvas, which outlives scene loads.
+            DontDestroyOnLoad(popupObject);
             var popup = popupObject.AddComponent<UIPopup>();
             popup.InstantHide();
             return popup;

@@ -56,7 +56,7 @@ namespace FireworksMania.Interactions.Tools
 		
 		private void OnLookingAtGameObjectsChanged(GameObject[] lookingAtObjects)
 		{
-			if (lookingAtObjects == null)
+			if (lookingAtObjects == null || lookingAtObjects.Length == 0)
 			{
 				ResetTarget();
 				

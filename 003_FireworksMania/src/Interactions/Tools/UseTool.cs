@@ -77,6 +77,8 @@ namespace FireworksMania.Interactions.Tools
 
 			if (gameObject == null || !IsWithinReach(gameObject))
 			{
+				_currentLookingAtUseable = null;
+				_currentLookingAtGameObject = null;
 				return;
 			}
 

@@ -1,0 +1,49 @@
+using System.IO;
+using DarkTonic.MasterAudio;
+using System.Linq;
+using FireworksMania.Common;
+using FireworksMania.Inventory;
+using FireworksMania.Tests.Session;
+using ModIO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ModManager = FireworksMania.Modding.ModManager;
+
+namespace FireworksMania.Tests.Mods
+{
+    /// <summary>A game hosted with a map mod and workshop mods, through the host's whole load.</summary>
+    public class ModHostingTests : SessionTest
+    {
+        protected override void SceneObjects(string sceneName, GameObject root)
+        {
+            base.SceneObjects(sceneName == "CanyonScene" ? "Flat" : sceneName, root);
+        }
+
+        [Fact]
+        public void HostedGameLoadsItsMapModAndEnabledWorkshopModsAndSpawnsTheirStartupPrefabs()
+        {
+            StartManagers();
+            var audio = new GameObject("MasterAudio");
+            audio.AddComponent<MasterAudio>();
+            audio.AddComponent<MasterAudioManager>();
+            ModFile.MapMod(Path.Combine(Application.persistentDataPath, "Mods"), "Canyon", "0a01");
+            ModFile.ItemMod(ModFile.InstallWorkshopMod(31, "Crates"), "Crates", "0b01", "mod_crate", ("Spawner", 1));
+            ModFile.ItemMod(ModFile.InstallWorkshopMod(32, "Rockets"), "Rockets", "0b02", "mod_rocket");
+            var config = Config(ConnectionTypes.Singleplayer);
+            config.GameConfig.Map = "Canyon";
+            config.GameConfig.Mods = new[] { 31 };
+
+            StartHost(config);
+            Assert.True(EngineLoop.RunUntil(() => !SceneManager.GetSceneByName("Loading").isLoaded));
+
+            Assert.Equal(new[] { 31 }, LocalUser.EnabledModIds);
+            Assert.Equal("CanyonScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("Canyon", ModManager.Instance.CurrentMapDefinition.MapName);
+            var items = Object.FindObjectOfType<EntityDefinitionRepository>().EntityDefinitionDictionary;
+            Assert.True(items.ContainsKey("mod_crate"));
+            Assert.False(items.ContainsKey("mod_rocket"));
+            Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Spawner(Clone)");
+        }
+    }
+}

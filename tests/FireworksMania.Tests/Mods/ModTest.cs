@@ -1,0 +1,72 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using DarkTonic.MasterAudio;
+using FireworksMania.Common;
+using FireworksMania.Core.Definitions;
+using FireworksMania.Inventory;
+using FireworksMania.UI;
+using UnityEngine;
+using Xunit;
+using ModManager = FireworksMania.Modding.ModManager;
+using Object = UnityEngine.Object;
+
+namespace FireworksMania.Tests.Mods
+{
+    /// <summary>
+    /// A world with the start-up managers the mod jobs use (as Bootstrapper makes them) and a ModManager with the built-in map "Flat";
+    /// the mod terms are accepted.
+    /// </summary>
+    public abstract class ModTest : GameTest
+    {
+        protected readonly ModManager Mods;
+
+        protected string LocalMods => Path.Combine(Application.persistentDataPath, "Mods");
+
+        protected ModTest()
+        {
+            var managers = new GameObject("Managers");
+            managers.AddComponent<SettingsManager>();
+            managers.AddComponent<UINotificationManager>();
+            managers.AddComponent<SceneLoadingManager>();
+            managers.AddComponent<MasterAudio>();
+            managers.AddComponent<MasterAudioManager>();
+
+            var flat = ScriptableObject.CreateInstance<MapDefinition>();
+            SetField(flat, "_mapName", "Flat");
+            SetField(flat, "_sceneName", "Flat");
+            var modManager = new GameObject("ModManager");
+            modManager.SetActive(false);
+            Mods = modManager.AddComponent<ModManager>();
+            SetField(Mods, "_buildInMapDefinitions", new[] { flat });
+            modManager.SetActive(true);
+            EngineLoop.Step();
+            SettingsManager.Instance.ModTermsOfUseAccepted = true;
+        }
+
+        /// <summary>Runs a coroutine of the game to its end, frame by frame.</summary>
+        protected void Run(IEnumerator routine, int maxFrames = 600)
+        {
+            bool done = false;
+            Mods.StartCoroutine(Then(routine, () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done, maxFrames));
+        }
+
+        private static IEnumerator Then(IEnumerator routine, Action done)
+        {
+            yield return routine;
+            done();
+        }
+
+        /// <summary>Loads a map with its mods as the host, client and server loads do (SceneLoadingManager.LoadMapCoroutine).</summary>
+        protected void LoadMap(string mapIdentifier)
+        {
+            if (Object.FindObjectOfType<EntityDefinitionRepository>() == null)
+                new GameObject("MapEssentials").AddComponent<EntityDefinitionRepository>();
+            Run(Mods.RefreshMapModDataItems());
+            MethodInfo load = typeof(SceneLoadingManager).GetMethod("LoadMapCoroutine", BindingFlags.Instance | BindingFlags.NonPublic);
+            Run((IEnumerator)load.Invoke(SceneLoadingManager.Instance, new object[] { Mods.TryGetMapData(mapIdentifier) }), 2000);
+        }
+    }
+}
