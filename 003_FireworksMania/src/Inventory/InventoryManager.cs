@@ -234,10 +234,9 @@ namespace FireworksMania.Inventory
                     throw new ArgumentOutOfRangeException($"Unknown '{nameof(MessengerEventUnlockEntity)}' = '{args.Type}'");
             }
 
-            ShowUnlockPopup(args.EntityId, args.Type);
-            
             if (Items.TryGetValue(args.EntityId, out BaseInventoryEntityDefinition item))
             {
+                ShowUnlockPopup(args.EntityId, args.Type);
                 OnItemUnlocked?.Invoke(item);
                 AnalyticsService.Instance.RecordEvent(new AnalyticsItemUnlockedEvent
                 {

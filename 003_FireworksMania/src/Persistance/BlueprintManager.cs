@@ -173,14 +173,14 @@ namespace FireworksMania.Persistance
         {
             var fileName = "Backup_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "_" + System.IO.Path.GetFileName(blueprintFilePath);
 
-            var dirName = System.IO.Path.GetDirectoryName(blueprintFilePath) + @"\Backups";
+            var dirName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(blueprintFilePath), "Backups");
 
             if (!System.IO.Directory.Exists(dirName))
             {
                 System.IO.Directory.CreateDirectory(dirName);
             }
 
-            System.IO.File.Copy(blueprintFilePath, dirName + @"\" + fileName);
+            System.IO.File.Copy(blueprintFilePath, System.IO.Path.Combine(dirName, fileName));
         }
 
         public async UniTask SaveAsAsync(string blueprintname, CancellationToken token)

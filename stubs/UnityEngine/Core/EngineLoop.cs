@@ -72,12 +72,14 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Step(deltaTime);
         }
 
+        /// <summary>Steps frames until the condition holds; each frame also gives work on other threads a millisecond of real time.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
         {
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
                 Step();
+                Thread.Sleep(1);
             }
             return condition();
         }

@@ -168,17 +168,6 @@ namespace FireworksMania.Tests.Session
             return config;
         }
 
-        /// <summary>A scene object: its serialized fields are set before Awake, as the scene would have them.</summary>
-        protected static T Make<T>(params (string Field, object Value)[] fields) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            foreach (var (field, value) in fields) SetField(component, field, value);
-            go.SetActive(true);
-            return component;
-        }
-
         protected static T Prefab<T>() where T : Component => EngineLoop.CreatePrefab(typeof(T).Name).AddComponent<T>();
 
         protected static HostGameSettingsUIController GameSettings()

@@ -64,18 +64,6 @@ namespace FireworksMania.Tests.Tools
             FuseConnectionPoint.IsFuseConnectionToolEnabled = false;
         }
 
-        protected static T Make<T>(params (string Field, object Value)[] fields) where T : Component => Make<T>(new GameObject(typeof(T).Name), fields);
-
-        protected static T Make<T>(GameObject go, params (string Field, object Value)[] fields) where T : Component
-        {
-            var active = go.activeSelf;
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            foreach (var (field, value) in fields) SetField(component, field, value);
-            go.SetActive(active);
-            return component;
-        }
-
         protected static T Asset<T>(params (string Field, object Value)[] fields) where T : ScriptableObject
         {
             var asset = ScriptableObject.CreateInstance<T>();

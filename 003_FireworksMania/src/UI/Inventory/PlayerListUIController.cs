@@ -57,6 +57,7 @@ namespace FireworksMania.UI.Inventory
             {
                 Destroy(child.gameObject);
             }
+            _playerListItemDictionary.Clear();
             
             foreach (ConnectedPlayerData playerData in SharedNetworkManager.Instance.ConnectedPlayers)
             {

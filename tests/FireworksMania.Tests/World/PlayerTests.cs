@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using System.Linq;
+using Doozy.Runtime.UIManager.Containers;
+using FireworksMania.Common;
+using FireworksMania.Core.Definitions;
+using FireworksMania.Core.Messaging;
+using FireworksMania.Input;
+using FireworksMania.Modding;
+using FireworksMania.UI.Inventory;
+using Unity.Cinemachine;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace FireworksMania.Tests.World
+{
+    public class PlayerTests : WorldTest
+    {
+        private static Keyboard Keys => Keyboard.current;
+
+        [Theory]
+        [InlineData(Key.None, 4f)]
+        [InlineData(Key.LeftShift, 8f)]
+        [InlineData(Key.LeftCtrl, 2f)]
+        public void WalkingRunningAndCrouchingMoveAtTheirSpeedAndAnimate(Key gait, float speed)
+        {
+            var player = SpawnPlayer(typeof(Animator), typeof(PlayerAnimationController));
+            Assert.True(CameraManager.Instance.PlayerFirstPersonVirtualCamera.enabled);
+            if (gait != Key.None) Press(Keys[gait]);
+            Press(Keys[Key.W]);
+
+            EngineLoop.RunFrames(120);
+
+            Assert.InRange(player.transform.position.z, speed * 1.9f, speed * 2f);
+            var animated = GetField<Dictionary<string, object>>(player.GetComponent<Animator>(), "_parameters");
+            Assert.Equal(speed, (float)animated["VelocityY"], 1);
+        }
+
+        [Fact]
+        public void LookingTurnsTheViewAndJumpingOrAnExplosionLiftsThePlayer()
+        {
+            var player = SpawnPlayer();
+            Mouse.current.delta.SetValue(new Vector2(900f, 0f));
+            EngineLoop.RunFrames(2);
+            Press(Keys[Key.W]);
+            EngineLoop.RunFrames(30);
+            Assert.True(player.transform.position.x > 1f && Mathf.Abs(player.transform.position.z) < 0.01f);
+
+            Tap(Keys[Key.Space]);
+            Assert.True(player.GetComponent<FMCharacterController>().IsJumping && player.transform.position.y > 0f);
+            Assert.True(EngineLoop.RunUntil(() => !player.GetComponent<FMCharacterController>().IsJumping));
+
+            // An explosion's push arrives through the client RPC.
+            var before = player.transform.position;
+            player.GetComponent<PlayerCharacterController>().ApplyExplosionVelocityClientRpc(new Vector3(0f, 10f, -10f));
+            EngineLoop.RunFrames(10);
+            Assert.True(player.transform.position.y > 0.5f && player.transform.position.z < before.z - 1f);
+        }
+
+        [Fact]
+        public void FootstepsSoundFromTheSurfaceAndJumpAndLandAreHeard()
+        {
+            GameSoundDefinition Sound(string name) => Named(Asset<GameSoundDefinition>(), name);
+            var grass = new PhysicsMaterial { name = "Grass" };
+            var player = SpawnPlayer(prefab =>
+            {
+                var surface = new SurfaceFootstepSound();
+                SetField(surface, "_material", grass);
+                SetField(surface, "_sound", Sound("grass step"));
+                var steps = prefab.GetComponent<PlayerFootstepController>();
+                SetField(steps, "_footstepSounds", new[] { surface });
+                SetField(steps, "_jumpSound", Sound("jump"));
+                SetField(steps, "_landSound", Sound("land"));
+            });
+            Object.FindObjectOfType<BoxCollider>().sharedMaterial = grass;
+            EngineLoop.RunFrames(5);
+            var heard = new List<string>();
+            Messenger.AddListener<MessengerEventPlaySoundAtVector3>(x => heard.Add(x.SoundGroupName));
+
+            Press(Keys[Key.W]);
+            EngineLoop.RunFrames(60);
+            Assert.InRange(heard.Count(x => x == "grass step"), 2, 3);
+
+            Tap(Keys[Key.Space]);
+            Assert.True(EngineLoop.RunUntil(() => heard.Contains("land")));
+            Assert.Equal(1, heard.Count(x => x == "jump"));
+        }
+
+        [Fact]
+        public void FallingOffTheMapRespawnsThePlayer()
+        {
+            var player = SpawnPlayer();
+            Press(Keys[Key.W]);
+            EngineLoop.RunFrames(30);
+            Press(Keys[Key.W], false);
+            EngineLoop.Step();
+            Assert.True(player.transform.position.z > 1f);
+
+            EngineLoop.SendMessage(Make<ObjectCatcher>(), "OnTriggerEnter", player.gameObject.AddComponent<BoxCollider>());
+            Assert.Equal(Vector3.zero, player.transform.position);
+
+        }
+
+        [Fact]
+        public void TeleportGoesWhereTheViewPointsOrNextToAnotherPlayer()
+        {
+            var player = SpawnPlayer(typeof(PlayerTeleportController));
+            SetField(player.GetComponent<PlayerTeleportController>(), "_mask", (LayerMask)~0);
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.transform.position = new Vector3(0f, 0f, 50f);
+
+            Tap(Keys[Key.T]);
+            Assert.Equal(49.5f, player.transform.position.z, 3);
+
+            var other = Object.Instantiate(PlayerPrefab(), new Vector3(10f, 0f, 0f), Quaternion.identity);
+            other.GetComponent<NetworkObject>().SpawnWithOwnership(7);
+            EngineLoop.RunFrames(120);
+            var row = Make<PlayerListItemUIController>();
+            row.Setup(new ConnectedPlayerData { ClientNetworkId = 7 });
+            row.TeleportToPlayer();
+            Assert.Equal(new Vector3(10f, 0f, 2f), player.transform.position);
+        }
+
+        [Fact]
+        public void ZoomNarrowsTheViewPerspectiveCyclesTheCamerasAndMapTogglesTheOverview()
+        {
+            SpawnPlayer(typeof(PlayerZoomController), typeof(PlayerPerspectiveController));
+            var cameras = CameraManager.Instance;
+            Press(Keys[Key.Z]);
+            EngineLoop.RunFrames(60);
+            Assert.InRange(cameras.PlayerFirstPersonVirtualCamera.Lens.FieldOfView, 15f, 16f);
+            Press(Keys[Key.Z], false);
+            EngineLoop.RunFrames(60);
+            Assert.InRange(cameras.PlayerFirstPersonVirtualCamera.Lens.FieldOfView, 69f, 70f);
+            bool[] Enabled() => new[] { cameras.PlayerFirstPersonVirtualCamera.enabled, cameras.PlayerThirdPersonVirtualCamera.enabled, cameras.PlayerThirdPersonReversedVirtualCamera.enabled };
+
+            Tap(Keys[Key.F5]);
+            Assert.Equal(new[] { false, true, false }, Enabled());
+            Mouse.current.scroll.SetValue(new Vector2(0f, -1f));
+            EngineLoop.RunFrames(60);
+            Assert.True(cameras.PlayerThirdPersonVirtualCamera.GetComponent<CinemachineThirdPersonFollow>().CameraDistance > 2f);
+            Tap(Keys[Key.F5]);
+            Assert.Equal(new[] { false, false, true }, Enabled());
+            Tap(Keys[Key.F5]);
+            Assert.Equal(new[] { true, false, false }, Enabled());
+
+            var overview = cameras.PlayerOverviewVirtualCamera.enabled;
+            Tap(Keys[Key.M]);
+            Assert.NotEqual(overview, cameras.PlayerOverviewVirtualCamera.enabled);
+        }
+
+        [Fact]
+        public void ChoosingACharacterDressesThePlayerAndIsRemembered()
+        {
+            CharacterDefinition Character(string id)
+            {
+                var definition = Asset<CharacterDefinition>(("_id", id), ("_name", id), ("_characterPrefab", EngineLoop.CreatePrefab(id + " model")));
+                Resources.Register("Characters/" + id, definition);
+                return definition;
+            }
+            var robot = Character("robot");
+            var defaultCharacter = Character("default");
+            Make<ModManager>();
+            var player = SpawnPlayer(prefab =>
+            {
+                var customization = prefab.GetComponent<PlayerCustomizationController>();
+                SetField(customization, "_defaultCharacterDefinition", defaultCharacter);
+                SetField(customization, "_playerAnimationController", prefab.GetComponent<PlayerAnimationController>());
+                SetField(customization, "_bodyRootNode", prefab);
+            }, typeof(Animator), typeof(PlayerAnimationController), typeof(PlayerCustomizationController));
+            var button = EngineLoop.CreatePrefab("Button").AddComponent<CharacterItemSlotButton>();
+            Make<CharacterUIController>(("_characterButtonPrefab", button.gameObject), ("_characterButtonContainer", new GameObject("Characters")));
+            EngineLoop.Step();
+            Assert.NotNull(player.transform.Find("default model(Clone)"));
+
+            Messenger.Broadcast(new MessengerEventLoadSceneCompleted("Map"));
+            var buttons = GameObject.Find("Characters").GetComponentsInChildren<CharacterItemSlotButton>();
+            Assert.Equal(2, buttons.Length);
+            buttons.Single(x => GetField<CharacterDefinition>(x, "_item") == robot).OnClick();
+
+            Assert.NotNull(player.transform.Find("robot model(Clone)"));
+            Assert.Null(player.transform.Find("default model(Clone)"));
+            Assert.Equal("robot", SettingsManager.Instance.LastUsedCharacterDefinitionId);
+        }
+
+        [Fact]
+        public void OtherPlayersShowTheirNameTagWhenNearby()
+        {
+            Hud();
+            var player = SpawnPlayer(typeof(PlayerNameTagController));
+            Assert.StartsWith("Unknown Player", player.PlayerName);
+            var other = Object.Instantiate(PlayerPrefab(typeof(PlayerNameTagController)), new Vector3(0f, 0f, 10f), Quaternion.identity);
+            other.GetComponent<NetworkObject>().SpawnWithOwnership(7);
+            var tag = GetField<UIView>(other.GetComponent<PlayerNameTagController>(), "_uiView");
+            tag.Hide();
+
+            EngineLoop.RunFrames(70);
+            Assert.True(tag.isVisible);
+            other.transform.position = new Vector3(0f, 0f, 30f);
+            EngineLoop.RunFrames(70);
+            Assert.False(tag.isVisible);
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FireworksMania.Common;
+using FireworksMania.Core.Definitions.EntityDefinitions;
+using FireworksMania.Input;
+using FireworksMania.Inventory;
+using FireworksMania.ScriptableObjects.EntityDefinitions;
+using Unity.Cinemachine;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
+using UnityEngine;
+using UnityEngine.InputSystem.Controls;
+
+namespace FireworksMania.Tests.World
+{
+    /// <summary>Builds the parts of a map scene that the play-time jobs use: managers, cameras, the player and the host.</summary>
+    public abstract class WorldTest : GameTest
+    {
+        protected readonly EntityDefinitionType FireworkType;
+
+        protected WorldTest()
+        {
+            FireworkType = Asset<EntityDefinitionType>(("_id", "fireworks"));
+        }
+
+        /// <summary>Steps frames until the condition holds, giving file work on the thread pool real time to finish.</summary>
+        protected static bool WaitFor(Func<bool> condition) => EngineLoop.RunUntil(() =>
+        {
+            if (condition()) return true;
+            System.Threading.Thread.Sleep(1);
+            return false;
+        }, 5000);
+
+        protected static T Asset<T>(params (string Field, object Value)[] fields) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            foreach (var (field, value) in fields) SetField(asset, field, value);
+            asset.name = typeof(T).Name;
+            return asset;
+        }
+
+        protected static T Named<T>(T asset, string name) where T : UnityEngine.Object
+        {
+            asset.name = name;
+            return asset;
+        }
+
+        protected static T Child<T>(GameObject prefab, string name) where T : Component
+        {
+            var child = EngineLoop.CreatePrefab(name);
+            child.transform.SetParent(prefab.transform);
+            return child.GetComponent<T>() ?? child.AddComponent<T>();
+        }
+
+        protected static void Press(ButtonControl button, bool pressed = true) => button.SetPressed(pressed);
+
+        protected static void Tap(ButtonControl button)
+        {
+            button.SetPressed(true);
+            EngineLoop.Step();
+            button.SetPressed(false);
+            EngineLoop.Step();
+        }
+
+        protected FireworkEntityDefinition Item(string id, string name, bool networked = true, GameObject prefab = null)
+        {
+            prefab ??= EngineLoop.CreatePrefab(id);
+            if (networked && !prefab.GetComponent<NetworkObject>()) prefab.AddComponent<NetworkObject>();
+            return Asset<FireworkEntityDefinition>(("_id", id), ("_itemName", name), ("_prefabGameObject", prefab), ("_entityDefinitionType", FireworkType));
+        }
+
+        protected static LockedEntityDefinition Locked(string id, bool showWhenLocked)
+        {
+            var locked = new LockedEntityDefinition();
+            SetField(locked, "_entityId", id);
+            SetField(locked, "_showInInventoryWhenLocked", showWhenLocked);
+            return locked;
+        }
+
+        protected static InventoryManager Inventory(IEnumerable<BaseEntityDefinition> items, params LockedEntityDefinition[] locked)
+        {
+            var collection = Asset<EntityDefinitionCollection>(("_entities", items.ToList()), ("_lockedEntities", locked.ToList()));
+            Make<EntityDefinitionRepository>(("_defaultEntityDefinitionCollection", collection));
+            return Make<InventoryManager>();
+        }
+
+        private static CinemachineCamera ThirdPersonCamera()
+        {
+            var camera = new GameObject("3rd person").AddComponent<CinemachineCamera>();
+            camera.gameObject.AddComponent<CinemachineThirdPersonFollow>();
+            return camera;
+        }
+
+        /// <summary>The player prefab: body, movement, look, footsteps, respawn and the look-at ray.</summary>
+        protected static GameObject PlayerPrefab(params Type[] extra)
+        {
+            var prefab = EngineLoop.CreatePrefab("Player");
+            var cameraRoot = Child<Transform>(prefab, "CameraRoot");
+            cameraRoot.localPosition = new Vector3(0f, 1.6f, 0f);
+            prefab.AddComponent<NetworkObject>();
+            prefab.AddComponent<PlayerNameController>();
+            var body = prefab.AddComponent<FMCharacterController>();
+            var steps = prefab.AddComponent<PlayerFootstepController>();
+            prefab.AddComponent<Player>();
+            var controller = prefab.AddComponent<PlayerCharacterController>();
+            SetField(controller, "_characterController", body);
+            SetField(controller, "_footstepController", steps);
+            SetField(controller, "_playerCameraRoot", cameraRoot);
+            SetField(prefab.AddComponent<PlayerRespawnController>(), "_characterController", body);
+            var lookAt = prefab.AddComponent<Interactions.LookingAtGameObject>();
+            SetField(lookAt, "_playerGameObject", prefab);
+            SetField(lookAt, "_mask", (LayerMask)~0);
+            foreach (var type in extra) prefab.AddComponent(type);
+            return prefab;
+        }
+
+        protected static SharedNetworkManager SharedManager(params string[] lockedIds)
+        {
+            var config = new GameHostConfig();
+            config.GameConfig.LockedInventoryEntityIds = lockedIds;
+            SetField(Make<HostNetworkManager>(), "_currentGameConfig", config);
+            var shared = new GameObject("SharedNetworkManager");
+            shared.AddComponent<NetworkObject>();
+            return shared.AddComponent<SharedNetworkManager>();
+        }
+
+        protected static Player StartHost(GameObject playerPrefab = null)
+        {
+            var networkManager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+            networkManager.gameObject.AddComponent<UnityTransport>();
+            networkManager.NetworkConfig.PlayerPrefab = playerPrefab;
+            Xunit.Assert.True(networkManager.StartHost());
+            return playerPrefab == null ? null : networkManager.LocalClient.PlayerObject.GetComponent<Player>();
+        }
+
+        protected Player SpawnPlayer(params Type[] extra) => SpawnPlayer(null, extra);
+
+        /// <summary>Settings, input, cameras, a floor and the local player of a started host.</summary>
+        protected Player SpawnPlayer(Action<GameObject> setup, params Type[] extra)
+        {
+            Make<SettingsManager>();
+            Make<AuthManager>();
+            Make<InputManager>();
+            Make<CameraManager>(("_mainCamera", new GameObject("Main Camera").AddComponent<Camera>()),
+                ("_playerThirdPersonVirtualCamera", ThirdPersonCamera()), ("_playerThirdPersonReversedVirtualCamera", ThirdPersonCamera()),
+                ("_playerFollowVirtualTarget", new GameObject("Follow target").transform));
+            var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+            floor.size = new Vector3(1000f, 1f, 1000f);
+            floor.transform.position = Vector3.down * 0.5f;
+            var prefab = PlayerPrefab(extra);
+            setup?.Invoke(prefab);
+            var player = StartHost(prefab);
+            EngineLoop.Step();
+            return player;
+        }
+
+        protected static UI.Play.UIManager Hud()
+        {
+            Make<QFSW.QC.QuantumConsole>();
+            return Make<UI.Play.UIManager>(("_hudCanvas", new GameObject("HUD").AddComponent<Canvas>()),
+                ("_throwingForceView", new GameObject("Throwing force").AddComponent<Doozy.Runtime.UIManager.Containers.UIView>()));
+        }
+    }
+}
