@@ -1,13 +1,15 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
+using FireworksMania.Core.Behaviors.Fireworks;
 using FireworksMania.Core.Behaviors.Fireworks.Parts;
 using FireworksMania.Core.Utilities;
 using UnityEngine;
 
-namespace FireworksMania.Core.Behaviors.Fireworks
+namespace FireworksMania.Tests.Tools
 {
     /// <summary>
-    /// A rocket: when its fuse has burnt down it is thrust upwards, then explodes.
+    /// A firework as a mod brings it (the game holds only the abstract BaseFireworkBehavior): when its fuse has burnt down
+    /// it is thrust upwards, then explodes.
     /// </summary>
     [RequireComponent(typeof(Rigidbody))]
     public class RocketBehavior : BaseFireworkBehavior
