@@ -63,8 +63,6 @@ namespace UnityEngine.InputSystem.Controls
         public ButtonControl(string name) : base(name) { }
 
         public bool isPressed => _state.At(Time.frameCount);
-        public bool wasPressedThisFrame => _state.At(Time.frameCount) && !_state.At(Time.frameCount - 1);
-        public bool wasReleasedThisFrame => !_state.At(Time.frameCount) && _state.At(Time.frameCount - 1);
 
         public float ReadValue() => isPressed ? 1f : 0f;
 

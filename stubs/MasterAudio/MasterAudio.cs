@@ -169,7 +169,6 @@ namespace DarkTonic.MasterAudio
     [Serializable]
     public class GroupBus
     {
-        public string busName = string.Empty;
         public float volume = 1f;
     }
 

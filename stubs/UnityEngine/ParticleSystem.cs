@@ -65,7 +65,6 @@ namespace UnityEngine
 
             public bool loop { get => _system._loop; set => _system._loop = value; }
             public float duration { get => _system._duration; set => _system._duration = value; }
-            public float startLifetime { get => _system._startLifetime; set => _system._startLifetime = value; }
             public ParticleSystemCullingMode cullingMode { get => _system._cullingMode; set => _system._cullingMode = value; }
         }
 

@@ -12,7 +12,6 @@ namespace Doozy.Runtime.UIManager.Containers
 
         // Transitions complete at once, so a container is never caught half way.
         public bool isShowing => false;
-        public bool isHiding => false;
 
         public Canvas canvas
         {
@@ -31,11 +30,6 @@ namespace Doozy.Runtime.UIManager.Containers
         public virtual void Hide(bool instant = false)
         {
             _isVisible = false;
-        }
-
-        public void InstantShow()
-        {
-            Show(true);
         }
 
         public void InstantHide()

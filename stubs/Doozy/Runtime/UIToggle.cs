@@ -32,7 +32,6 @@ namespace Doozy.Runtime.UIManager.Components
 
         public UnityAction<ToggleValueChangedEvent> onToggleValueChangedCallback { get; set; }
 
-        public UIToggleGroup toggleGroup => _toggleGroup;
 
         public bool isOn
         {

@@ -18,10 +18,8 @@ namespace UnityEngine.SceneManagement
         private SceneManager.SceneRecord Record => SceneManager.Find(m_Handle);
         public string name => Record?.Name ?? "";
         public string path => Record?.Name ?? "";
-        public int buildIndex => -1;
         public bool isLoaded => Record != null && Record.IsLoaded;
         public bool IsValid() => Record != null;
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects()
         {

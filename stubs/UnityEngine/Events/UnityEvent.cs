@@ -22,8 +22,6 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate call) => Calls.Remove(call);
 
         protected Delegate[] GetCalls() => Calls.ToArray();
-
-        public void RemoveAllListeners() => Calls.Clear();
     }
 
     [Serializable]

@@ -26,12 +26,6 @@ namespace UnityEngine.Localization
             m_TableEntryReference = entryReference ?? "";
         }
 
-        public string TableReference
-        {
-            get => m_TableReference;
-            set { m_TableReference = value ?? ""; RefreshString(); }
-        }
-
         public string TableEntryReference
         {
             get => m_TableEntryReference;
