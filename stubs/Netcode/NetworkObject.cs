@@ -29,8 +29,6 @@ namespace Unity.Netcode
 
         public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(NetworkManager, clientId, false, false);
 
-        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnInternal(NetworkManager, clientId, true, false);
-
         internal void SpawnInternal(NetworkManager networkManager, ulong ownerClientId, bool playerObject, bool sceneObject)
         {
             if (networkManager == null || !networkManager.IsListening)

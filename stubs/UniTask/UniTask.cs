@@ -88,8 +88,6 @@ namespace Cysharp.Threading.Tasks
         /// <summary>Continues on the engine loop's main thread (at once when already there).</summary>
         public static SwitchToMainThreadAwaitable SwitchToMainThread(CancellationToken cancellationToken = default) => new SwitchToMainThreadAwaitable(cancellationToken);
 
-        public static SwitchToThreadPoolAwaitable SwitchToThreadPool() => default;
-
         /// <summary>
         /// Like UniTask, a continuation runs on the thread that completes the task (frame waits
         /// complete on the main loop), capturing no context.
@@ -205,22 +203,6 @@ namespace Cysharp.Threading.Tasks
         public void OnCompleted(Action continuation) => EngineLoop.Context.Post(_ => continuation(), null);
 
         public void UnsafeOnCompleted(Action continuation) => EngineLoop.Context.Post(_ => continuation(), null);
-    }
-
-    /// <summary>Awaiting it continues on a thread-pool thread.</summary>
-    public readonly struct SwitchToThreadPoolAwaitable : ICriticalNotifyCompletion
-    {
-        public SwitchToThreadPoolAwaitable GetAwaiter() => this;
-
-        public bool IsCompleted => false;
-
-        public void GetResult()
-        {
-        }
-
-        public void OnCompleted(Action continuation) => ThreadPool.QueueUserWorkItem(_ => continuation());
-
-        public void UnsafeOnCompleted(Action continuation) => ThreadPool.UnsafeQueueUserWorkItem(_ => continuation(), null);
     }
 
     public struct AsyncUniTaskMethodBuilder

@@ -19,22 +19,6 @@ namespace Doozy.Engine.UI
     }
 }
 
-namespace Doozy.Engine.UI.Animation
-{
-    // Imported by the older files; nothing is used from it.
-    public class UIAnimation
-    {
-    }
-}
-
-namespace Doozy.Engine.Nody
-{
-    // Imported by the older files; nothing is used from it.
-    public class GraphController : MonoBehaviour
-    {
-    }
-}
-
 namespace Doozy.Engine.Progress
 {
     public class Progressor : MonoBehaviour

@@ -23,11 +23,3 @@ namespace Unity.Networking.Transport.Relay
         public bool IsSecure { get; }
     }
 }
-
-namespace Unity.Networking.Transport.Error
-{
-    public enum StatusCode
-    {
-        Success = 0
-    }
-}

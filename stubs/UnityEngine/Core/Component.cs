@@ -109,7 +109,5 @@ namespace UnityEngine
         public bool IsInvoking(string methodName) => m_Invokes.Exists(i => i.MethodName == methodName);
 
         public bool IsInvoking() => m_Invokes.Count > 0;
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

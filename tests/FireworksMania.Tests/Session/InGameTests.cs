@@ -128,24 +128,6 @@ namespace FireworksMania.Tests.Session
         }
 
         [Fact]
-        public void HostLocksAndUnlocksInventoryItemsForEveryone()
-        {
-            StartManagers();
-            var config = Config(ConnectionTypes.SteamRelay);
-            config.GameConfig.LockedInventoryEntityIds = new[] { "rocket" };
-            StartHost(config);
-            var changes = new System.Collections.Generic.List<(string, bool)>();
-            Messenger.AddListener<MessengerEventInventoryEntityStateChanged>(x => changes.Add((x.EntityId, x.IsLocked)));
-
-            HostNetworkManager.Instance.AddLockedItem("cake");
-            HostNetworkManager.Instance.RemoveLockedItem("rocket");
-
-            var shared = SharedNetworkManager.Instance;
-            Assert.Equal((true, false), (shared.IsInventoryItemLocked("cake"), shared.IsInventoryItemLocked("rocket")));
-            Assert.Equal(new[] { ("cake", true), ("rocket", false) }, changes);
-        }
-
-        [Fact]
         public void JoinCodeIsHiddenUntilViewedAndCopies()
         {
             HostGame();

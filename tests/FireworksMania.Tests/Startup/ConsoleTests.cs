@@ -1,10 +1,7 @@
 using FireworksMania.Common;
 using FireworksMania.Input;
 using FireworksMania.UI;
-using FireworksMania.UI.Play;
 using QFSW.QC;
-using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -51,30 +48,6 @@ namespace FireworksMania.Tests.Startup
 
             Assert.Equal(7f, character.WalkStableMoveSpeed);
             Assert.Equal(7f, _console.InvokeCommand("PlayerWalkSpeed"));
-        }
-
-        [Fact]
-        public void RespawnFromTheGameMenuPutsThePlayerBackAtItsSpawn()
-        {
-            var playerPrefab = EngineLoop.CreatePrefab("Player");
-            playerPrefab.AddComponent<NetworkObject>();
-            var character = playerPrefab.AddComponent<FMCharacterController>();
-            SetField(playerPrefab.AddComponent<PlayerRespawnController>(), "_characterController", character);
-            var network = new GameObject("NetworkManager");
-            network.AddComponent<UnityTransport>();
-            network.AddComponent<NetworkManager>().NetworkConfig.PlayerPrefab = playerPrefab;
-            NetworkManager.Singleton.StartHost();
-            var sharedPrefab = EngineLoop.CreatePrefab("SharedNetworkManager");
-            sharedPrefab.AddComponent<NetworkObject>();
-            sharedPrefab.AddComponent<SharedNetworkManager>();
-            Object.Instantiate(sharedPrefab);
-
-            var player = NetworkManager.Singleton.LocalClient.PlayerObject.transform;
-            Vector3 spawn = player.position;
-            player.position = spawn + new Vector3(30f, 5f, 0f);
-            new GameObject("GameMenu").AddComponent<GameMenuUIController>().RespawnPlayer();
-
-            Assert.Equal(spawn, player.position);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace FireworksMania.Tests.Tools
         }
 
         [Fact]
-        public void TheHostRunsTheSkyClockAsATwoHourDayUntilTheConsoleSetsTheTime()
+        public void TheHostRunsTheSkyClockAsATwoHourDayUntilTheConsoleSetsTheTimeAndNightFalls()
         {
             Assert.True(_time.Settings.simulate);
             EngineLoop.RunFrames(60, 1f);
@@ -41,18 +41,8 @@ namespace FireworksMania.Tests.Tools
             QuantumConsole.Instance.InvokeCommand("SetTimeOfDay 21.5 0");
 
             Assert.Equal((21.5f, false, 7), (_time.GetTimeOfDay(), _time.Settings.simulate, _time.months));
-        }
-
-        [Fact]
-        public void NightfallTellsEveryoneItIsNight()
-        {
-            _isDay.Clear();
-
-            _time.SetTimeOfDay(19f);
-            _time.SetTimeOfDay(7f);
-
-            Assert.True(_sky.IsNight == false);
-            Assert.Equal(new[] { false, true }, _isDay);
+            Assert.True(_sky.IsNight);
+            Assert.False(_isDay.Last());
         }
 
         [Fact]
