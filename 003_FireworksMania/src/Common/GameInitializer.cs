@@ -37,14 +37,11 @@ namespace FireworksMania.Common
         }
         void Start()
         {
-            // Start stops with an exception here because InitializeGameBasedOnSettings writes to
-            // this mixer.
+            // Start stops with an exception here without the mixer; SettingsManager applies the saved settings to it.
             if (MasterAudioMixer == null)
             {
                 throw new UnityException("Missing initial MasterAudioMixer - game can't start");
             }
-
-            InitializeGameBasedOnSettings();
 
             if (IsSteamManagerEnabled_Really())
             {
@@ -99,24 +96,6 @@ namespace FireworksMania.Common
 
         private void HandleSteamInitializationFailed() {
             Messenger.Broadcast(new MessengerEventLoadScene("UnableToConnect"));
-        }
-
-        private void InitializeGameBasedOnSettings() {
-            // Converts a linear 0..1 volume to decibels: 1 gives 0 dB, 0.5 about -6 dB, and 0.1
-            // gives -20 dB.
-            MasterAudioMixer.SetFloat("MasterVolume", Mathf.Log10(GlobalSettings.MasterVolume) * 20);
-            MasterAudioMixer.SetFloat("AmbientVolume", Mathf.Log10(GlobalSettings.AmbientVolume) * 20);
-            // On desktop, Unity ignores targetFrameRate while vSync is on, so a positive limit
-            // turns vSync off. Zero or the default -1 keeps vSync on.
-            if (GlobalSettings.FrameRateLimit > 0) {
-                QualitySettings.vSyncCount = 0;
-            } else {
-                QualitySettings.vSyncCount = 1;
-            }
-            
-            // -1 is Unity's platform default, so with no saved limit nothing caps the frame rate
-            // beyond vSync.
-            Application.targetFrameRate = GlobalSettings.FrameRateLimit;
         }
     }
 }

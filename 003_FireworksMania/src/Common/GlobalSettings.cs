@@ -52,7 +52,6 @@ namespace FireworksMania.Common
             CoreSettings.AutoDespawnFireworks = AutoDespawnFireworks;
             CoreSettings.EnableExplosionPhysicsForces = EnableExplosionPhysicsForces;
             CoreSettings.EnableIgnitionForces = EnableIgnitionForces;
-            CoreSettings.EnableCameraShake = EnableCameraShake;
         }
 
         public static bool MouseInvertYEnabled

@@ -1,11 +1,14 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using FireworksMania.Common;
+using FireworksMania.Core;
 using FireworksMania.Initialization;
 using FireworksMania.UI;
 using ModIO;
 using QFSW.QC;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 using InputManager = FireworksMania.Input.InputManager;
@@ -43,6 +46,24 @@ namespace FireworksMania.Tests.Startup
             }, manager => Assert.True(manager != null));
             Assert.Single(Object.FindObjectsOfType<ModManager>());
             Assert.False(QuantumConsole.Instance.IsActive);
+        }
+
+        [Fact]
+        public void SettingsSavedInOneRunApplyAtTheNextStart()
+        {
+            StartGame();
+            var saved = SettingsManager.Instance;
+            (saved.EnableVSync, saved.FrameRateLimit, saved.EnableCameraShake, saved.MasterVolume, saved.AmbientVolume) = (false, 48, false, 10f, 0f);
+            saved.ApplyDisplaySettings();
+
+            EngineLoop.Reset();
+            StartGame();
+            EngineLoop.RunFrames(2);
+
+            var mixer = GetField<Dictionary<string, float>>(GetField<AudioMixer>(SettingsManager.Instance, "_masterAudioMixer"), "_parameters");
+            Assert.Equal((0, 48, false), (QualitySettings.vSyncCount, Application.targetFrameRate, CoreSettings.EnableCameraShake));
+            Assert.Equal((-20f, -80f), (mixer["MasterVolume"], mixer["AmbientVolume"]));
+            Application.targetFrameRate = -1;
         }
 
         [Fact]
