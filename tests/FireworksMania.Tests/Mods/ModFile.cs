@@ -40,7 +40,7 @@ namespace FireworksMania.Tests.Mods
             };
             var bundle = new
             {
-                assets = assets.Select(a => new { name = AssetPath(name, a.Path), type = a.Type.AssemblyQualifiedName, fields = JObject.FromObject(a.Fields ?? new { }) })
+                assets = assets.Select(a => new { name = AssetPath(name, a.Path), type = a.Type.FullName, fields = JObject.FromObject(a.Fields ?? new { }) })
             };
 
             File.Delete(file);
