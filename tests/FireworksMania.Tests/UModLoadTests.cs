@@ -115,7 +115,7 @@ namespace FireworksMania.Tests
         {
             string[] content = withScript ? new[] { "Assets", "Scripts" } : new[] { "Assets" };
             var rocket = new ModFile.Asset("Defs/Rocket.asset", typeof(ProbeDefinition), new { title = "Big Rocket", count = 3 });
-            return ModFile.Write(ModsDirectory, name, identifier, content, new[] { rocket }, coreVersion, dependency, withScript ? typeof(UModLoadTests).Assembly : null);
+            return ModFile.Write(ModsDirectory, name, identifier, content, new[] { rocket }, coreVersion, dependency, withScript ? typeof(UModLoadTests).Assembly.Location : null);
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace FireworksMania.Tests.Tools
             HostNetworkManager.Instance.Config.GameConfig.EnableExplosionPhysicsForces = allowed;
             HostNetworkManager.Instance.Config.GameConfig.EnableIgnitionForces = allowed;
             StartHost();
-            var rocket = Place<RocketBehavior>(RocketPrefab(), Vector3.zero);
-            var neighbour = Place<RocketBehavior>(RocketPrefab(), new Vector3(0f, 0f, 3f));
+            var rocket = Place<BaseFireworkBehavior>(RocketPrefab(), Vector3.zero);
+            var neighbour = Place<BaseFireworkBehavior>(RocketPrefab(), new Vector3(0f, 0f, 3f));
             var crate = Crate(new Vector3(3f, 0f, 0f));
 
             rocket.GetComponentInChildren<ExplosionBehavior>().Explode();
@@ -66,7 +66,7 @@ namespace FireworksMania.Tests.Tools
             {
                 manager.Spawn(rocket, Vector3.zero, Quaternion.identity, Vector3.zero);
                 typeof(FireworksManager).GetMethod("RequestEntitySpawnServerRpc", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(manager, new object[] { "rocket", Vector3.zero, Quaternion.identity, Vector3.zero, false, false, true, fromClient });
+                    .Invoke(manager, new object[] { rocket.Id, Vector3.zero, Quaternion.identity, Vector3.zero, false, false, true, fromClient });
             }
             manager.Spawn(crate, Vector3.zero, Quaternion.identity, Vector3.zero);
             Assert.Equal(6, Count()); // the host's 3 rockets and crate, the client's first 2 rockets
@@ -75,7 +75,7 @@ namespace FireworksMania.Tests.Tools
             EngineLoop.Step();
             Assert.Equal(3, Count());
 
-            SharedNetworkManager.Instance.AddLockedItem("rocket");
+            SharedNetworkManager.Instance.AddLockedItem(rocket.Id);
             manager.Spawn(rocket, Vector3.zero, Quaternion.identity, Vector3.zero);
             Assert.Equal(3, Count());
 

@@ -33,7 +33,7 @@ namespace FireworksMania.Tests.Tools
         [Fact]
         public void AFireLightsFireworksNextToItAndBurnsOutAfterItsTimeout()
         {
-            var rocket = Place<RocketBehavior>(RocketPrefab(), Vector3.zero);
+            var rocket = Place<BaseFireworkBehavior>(RocketPrefab(), Vector3.zero);
             var fire = Fire(new Vector3(0.8f, 0f, 0f), timesOut: true);
 
             Assert.True(EngineLoop.RunUntil(() => rocket.IsIgnited, 3 * 60));

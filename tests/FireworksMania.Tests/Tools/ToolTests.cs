@@ -35,9 +35,9 @@ namespace FireworksMania.Tests.Tools
             EngineLoop.Step();
         }
 
-        private static RocketBehavior Rocket(float x, float y, float z) => Place<RocketBehavior>(RocketPrefab(), Eye + new Vector3(x, y, z));
+        private BaseFireworkBehavior Rocket(float x, float y, float z) => Place<BaseFireworkBehavior>(RocketPrefab(), Eye + new Vector3(x, y, z));
 
-        private static Fuse FuseOf(RocketBehavior rocket) => rocket.GetComponentInChildren<Fuse>();
+        private static Fuse FuseOf(BaseFireworkBehavior rocket) => rocket.GetComponentInChildren<Fuse>();
 
         private static FuseConnection[] Connections() => FireworksManager.Instance.GetComponentsInChildren<FuseConnection>();
 
@@ -69,7 +69,7 @@ namespace FireworksMania.Tests.Tools
             Tap(Primary);
             Tap(Secondary);
 
-            var spawned = FireworksManager.Instance.GetComponentsInChildren<RocketBehavior>();
+            var spawned = FireworksManager.Instance.GetComponentsInChildren<BaseFireworkBehavior>();
             Assert.Equal(2, spawned.Length);
             Assert.All(spawned, x => Assert.True(x.IsSpawned));
             Assert.Equal(new[] { false, true }, spawned.Select(x => x.GetComponent<Rigidbody>().isKinematic));

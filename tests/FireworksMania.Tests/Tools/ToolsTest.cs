@@ -14,6 +14,7 @@ using FireworksMania.Interactions.Tools;
 using FireworksMania.Inventory;
 using FireworksMania.ScriptableObjects;
 using FireworksMania.ScriptableObjects.EntityDefinitions;
+using FireworksMania.Tests.Mods;
 using FireworksMania.UI.FiringSystem;
 using FireworksMania.UI.Play;
 using Doozy.Runtime.UIManager.Containers;
@@ -198,12 +199,18 @@ namespace FireworksMania.Tests.Tools
             return fuse;
         }
 
-        protected static GameObject RocketPrefab()
+        private GameObject _rocketPrefab;
+
+        /// <summary>The test mod's firework (ModFile.RocketMod), loaded through UMod once a test: its behaviour is the mod's own.</summary>
+        protected GameObject RocketPrefab()
         {
-            var rocket = EngineLoop.CreatePrefab("rocket");
-            Make<RocketBehavior>(rocket, ("_fuse", Body<Fuse>(rocket)), ("_thruster", Child(rocket, "Thruster").AddComponent<Thruster>()),
-                ("_explosion", Child(rocket, "Explosion").AddComponent<ExplosionBehavior>()));
-            return rocket;
+            if (_rocketPrefab == null)
+            {
+                var loading = UMod.Mod.LoadAsync(new System.Uri(ModFile.RocketMod(System.IO.Path.Combine(DataPath, "Mods"))));
+                Xunit.Assert.True(EngineLoop.RunUntil(() => loading.IsDone));
+                _rocketPrefab = (GameObject)loading.Result.Assets.Find("Prefabs/Rocket").AssetObject;
+            }
+            return _rocketPrefab;
         }
 
         protected static GameObject ReceiverPrefab()

@@ -5,7 +5,7 @@ using FireworksMania.Core.Behaviors.Fireworks.Parts;
 using FireworksMania.Core.Utilities;
 using UnityEngine;
 
-namespace FireworksMania.Tests.Tools
+namespace FireworksMania.TestMod
 {
     /// <summary>
     /// A firework as a mod brings it (the game holds only the abstract BaseFireworkBehavior): when its fuse has burnt down
