@@ -2,9 +2,11 @@ using System.IO;
 using DarkTonic.MasterAudio;
 using System.Linq;
 using FireworksMania.Common;
+using FireworksMania.Core.Behaviors.Fireworks;
 using FireworksMania.Inventory;
 using FireworksMania.Tests.Session;
 using ModIO;
+using UMod;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -20,13 +22,18 @@ namespace FireworksMania.Tests.Mods
             base.SceneObjects(sceneName == "CanyonScene" ? "Flat" : sceneName, root);
         }
 
-        [Fact]
-        public void HostedGameLoadsItsMapModAndEnabledWorkshopModsAndSpawnsTheirStartupPrefabs()
+        private static void StartManagersAndAudio()
         {
             StartManagers();
             var audio = new GameObject("MasterAudio");
             audio.AddComponent<MasterAudio>();
             audio.AddComponent<MasterAudioManager>();
+        }
+
+        [Fact]
+        public void HostedGameLoadsItsMapModAndEnabledWorkshopModsAndSpawnsTheirStartupPrefabs()
+        {
+            StartManagersAndAudio();
             ModFile.MapMod(Path.Combine(Application.persistentDataPath, "Mods"), "Canyon", "0a01");
             ModFile.ItemMod(ModFile.InstallWorkshopMod(31, "Crates"), "Crates", "0b01", "mod_crate", ("Spawner", 1));
             ModFile.ItemMod(ModFile.InstallWorkshopMod(32, "Rockets"), "Rockets", "0b02", "mod_rocket");
@@ -44,6 +51,22 @@ namespace FireworksMania.Tests.Mods
             Assert.True(items.ContainsKey("mod_crate"));
             Assert.False(items.ContainsKey("mod_rocket"));
             Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Spawner(Clone)");
+        }
+
+        [Fact]
+        public void AModsFireworkWithItsOwnScriptIsInTheInventorySpawnsWithItsPartsAndLaunchesWhenLit()
+        {
+            StartManagersAndAudio();
+            ModFile.RocketMod(Path.Combine(Application.persistentDataPath, "Mods"));
+            StartHost(Config(ConnectionTypes.Singleplayer));
+
+            var rocket = Object.FindObjectOfType<EntityDefinitionRepository>().GetEntityDefinition("mod_rocket");
+            FireworksManager.Instance.Spawn(rocket, Vector3.zero, Quaternion.identity, Vector3.zero);
+            var firework = FireworksManager.Instance.GetComponentInChildren<BaseFireworkBehavior>();
+            Assert.Contains(firework.GetType().Assembly, ModHost.AllLoadedModHosts.Single().ScriptDomain.Assemblies.Select(a => a.RawAssembly));
+
+            firework.IgniteInstant();
+            Assert.True(EngineLoop.RunUntil(() => firework.GetComponent<Rigidbody>().linearVelocity.y > 0f, 2 * 60));
         }
     }
 }
