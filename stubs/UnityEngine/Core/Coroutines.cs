@@ -25,12 +25,25 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
+    // As Unity's: the wait starts at its first keepWaiting check and resets when it completes, so a reused instance waits its full time each pass.
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private readonly float m_End;
+        private float m_End = -1f;
         public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; m_End = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < m_End;
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_End < 0f) m_End = Time.realtimeSinceStartup + waitTime;
+                bool wait = Time.realtimeSinceStartup < m_End;
+                if (!wait) Reset();
+                return wait;
+            }
+        }
+
+        public override void Reset() { m_End = -1f; }
     }
 
     public sealed class WaitUntil : CustomYieldInstruction
