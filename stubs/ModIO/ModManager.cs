@@ -1,4 +1,4 @@
-// Stand-in for mod.io's ModIO.ModManager: the server side holds no remote mods, so profiles come only from the plug-in's cache (DataStorage.CACHE_DIRECTORY/mods/<id>/profile.json) and downloads finish at once; installed mods live under DataStorage.INSTALLATION_DIRECTORY.
+// Stand-in for mod.io's ModIO.ModManager: the server side holds no remote mods, so profiles come only from the plug-in's cache (DataStorage.CACHE_DIRECTORY/mods/<id>/profile.json), answered on a later frame as the server's are, and downloads finish at once; installed mods live under DataStorage.INSTALLATION_DIRECTORY.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +22,19 @@ namespace ModIO
                     profiles.Add(JsonConvert.DeserializeObject<ModProfile>(File.ReadAllText(file)));
                 }
             }
-            onSuccess?.Invoke(profiles);
+            Answer(() => onSuccess?.Invoke(profiles));
+        }
+
+        /// <summary>Hands a server answer back on a later frame, as the real service does, never inside the call.</summary>
+        private static void Answer(Action answer)
+        {
+            int asked = Time.frameCount;
+            EngineLoop.AddFrameCallback(() =>
+            {
+                if (Time.frameCount == asked) return true;
+                answer();
+                return false;
+            });
         }
 
         public static string GetModInstallDirectory(int modId, int modfileId)
@@ -56,7 +68,7 @@ namespace ModIO
 
         public static void GetModLogo(ModProfile profile, LogoSize size, Action<Texture2D> onLogoReceived, Action<WebRequestError> onError)
         {
-            onError?.Invoke(new WebRequestError { errorMessage = $"The mod.io server holds no logo for mod {profile?.id}" });
+            Answer(() => onError?.Invoke(new WebRequestError { errorMessage = $"The mod.io server holds no logo for mod {profile?.id}" }));
         }
     }
 }
