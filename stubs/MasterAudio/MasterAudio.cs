@@ -1,4 +1,4 @@
-// Stand-in for DarkTonic Master Audio (DarkTonic.MasterAudio.MasterAudio and its small types): keeps the registry of sound groups and buses that its callers create, list and delete; audio output is not rebuilt, so playing and stopping do nothing.
+// Stand-in for DarkTonic Master Audio (DarkTonic.MasterAudio.MasterAudio and its small types): keeps the registry of sound groups, buses and parameter commands that its callers create, list and delete, and what was asked to play or stop; audio output is not rebuilt, so nothing is heard.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,6 +16,13 @@ namespace DarkTonic.MasterAudio
 
         private static MasterAudio _instance;
         private readonly Dictionary<string, MasterAudioGroup> _groups = new Dictionary<string, MasterAudioGroup>();
+        private readonly Dictionary<string, ParameterCommand> _commands = new Dictionary<string, ParameterCommand>();
+
+        /// <summary>The sounds asked for, oldest first: the group, where it plays, the transform it follows (if any) and its delay.</summary>
+        public readonly List<(string group, Vector3 position, Transform follows, float delay)> playedSounds = new List<(string, Vector3, Transform, float)>();
+
+        /// <summary>The groups asked to stop, with the transform they were stopped on.</summary>
+        public readonly List<(string group, Transform transform)> stoppedSounds = new List<(string, Transform)>();
 
         public List<GroupBus> groupBuses = new List<GroupBus>();
 
@@ -90,29 +97,40 @@ namespace DarkTonic.MasterAudio
         {
         }
 
-        public static void PlaySound3DAtVector3AndForget(string sType, Vector3 sourcePosition, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
+        private static void Play(string sType, Vector3 position, Transform follows, float delaySoundTime)
         {
+            if (Instance) Instance.playedSounds.Add((sType, position, follows, delaySoundTime));
         }
+
+        public static void PlaySound3DAtVector3AndForget(string sType, Vector3 sourcePosition, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
+            => Play(sType, sourcePosition, null, delaySoundTime);
 
         public static void PlaySound3DAtTransformAndForget(string sType, Transform sourceTrans, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-        }
+            => Play(sType, sourceTrans.position, null, delaySoundTime);
 
         public static void PlaySound3DFollowTransformAndForget(string sType, Transform sourceTrans, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-        }
+            => Play(sType, sourceTrans.position, sourceTrans, delaySoundTime);
 
         public static void StopSoundGroupOfTransform(Transform sourceTrans, string sType)
         {
+            if (Instance) Instance.stoppedSounds.Add((sType, sourceTrans));
         }
 
+        // Plays each element of the command at the caller, following it when the element is attached to the caller.
         public static void InvokeParameterCommand(string commandName, Transform sourceTrans)
         {
+            if (!Instance || !Instance._commands.TryGetValue(commandName, out ParameterCommand command)) return;
+            foreach (ParameterCommandElement element in command.Elements)
+            {
+                Play(element.SoundType, sourceTrans.position, element.SoundSpawnLocationMode == SoundSpawnLocationMode.AttachToCaller ? sourceTrans : null, element.DelaySound);
+            }
         }
 
         public static ParameterCommand CreateRealTimeParameterCommand(string commandName, string parameterName, bool option, float minValue, float maxValue, bool option2, bool option3)
         {
-            return new ParameterCommand(commandName, parameterName, minValue, maxValue);
+            var command = new ParameterCommand(commandName, parameterName, minValue, maxValue);
+            if (Instance) Instance._commands[commandName] = command;
+            return command;
         }
 
         public static ParameterCommandElement CreateParameterCommandElement(ParameterCommand command, string elementName, string variationName,
