@@ -1,5 +1,4 @@
 using System.IO;
-using DarkTonic.MasterAudio;
 using System.Linq;
 using FireworksMania.Common;
 using FireworksMania.Inventory;
@@ -24,9 +23,6 @@ namespace FireworksMania.Tests.Mods
         public void HostedGameLoadsItsMapModAndEnabledWorkshopModsAndSpawnsTheirStartupPrefabs()
         {
             StartManagers();
-            var audio = new GameObject("MasterAudio");
-            audio.AddComponent<MasterAudio>();
-            audio.AddComponent<MasterAudioManager>();
             ModFile.MapMod(Path.Combine(Application.persistentDataPath, "Mods"), "Canyon", "0a01");
             ModFile.ItemMod(ModFile.InstallWorkshopMod(31, "Crates"), "Crates", "0b01", "mod_crate", ("Spawner", 1));
             ModFile.ItemMod(ModFile.InstallWorkshopMod(32, "Rockets"), "Rockets", "0b02", "mod_rocket");

@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using DarkTonic.MasterAudio;
 using FireworksMania.Common;
-using FireworksMania.Core.Definitions;
 using FireworksMania.Inventory;
-using FireworksMania.UI;
 using UnityEngine;
 using Xunit;
 using ModManager = FireworksMania.Modding.ModManager;
@@ -15,8 +12,8 @@ using Object = UnityEngine.Object;
 namespace FireworksMania.Tests.Mods
 {
     /// <summary>
-    /// A world with the start-up managers the mod jobs use (as Bootstrapper makes them) and a ModManager with the built-in map "Flat";
-    /// the mod terms are accepted.
+    /// A world with the start-up managers, as Bootstrapper makes them from the start's prefab table (the ModManager with the built-in
+    /// map "Flat"); the mod terms are accepted.
     /// </summary>
     public abstract class ModTest : GameTest
     {
@@ -26,22 +23,8 @@ namespace FireworksMania.Tests.Mods
 
         protected ModTest()
         {
-            var managers = new GameObject("Managers");
-            managers.AddComponent<SettingsManager>();
-            managers.AddComponent<UINotificationManager>();
-            managers.AddComponent<SceneLoadingManager>();
-            managers.AddComponent<MasterAudio>();
-            managers.AddComponent<MasterAudioManager>();
-
-            var flat = ScriptableObject.CreateInstance<MapDefinition>();
-            SetField(flat, "_mapName", "Flat");
-            SetField(flat, "_sceneName", "Flat");
-            var modManager = new GameObject("ModManager");
-            modManager.SetActive(false);
-            Mods = modManager.AddComponent<ModManager>();
-            SetField(Mods, "_buildInMapDefinitions", new[] { flat });
-            modManager.SetActive(true);
-            EngineLoop.Step();
+            Bootstrap();
+            Mods = ModManager.Instance;
             SettingsManager.Instance.ModTermsOfUseAccepted = true;
         }
 

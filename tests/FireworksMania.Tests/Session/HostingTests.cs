@@ -24,10 +24,14 @@ namespace FireworksMania.Tests.Session
             Assert.True(WaitFor(() => Maps(view).SelectedMap != null));
         }
 
+        /// <summary>Hosts from the view; the local player spawns from the start's prefabs with its hands-on tools ready and the tool items put away.</summary>
         private static void Start(HostViewUIController view)
         {
             view.StartHost();
             Assert.True(WaitFor(IsHosting), string.Join("; ", PopupTexts()));
+            EngineLoop.Step();
+            var tools = NetworkManager.Singleton.LocalClient.PlayerObject.GetComponentsInChildren<Interactions.Tools.BaseTool>(true);
+            Assert.Equal(new[] { "UseTool", "PickUpTool", "FlashlightTool" }, tools.Where(x => x.IsEnabled).Select(x => x.GetType().Name));
         }
 
         private GameHostConfig SavedConfig(string file)

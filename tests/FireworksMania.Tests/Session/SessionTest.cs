@@ -1,16 +1,10 @@
 using System.Linq;
 using Doozy.Runtime.UIManager.Containers;
 using FireworksMania.Common;
-using FireworksMania.Core.Definitions;
-using FireworksMania.Initialization;
-using FireworksMania.Modding;
 using FireworksMania.Persistance;
-using FireworksMania.UI;
 using FireworksMania.UI.Host;
 using Doozy.Runtime.UIManager.Components;
-using Netcode.Transports.Facepunch;
 using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
@@ -21,11 +15,10 @@ using UnityEngine;
 using Xunit;
 using UnityEngine.SceneManagement;
 using FireworksMania.Inventory;
-using FireworksMania.Input;
 
 namespace FireworksMania.Tests.Session
 {
-    /// <summary>The start-up managers (as Bootstrapper makes them), the network prefabs and a built-in map "Flat".</summary>
+    /// <summary>The start-up managers, as Bootstrapper makes them from the start's prefab table, and the scenes' objects.</summary>
     public abstract class SessionTest : GameTest
     {
         protected SessionTest()
@@ -59,12 +52,16 @@ namespace FireworksMania.Tests.Session
                     root.AddComponent<EntityDefinitionRepository>();
                     root.AddComponent<DestructionObjectPool>();
                     AddTo(root, typeof(NetworkObject), typeof(BlueprintManager), typeof(FireworksManager));
+                    AddTo(root, typeof(NetworkObject), typeof(DayNightTimeManager));
+                    root.AddComponent<FiringSystem.FiringSystemManager>();
                     break;
                 case "Weather":
                     AddTo(root, typeof(NetworkObject), typeof(WeatherManager));
+                    root.AddComponent<Enviro.EnviroManager>();
                     break;
                 case "Flat":
                     root.AddComponent<CameraManager>();
+                    root.AddComponent<UI.Play.CustomUIController>();
                     break;
             }
             SceneLoaded?.Invoke(sceneName);
@@ -75,58 +72,8 @@ namespace FireworksMania.Tests.Session
 
         protected static void StartManagers(bool termsAccepted = true)
         {
-            var managers = new GameObject("Managers");
-            managers.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            managers.AddComponent<UINotificationManager>();
-            var badWords = managers.AddComponent<BadWordManager>();
-            SetField(badWords, "_badWordsCSVFile", Resources.Load<TextAsset>("Data/BadWords"));
-            SetField(badWords, "_positiveSentencesCSVFile", Resources.Load<TextAsset>("Data/PositiveSentences"));
-            managers.AddComponent<SettingsManager>();
-            managers.AddComponent<GameHostConfigPersistenceManager>();
-            managers.AddComponent<AuthManager>();
-            managers.AddComponent<BannedPlayersManager>();
-            managers.AddComponent<SteamManager>();
-            managers.AddComponent<InputManager>();
-            managers.AddComponent<QFSW.QC.QuantumConsole>();
-
-            var networkManagerPrefab = EngineLoop.CreatePrefab("NetworkManager");
-            networkManagerPrefab.AddComponent<UnityTransport>();
-            networkManagerPrefab.AddComponent<FacepunchTransport>();
-            networkManagerPrefab.AddComponent<NetworkManager>().NetworkConfig.PlayerPrefab = PlayerPrefab();
-            var sharedPrefab = EngineLoop.CreatePrefab("SharedNetworkManager");
-            sharedPrefab.AddComponent<NetworkObject>();
-            sharedPrefab.AddComponent<SharedNetworkManager>();
-            var host = EngineLoop.CreatePrefab("HostNetworkManager").AddComponent<HostNetworkManager>();
-            SetField(host, "_networkManagerPrefab", networkManagerPrefab);
-            SetField(host, "_sharedNetworkManagerPrefab", sharedPrefab.GetComponent<SharedNetworkManager>());
-            var client = EngineLoop.CreatePrefab("ClientNetworkManager").AddComponent<ClientNetworkManager>();
-            SetField(client, "_networkManagerPrefab", networkManagerPrefab);
-            var sceneLoading = managers.AddComponent<SceneLoadingManager>();
-            SetField(sceneLoading, "_hostNetworkManagerPrefab", host);
-            SetField(sceneLoading, "_clientNetworkManagerPrefab", client);
-
-            var flat = ScriptableObject.CreateInstance<MapDefinition>();
-            SetField(flat, "_mapName", "Flat");
-            SetField(flat, "_sceneName", "Flat");
-            var modManagerPrefab = EngineLoop.CreatePrefab("ModManager").AddComponent<ModManager>();
-            SetField(modManagerPrefab, "_buildInMapDefinitions", new[] { flat });
-            Object.Instantiate(modManagerPrefab);
-
-            EngineLoop.Step();
+            Bootstrap();
             SettingsManager.Instance.ModTermsOfUseAccepted = termsAccepted;
-        }
-
-        private static GameObject PlayerPrefab()
-        {
-            var player = EngineLoop.CreatePrefab("Player");
-            player.AddComponent<NetworkObject>();
-            player.AddComponent<PlayerNameController>();
-            var body = player.AddComponent<FMCharacterController>();
-            SetField(player.AddComponent<PlayerCharacterController>(), "_characterController", body);
-            SetField(player.AddComponent<PlayerRespawnController>(), "_characterController", body);
-            player.AddComponent<global::Player>();
-            player.AddComponent<PlayerVoiceChatController>();
-            return player;
         }
 
         /// <summary>Runs frames until the condition holds; file and lobby work runs on the thread pool, so frames are given real time too.</summary>

@@ -1,5 +1,4 @@
 using System.Linq;
-using Enviro;
 using FireworksMania.Common;
 using FireworksMania.Core;
 using FireworksMania.Core.Behaviors.Fireworks;
@@ -7,16 +6,10 @@ using FireworksMania.Core.Behaviors.FiringSystem;
 using FireworksMania.Core.Behaviors.Fireworks.Parts;
 using FireworksMania.Core.Definitions.EntityDefinitions;
 using FireworksMania.Fireworks.Parts;
-using FireworksMania.FiringSystem;
 using FireworksMania.Input;
-using FireworksMania.Interactions;
-using FireworksMania.Interactions.Tools;
 using FireworksMania.Inventory;
 using FireworksMania.ScriptableObjects;
 using FireworksMania.ScriptableObjects.EntityDefinitions;
-using FireworksMania.UI.FiringSystem;
-using FireworksMania.UI.Play;
-using Doozy.Runtime.UIManager.Containers;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -25,8 +18,8 @@ using UnityEngine.InputSystem.Controls;
 namespace FireworksMania.Tests.Tools
 {
     /// <summary>
-    /// Builds a map scene as the play-time jobs meet it: managers, sky, host and the local player's tool rig, as the
-    /// scene and the player prefab hold them (serialized fields set before they wake). The player stands at the
+    /// Builds a map scene as the play-time jobs meet it: managers, sky and host, as the scene holds them (serialized fields
+    /// set before they wake), and the local player from the start's player prefab with its tools. The player stands at the
     /// origin; the camera is at eye height looking along +Z.
     /// </summary>
     public abstract class ToolsTest : GameTest
@@ -38,14 +31,10 @@ namespace FireworksMania.Tests.Tools
         private static readonly ButtonControl[] Buttons = new[] { Key.E, Key.F, Key.Digit1, Key.Digit2, Key.Digit3, Key.Digit4, Key.Digit5 }
             .Select(x => Keyboard.current[x]).Append(Primary).Append(Secondary).ToArray();
 
-        protected FuseConnectionMetadata[] FuseTypes;
-        protected FuseConnectionMetadata ElectricFuse;
-
         protected ToolsTest()
         {
             ResetInputAndSettings();
-            FuseTypes = new[] { FuseType("slow", 0.5f), FuseType("normal", 1f), FuseType("fast", 4f) };
-            ElectricFuse = FuseType("electric", 100f);
+            Startup.BootstrapTests.RegisterStartPrefabs();
         }
 
         public override void Dispose()
@@ -79,9 +68,6 @@ namespace FireworksMania.Tests.Tools
             return child;
         }
 
-        private static FuseConnectionMetadata FuseType(string id, float rate) =>
-            Asset<FuseConnectionMetadata>(("_typeId", id), ("_typeName", id), ("_burnRateInMeterPerSecond", rate));
-
         protected static void Tap(ButtonControl button)
         {
             button.SetPressed(true);
@@ -100,14 +86,12 @@ namespace FireworksMania.Tests.Tools
         protected static void Scene()
         {
             Make<SettingsManager>();
+            Make<AuthManager>();
             Make<InputManager>();
             var camera = new GameObject("Main Camera").AddComponent<Camera>();
             camera.transform.position = Eye;
             Make<CameraManager>(("_mainCamera", camera));
-            new GameObject("Enviro").AddComponent<EnviroManager>();
-            Make<DayNightTimeManager>(Networked("DayNightTimeManager"));
-            Make<CustomUIController>(("_customUIViewContainer", new GameObject("Custom").AddComponent<UIView>()));
-            Make<FiringSystemManager>();
+            PlayerSceneObjects();
         }
 
         protected static GameObject Networked(string name)
@@ -121,11 +105,10 @@ namespace FireworksMania.Tests.Tools
         {
             var collection = Asset<EntityDefinitionCollection>(("_entities", items.ToList()));
             Make<EntityDefinitionRepository>(("_defaultEntityDefinitionCollection", collection));
-            SetField(Make<HostNetworkManager>(), "_currentGameConfig", new GameHostConfig());
-            Make<SharedNetworkManager>(Networked("SharedNetworkManager"));
+            HostManagers(new GameHostConfig());
             var fuseConnection = EngineLoop.CreatePrefab("FuseConnection");
             fuseConnection.AddComponent<NetworkObject>();
-            var connection = Make<FuseConnection>(fuseConnection, ("_fuseConnectionTypes", FuseTypes.Append(ElectricFuse).ToArray()));
+            var connection = Make<FuseConnection>(fuseConnection, ("_fuseConnectionTypes", Resources.LoadAll<FuseConnectionMetadata>("FuseConnectionTypes")));
             var manager = Networked("FireworksManager");
             manager.SetActive(false);
             Make<FireworksManager>(manager, ("_fuseConnectionPrefab", connection));
@@ -134,54 +117,17 @@ namespace FireworksMania.Tests.Tools
 
         protected static GameObject StartHost(GameObject playerPrefab = null)
         {
-            var networkManager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-            networkManager.NetworkConfig.PlayerPrefab = playerPrefab;
-            Xunit.Assert.True(networkManager.StartHost());
+            var networkManager = StartNetworkHost(playerPrefab);
             SharedNetworkManager.Instance?.SetSharedGameHostConfig(string.Empty, HostNetworkManager.Instance.Config);
             EngineLoop.Step();
             return networkManager.LocalClient.PlayerObject?.gameObject;
-        }
-
-        protected GameObject PlayerPrefab()
-        {
-            var player = EngineLoop.CreatePrefab("Player");
-            player.AddComponent<NetworkObject>();
-            Make<LookingAtGameObject>(player, ("_playerGameObject", player), ("_mask", (LayerMask)~0));
-            var tools = Child(player, "Tools", Eye);
-            T Tool<T>(params (string, object)[] fields) where T : Component => Make<T>(Child(tools, typeof(T).Name), fields);
-
-            var torch = Make<TorchTool>(Child(tools, "Torch"), ("_torchIgnitionPoint", Child(tools, "Torch tip").transform));
-            var ignite = Tool<IgniteTool>(("_activeTorchTool", torch));
-            var pickup = Make<ObjectPickup>(Child(player, "ObjectPickup"), ("_holdPosition", Child(tools, "Hold", Vector3.forward).transform),
-                ("_holdLayerMask", (LayerMask)(1 << 8)));
-            var edit = Make<FiringSystemReceiverEditUIController>(Child(tools, "Receiver edit"),
-                ("_firingSystemReceiverEditCanvas", Child(tools, "Canvas").AddComponent<Canvas>()));
-            // Both laser tools draw with the holder's beam and marker, which stay active while the tools come and go.
-            var beam = Child(tools, "Beam").AddComponent<Laserbeam>();
-            var marker = Child(tools, "Marker").AddComponent<PlacementMarker>();
-            var spawner = Child(tools, "SpawnTool");
-            var physics = Child(tools, "PhysicsTool");
-            foreach (var tool in new[] { spawner, physics }) Make<LaserPointer>(tool, ("_laserbeam", beam), ("_placementMarker", marker));
-            var flashlight = Make<Flashlight>(Child(tools, "Flashlight"), ("_light", Child(tools, "Light").AddComponent<Light>()));
-            Make<ToolsManager>(tools,
-                ("_useTool", Tool<UseTool>()),
-                ("_pickUpTool", Tool<PickUpTool>(("_objectPickup", pickup), ("_igniteTool", ignite))),
-                ("_spawnerTool", Make<SpawnTool>(spawner)),
-                ("_flashlightTool", Tool<FlashlightTool>(("_flashlight", flashlight))),
-                ("_toolItems", new BaseTool[]
-                {
-                    Make<PhysicsTool>(physics), ignite,
-                    Tool<FuseConnectionTool>(("_fuseConnectionTypes", FuseTypes), ("_electricFuseConnectionType", ElectricFuse)),
-                    Tool<EraserTool>(), Tool<DayNightTimeTool>(), Tool<FiringSystemTool>(("_firingSystemReceiverEditUIController", edit))
-                }));
-            return player;
         }
 
         protected GameObject Player(params BaseEntityDefinition[] items)
         {
             Scene();
             Fireworks(items);
-            return StartHost(PlayerPrefab());
+            return StartHost(NetworkManagerPrefab().NetworkConfig.PlayerPrefab);
         }
 
         protected static T Tool<T>(GameObject player) where T : Component => player.GetComponentInChildren<T>(true);

@@ -8,7 +8,6 @@ using FireworksMania.Inventory;
 using FireworksMania.ScriptableObjects.EntityDefinitions;
 using Unity.Cinemachine;
 using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.InputSystem.Controls;
 
@@ -21,6 +20,7 @@ namespace FireworksMania.Tests.World
 
         protected WorldTest()
         {
+            Startup.BootstrapTests.RegisterStartPrefabs();
             FireworkType = Asset<EntityDefinitionType>(("_id", "fireworks"));
         }
 
@@ -92,25 +92,10 @@ namespace FireworksMania.Tests.World
             return camera;
         }
 
-        /// <summary>The player prefab: body, movement, look, footsteps, respawn and the look-at ray.</summary>
+        /// <summary>The start's player prefab, with the given components added.</summary>
         protected static GameObject PlayerPrefab(params Type[] extra)
         {
-            var prefab = EngineLoop.CreatePrefab("Player");
-            var cameraRoot = Child<Transform>(prefab, "CameraRoot");
-            cameraRoot.localPosition = new Vector3(0f, 1.6f, 0f);
-            prefab.AddComponent<NetworkObject>();
-            prefab.AddComponent<PlayerNameController>();
-            var body = prefab.AddComponent<FMCharacterController>();
-            var steps = prefab.AddComponent<PlayerFootstepController>();
-            prefab.AddComponent<Player>();
-            var controller = prefab.AddComponent<PlayerCharacterController>();
-            SetField(controller, "_characterController", body);
-            SetField(controller, "_footstepController", steps);
-            SetField(controller, "_playerCameraRoot", cameraRoot);
-            SetField(prefab.AddComponent<PlayerRespawnController>(), "_characterController", body);
-            var lookAt = prefab.AddComponent<Interactions.LookingAtGameObject>();
-            SetField(lookAt, "_playerGameObject", prefab);
-            SetField(lookAt, "_mask", (LayerMask)~0);
+            var prefab = NetworkManagerPrefab().NetworkConfig.PlayerPrefab;
             foreach (var type in extra) prefab.AddComponent(type);
             return prefab;
         }
@@ -119,18 +104,12 @@ namespace FireworksMania.Tests.World
         {
             var config = new GameHostConfig();
             config.GameConfig.LockedInventoryEntityIds = lockedIds;
-            SetField(Make<HostNetworkManager>(), "_currentGameConfig", config);
-            var shared = new GameObject("SharedNetworkManager");
-            shared.AddComponent<NetworkObject>();
-            return shared.AddComponent<SharedNetworkManager>();
+            return HostManagers(config);
         }
 
         protected static Player StartHost(GameObject playerPrefab = null)
         {
-            var networkManager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-            networkManager.gameObject.AddComponent<UnityTransport>();
-            networkManager.NetworkConfig.PlayerPrefab = playerPrefab;
-            Xunit.Assert.True(networkManager.StartHost());
+            var networkManager = StartNetworkHost(playerPrefab);
             return playerPrefab == null ? null : networkManager.LocalClient.PlayerObject.GetComponent<Player>();
         }
 
@@ -145,9 +124,7 @@ namespace FireworksMania.Tests.World
             Make<CameraManager>(("_mainCamera", new GameObject("Main Camera").AddComponent<Camera>()),
                 ("_playerThirdPersonVirtualCamera", ThirdPersonCamera()), ("_playerThirdPersonReversedVirtualCamera", ThirdPersonCamera()),
                 ("_playerFollowVirtualTarget", new GameObject("Follow target").transform));
-            var floor = new GameObject("Floor").AddComponent<BoxCollider>();
-            floor.size = new Vector3(1000f, 1f, 1000f);
-            floor.transform.position = Vector3.down * 0.5f;
+            PlayerSceneObjects();
             var prefab = PlayerPrefab(extra);
             setup?.Invoke(prefab);
             var player = StartHost(prefab);
