@@ -58,9 +58,19 @@ namespace FireworksMania.Tests.Mods
             return file;
         }
 
-        public static string MapMod(string directory, string name, string identifier) =>
-            Write(directory, name, identifier, new[] { "Assets", "MapContent" },
+        /// <summary>A map mod: its map definition and, in the scene bundle, the map's own scene.</summary>
+        public static string MapMod(string directory, string name, string identifier)
+        {
+            string file = Write(directory, name, identifier, new[] { "Assets", "Scenes", "MapContent" },
                 new[] { new Asset("Map/" + name + ".asset", typeof(MapDefinition), new { _mapName = name, _sceneName = name + "Scene" }) });
+            string scene = AssetPath(name, name + "Scene.unity");
+            using (ZipArchive zip = ZipFile.Open(file, ZipArchiveMode.Update))
+            {
+                AddEntry(zip, "SceneAssets", JsonConvert.SerializeObject(new { scenes = new[] { scene } }));
+                AddEntry(zip, "SceneAssetsMeta", JsonConvert.SerializeObject(new { folder = $"Assets/{name}", paths = new[] { scene } }));
+            }
+            return file;
+        }
 
         /// <summary>A mod with one prop (its prefab named after the prop) and, optionally, startup prefabs (name, sort order).</summary>
         public static string ItemMod(string directory, string name, string identifier, string propId, params (string Name, int SortOrder)[] startupPrefabs)

@@ -11,7 +11,7 @@ using ModManager = FireworksMania.Modding.ModManager;
 
 namespace FireworksMania.Tests.Mods
 {
-    /// <summary>A game hosted with a map mod and workshop mods, through the host's whole load.</summary>
+    /// <summary>A game hosted with a map mod (holding its own scene) and workshop mods, through the host's whole load.</summary>
     public class ModHostingTests : SessionTest
     {
         protected override void SceneObjects(string sceneName, GameObject root)
@@ -34,7 +34,7 @@ namespace FireworksMania.Tests.Mods
             Assert.True(EngineLoop.RunUntil(() => !SceneManager.GetSceneByName("Loading").isLoaded));
 
             Assert.Equal(new[] { 31 }, LocalUser.EnabledModIds);
-            Assert.Equal("CanyonScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("CanyonScene", SceneManager.GetActiveScene().name); // the mod's own scene, loaded by the game beside its essentials
             Assert.Equal("Canyon", ModManager.Instance.CurrentMapDefinition.MapName);
             var items = Object.FindObjectOfType<EntityDefinitionRepository>().EntityDefinitionDictionary;
             Assert.True(items.ContainsKey("mod_crate"));
