@@ -1,5 +1,4 @@
 using System.IO;
-using DarkTonic.MasterAudio;
 using System.Linq;
 using FireworksMania.Common;
 using FireworksMania.Core.Behaviors.Fireworks;
@@ -14,7 +13,7 @@ using ModManager = FireworksMania.Modding.ModManager;
 
 namespace FireworksMania.Tests.Mods
 {
-    /// <summary>A game hosted with a map mod and workshop mods, through the host's whole load.</summary>
+    /// <summary>A game hosted with a map mod (holding its own scene) and workshop mods, through the host's whole load.</summary>
     public class ModHostingTests : SessionTest
     {
         protected override void SceneObjects(string sceneName, GameObject root)
@@ -22,18 +21,10 @@ namespace FireworksMania.Tests.Mods
             base.SceneObjects(sceneName == "CanyonScene" ? "Flat" : sceneName, root);
         }
 
-        private static void StartManagersAndAudio()
-        {
-            StartManagers();
-            var audio = new GameObject("MasterAudio");
-            audio.AddComponent<MasterAudio>();
-            audio.AddComponent<MasterAudioManager>();
-        }
-
         [Fact]
         public void HostedGameLoadsItsMapModAndEnabledWorkshopModsAndSpawnsTheirStartupPrefabs()
         {
-            StartManagersAndAudio();
+            StartManagers();
             ModFile.MapMod(Path.Combine(Application.persistentDataPath, "Mods"), "Canyon", "0a01");
             ModFile.ItemMod(ModFile.InstallWorkshopMod(31, "Crates"), "Crates", "0b01", "mod_crate", ("Spawner", 1));
             ModFile.ItemMod(ModFile.InstallWorkshopMod(32, "Rockets"), "Rockets", "0b02", "mod_rocket");
@@ -45,7 +36,7 @@ namespace FireworksMania.Tests.Mods
             Assert.True(EngineLoop.RunUntil(() => !SceneManager.GetSceneByName("Loading").isLoaded));
 
             Assert.Equal(new[] { 31 }, LocalUser.EnabledModIds);
-            Assert.Equal("CanyonScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("CanyonScene", SceneManager.GetActiveScene().name); // the mod's own scene, loaded by the game beside its essentials
             Assert.Equal("Canyon", ModManager.Instance.CurrentMapDefinition.MapName);
             var items = Object.FindObjectOfType<EntityDefinitionRepository>().EntityDefinitionDictionary;
             Assert.True(items.ContainsKey("mod_crate"));
@@ -56,7 +47,7 @@ namespace FireworksMania.Tests.Mods
         [Fact]
         public void AModsFireworkWithItsOwnScriptIsInTheInventorySpawnsWithItsPartsAndLaunchesWhenLit()
         {
-            StartManagersAndAudio();
+            StartManagers();
             ModFile.RocketMod(Path.Combine(Application.persistentDataPath, "Mods"));
             StartHost(Config(ConnectionTypes.Singleplayer));
 
