@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.Friend (a Steam user seen from the local user): only the local user is known in-process; no avatars.
+// Stand-in for Steamworks.Friend (a Steam user seen from the local user): the local user and the friends named in STEAM_FRIENDS are known, with no presence (offline) and no avatars.
 using System.Threading.Tasks;
 using Steamworks.Data;
 using UnityEngine;
@@ -22,7 +22,7 @@ namespace Steamworks
 
         public bool IsMe => SteamClient.IsValid && Id.Value == SteamClient.SteamId.Value;
 
-        public string Name => IsMe ? SteamClient.Name : "[unknown]";
+        public string Name => IsMe ? SteamClient.Name : SteamFriends.NameOf(Id) ?? "[unknown]";
 
         public FriendState State => IsMe ? FriendState.Online : FriendState.Offline;
 

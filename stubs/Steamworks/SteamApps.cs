@@ -1,9 +1,11 @@
-// Stand-in for Steamworks.SteamApps and Steamworks.SteamUtils: no launch command line, no beta branch, no overlay.
+// Stand-in for Steamworks.SteamApps and Steamworks.SteamUtils: the launch command line from STEAM_COMMAND_LINE, no beta branch, no overlay.
+using System;
+
 namespace Steamworks
 {
     public static class SteamApps
     {
-        public static string CommandLine => string.Empty;
+        public static string CommandLine => Environment.GetEnvironmentVariable("STEAM_COMMAND_LINE") ?? string.Empty;
 
         public static string CurrentBetaName => null;
     }

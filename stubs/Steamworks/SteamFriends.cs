@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.SteamFriends: the local user has no friends in-process; the overlay is not available.
+// Stand-in for Steamworks.SteamFriends: the local user's friends are those named in STEAM_FRIENDS ("id=name" pairs split by ';'); the overlay is not available.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,10 +16,13 @@ namespace Steamworks
         public static event Action<Friend> OnPersonaStateChange;
 #pragma warning restore CS0067
 
-        public static IEnumerable<Friend> GetFriends()
-        {
-            return Enumerable.Empty<Friend>();
-        }
+        public static IEnumerable<Friend> GetFriends() => Named().Select(x => new Friend(x.Id));
+
+        internal static string NameOf(SteamId id) => Named().FirstOrDefault(x => x.Id == id.Value).Name;
+
+        private static IEnumerable<(ulong Id, string Name)> Named() =>
+            (Environment.GetEnvironmentVariable("STEAM_FRIENDS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Split('=', 2)).Select(x => (ulong.Parse(x[0]), x[1]));
 
         public static void OpenWebOverlay(string url, bool modal = false)
         {

@@ -20,7 +20,7 @@ namespace FireworksMania.Tests.Session
     public class JoiningTests : SessionTest
     {
         /// <summary>Another player's game: its host's lobby and listening host (kept off NetworkManager.Singleton, the joiner's).</summary>
-        private static Lobby RemoteHost(ConnectionTypes type, string version = null) => RemoteHost(type, out _, version);
+        internal static Lobby RemoteHost(ConnectionTypes type, string version = null) => RemoteHost(type, out _, version);
 
         /// <summary>Private unless browsed, so the lobbies of these tests stay out of others' server lists.</summary>
         private static Lobby RemoteHost(ConnectionTypes type, out NetworkManager remoteHost, string version = null, bool isPublic = false)
@@ -57,7 +57,7 @@ namespace FireworksMania.Tests.Session
             return lobby;
         }
 
-        private static bool IsConnectedClient() => ClientNetworkManager.Instance != null && NetworkManager.Singleton != null
+        internal static bool IsConnectedClient() => ClientNetworkManager.Instance != null && NetworkManager.Singleton != null
             && NetworkManager.Singleton.IsClient && NetworkManager.Singleton.LocalClientId != 0 && !SceneManager.GetSceneByName("Loading").isLoaded;
 
         private static JoinViaCodeViewUIController JoinViaCodeView(string code)
