@@ -1,4 +1,4 @@
-// Stand-in for Unity's display and cursor settings (Screen, Resolution, DisplayInfo, QualitySettings, Cursor): one 1920x1080 60 Hz window and Unity's default quality levels, keeping what is set.
+// Stand-in for Unity's display and cursor settings (Screen, Resolution, DisplayInfo, QualitySettings, Cursor): one 60 Hz window, 1920x1080 until another resolution is set, and Unity's default quality levels, keeping what is set.
 using System;
 
 namespace UnityEngine
@@ -17,6 +17,8 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
+
+        public override string ToString() => $"{width} x {height} @ {Screen.mainWindowDisplayInfo.refreshRate.value}Hz";
     }
 
     public struct DisplayInfo
@@ -30,7 +32,7 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static Resolution[] resolutions => new[]
         {
