@@ -1,4 +1,4 @@
-// Engine stand-in internals: Object.Instantiate, which clones a GameObject with its children and components; references inside the clone point at the clone.
+// Engine stand-in internals: Object.Instantiate, which clones a GameObject with its children and components (the engine's own with every value they hold); references inside the clone point at the clone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +46,7 @@ namespace UnityEngine
             foreach (var (source, target) in pairs)
             {
                 SerializedFields.Copy(source, target, map);
+                if (!(source is MonoBehaviour) && !(source is Transform)) SerializedFields.CopyHeld(source, target, map);
                 SerializedFields.Fill(target, true);
             }
             if (parent != null) clone.transform.SetParentInternal(parent);

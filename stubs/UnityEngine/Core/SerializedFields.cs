@@ -118,6 +118,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Copies every value an engine component holds (its properties' own fields too), as Unity's clone carries a built-in
+        /// component's saved state; its events and readonly holders stay the clone's own.</summary>
+        internal static void CopyHeld(Component source, Component target, Dictionary<Object, Object> map)
+        {
+            for (Type t = source.GetType(); t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(target, CloneValue(f.GetValue(source), map));
+                }
+            }
+        }
+
         private static object CloneValue(object value, Dictionary<Object, Object> map)
         {
             switch (value)
