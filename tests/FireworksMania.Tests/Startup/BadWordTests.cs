@@ -9,7 +9,7 @@ namespace FireworksMania.Tests.Startup
         [Fact]
         public void ChatAndServerNamesAreFilteredWithTheShippedWordList()
         {
-            BootstrapTests.RegisterStartPrefabs();
+            RegisterStartPrefabs();
             Object.Instantiate(Resources.Load("Prefabs/UI/BadWordManager"));
             EngineLoop.Step();
 

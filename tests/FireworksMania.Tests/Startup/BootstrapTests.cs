@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using FireworksMania.Common;
 using FireworksMania.Core;
 using FireworksMania.Initialization;
@@ -18,10 +17,6 @@ namespace FireworksMania.Tests.Startup
 {
     public class BootstrapTests : GameTest
     {
-        /// <summary>The start's prefab table (stubs/Player).</summary>
-        internal static void RegisterStartPrefabs() =>
-            Assembly.Load("Player").GetType("Player.Prefabs").GetMethod("Register", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-
         /// <summary>What the start does before its frame loop: its prefab table, the BeforeSceneLoad methods (by class name), the first scene.</summary>
         internal static void StartGame()
         {

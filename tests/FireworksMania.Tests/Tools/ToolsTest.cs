@@ -35,7 +35,7 @@ namespace FireworksMania.Tests.Tools
         protected ToolsTest()
         {
             ResetInputAndSettings();
-            Startup.BootstrapTests.RegisterStartPrefabs();
+            RegisterStartPrefabs();
         }
 
         public override void Dispose()

@@ -20,7 +20,7 @@ namespace FireworksMania.Tests.World
 
         protected WorldTest()
         {
-            Startup.BootstrapTests.RegisterStartPrefabs();
+            RegisterStartPrefabs();
             FireworkType = Asset<EntityDefinitionType>(("_id", "fireworks"));
         }
 
