@@ -128,7 +128,9 @@ namespace UnityEngine
         {
             FieldInfo field = null;
             for (Type type = target.GetType(); type != null && field == null; type = type.BaseType)
-                field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                // An engine component keeps its saved values in properties: their own fields.
+                field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    ?? type.GetField($"<{fieldName}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
             if (field == null)
             {
                 Debug.LogWarning($"The asset '{target.name}' has no field '{fieldName}'");

@@ -115,7 +115,7 @@ namespace FireworksMania.Tests.Mods
         {
             var rocket = Part("Rocket", new[]
                 {
-                    Component<NetworkObject>(), Component<Rigidbody>(), Component<BoxCollider>(),
+                    Component<NetworkObject>(), Component<Rigidbody>(new { mass = 2f }), Component<BoxCollider>(new { size = new { x = 0.3f, y = 0.6f, z = 0.3f } }),
                     Component("FireworksMania.TestMod.RocketBehavior", new { _fuse = ObjectAt("Fuse"), _thruster = ObjectAt("Thruster"), _explosion = ObjectAt("Explosion") })
                 },
                 Part("ConnectionPoint", new[] { Component<FuseConnectionPoint>(new { _fuse = ObjectAt("Fuse") }) }),

@@ -55,6 +55,7 @@ namespace FireworksMania.Tests.Mods
             FireworksManager.Instance.Spawn(rocket, Vector3.zero, Quaternion.identity, Vector3.zero);
             var firework = FireworksManager.Instance.GetComponentInChildren<BaseFireworkBehavior>();
             Assert.Contains(firework.GetType().Assembly, ModHost.AllLoadedModHosts.Single().ScriptDomain.Assemblies.Select(a => a.RawAssembly));
+            Assert.Equal((new Vector3(0.3f, 0.6f, 0.3f), 2f), (firework.GetComponent<BoxCollider>().size, firework.GetComponent<Rigidbody>().mass));
 
             firework.IgniteInstant();
             Assert.True(EngineLoop.RunUntil(() => firework.GetComponent<Rigidbody>().linearVelocity.y > 0f, 2 * 60));
