@@ -5,6 +5,8 @@ using System;
 using System.Linq;
 using System.Reflection;
 using DarkTonic.MasterAudio;
+using DevDunk.AnimatorLOD;
+using Doozy.Runtime.UIManager.Containers;
 using FireworksMania;
 using FireworksMania.Common;
 using FireworksMania.Core.Definitions;
@@ -64,19 +66,29 @@ namespace Player
             Resources.RegisterPrefab("Prefabs/Quantum Console Variant Prefab", typeof(QuantumConsole));
         }
 
-        /// <summary>The player: body, movement, respawn, name, voice, the look-at ray, pick-up and, at eye height, the tools.</summary>
+        /// <summary>The player: body, movement, animation, character, respawn, name tag, voice, teleport, zoom, perspective, the look-at ray,
+        /// pick-up and, at eye height, the tools.</summary>
         private static GameObject PlayerPrefab()
         {
-            var player = Prefab("Player", typeof(NetworkObject), typeof(PlayerNameController), typeof(FMCharacterController), typeof(PlayerFootstepController));
+            var player = Prefab("Player", typeof(NetworkObject), typeof(PlayerNameController), typeof(FMCharacterController), typeof(PlayerFootstepController),
+                typeof(Animator), typeof(PlayerAnimationController), typeof(AnimatorLODObject), typeof(PlayerZoomController), typeof(PlayerPerspectiveController));
+            player.AddComponent<CapsuleCollider>().center = Vector3.up;
             var body = player.GetComponent<FMCharacterController>();
             var cameraRoot = Child(player, "CameraRoot", new Vector3(0f, 1.6f, 0f));
-            Set(player.GetComponent<PlayerNameController>(), "_playerNameText", Child(player, "Name", Vector3.up * 2f).AddComponent<TextMeshProUGUI>());
-            Add<PlayerCharacterController>(player, ("_characterController", body), ("_footstepController", player.GetComponent<PlayerFootstepController>()),
+            var nameTag = Child(player, "Name", Vector3.up * 2f);
+            Set(player.GetComponent<PlayerNameController>(), "_playerNameText", nameTag.AddComponent<TextMeshProUGUI>());
+            var character = Add<PlayerCharacterController>(player, ("_characterController", body), ("_footstepController", player.GetComponent<PlayerFootstepController>()),
                 ("_playerCameraRoot", cameraRoot.transform));
             Add<PlayerRespawnController>(player, ("_characterController", body));
             player.AddComponent<PlayerBehaviour>();
-            Add<PlayerVoiceChatController>(player, ("_playerHeadPositionGameObject", cameraRoot),
+            var voice = Add<PlayerVoiceChatController>(player, ("_playerHeadPositionGameObject", cameraRoot),
                 ("_voiceMutedImage", Child(player, "Voice muted").AddComponent<Image>()), ("_voiceActivityImage", Child(player, "Voice activity").AddComponent<Image>()));
+            var customization = Add<PlayerCustomizationController>(player, ("_bodyRootNode", Child(player, "Body")),
+                ("_defaultCharacterDefinition", Resources.Load<CharacterDefinition>("Characters/Default")),
+                ("_playerAnimationController", player.GetComponent<PlayerAnimationController>()), ("_playerCharacterController", character),
+                ("_animatorLodObject", player.GetComponent<AnimatorLODObject>()), ("_playerVoiceChatController", voice), ("_playerLayerMask", (LayerMask)LayerMask.GetMask("Player")));
+            Add<PlayerNameTagController>(player, ("_uiView", nameTag.AddComponent<UIView>()), ("_playerCustomizationController", customization));
+            Add<PlayerTeleportController>(player, ("_mask", (LayerMask)~0));
             Add<LookingAtGameObject>(player, ("_playerGameObject", player), ("_mask", (LayerMask)~0));
 
             var tools = Child(player, "Tools", cameraRoot.transform.localPosition);

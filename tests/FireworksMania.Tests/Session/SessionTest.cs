@@ -61,6 +61,7 @@ namespace FireworksMania.Tests.Session
                     break;
                 case "Flat":
                     root.AddComponent<CameraManager>();
+                    root.AddComponent<UI.Play.UIManager>();
                     root.AddComponent<UI.Play.CustomUIController>();
                     break;
             }

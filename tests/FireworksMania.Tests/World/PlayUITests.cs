@@ -26,9 +26,8 @@ namespace FireworksMania.Tests.World
             var info = Make<ObjectInfoUIController>(("_objectInfoView", new GameObject("Info").AddComponent<UIView>()),
                 ("_objectInfoLabel", new GameObject("Label").AddComponent<TextMeshProUGUI>()));
             var effect = new GameObject("Outline effect").AddComponent<OutlineEffect>();
-            Hud();
-            Make<ObjectHighlightManager>(("_outlineEffect", effect));
             SpawnPlayer();
+            Make<ObjectHighlightManager>(("_outlineEffect", effect));
             var cake = Item("cake", "Secret Cake");
             Inventory(new[] { cake });
             var pickup = Make<ItemUnlocker>(("_entityToUnlock", cake));
@@ -55,8 +54,8 @@ namespace FireworksMania.Tests.World
         [Fact]
         public void MenuKeysSwitchTheInputContextAndChargingAThrowShowsItsForce()
         {
-            var hud = Hud();
             SpawnPlayer();
+            var hud = UIManager.Instance;
             var input = InputManager.Instance;
             var menuToggled = 0;
             var receiver = new SignalReceiver().SetOnSignalCallback(_ => menuToggled++);
@@ -96,8 +95,8 @@ namespace FireworksMania.Tests.World
             SetField(item, "_customToolTipPanel", Child<Transform>(item.gameObject, "Custom").gameObject);
             Make<TooltipUIController>(("_tooltipUIItemPrefab", item), ("_tooltipUIItemDynamicPrefab", item),
                 ("_tooltipItemsSideParent", new GameObject("Side")), ("_tooltipItemsDynamicParent", new GameObject("Dynamic")));
-            var hud = Hud();
             SpawnPlayer();
+            var hud = UIManager.Instance;
             int Side() => GameObject.Find("Side").GetComponentsInChildren<TooltipUIItem>().Length;
             Assert.Equal(2, Side());
 

@@ -25,7 +25,7 @@ namespace FireworksMania.Tests.World
         [InlineData(Key.LeftCtrl, 2f)]
         public void WalkingRunningAndCrouchingMoveAtTheirSpeedAndAnimate(Key gait, float speed)
         {
-            var player = SpawnPlayer(typeof(Animator), typeof(PlayerAnimationController));
+            var player = SpawnPlayer();
             Assert.True(CameraManager.Instance.PlayerFirstPersonVirtualCamera.enabled);
             if (gait != Key.None) Press(Keys[gait]);
             Press(Keys[Key.W]);
@@ -105,8 +105,7 @@ namespace FireworksMania.Tests.World
         [Fact]
         public void TeleportGoesWhereTheViewPointsOrNextToAnotherPlayer()
         {
-            var player = SpawnPlayer(typeof(PlayerTeleportController));
-            SetField(player.GetComponent<PlayerTeleportController>(), "_mask", (LayerMask)~0);
+            var player = SpawnPlayer();
             var wall = new GameObject("Wall").AddComponent<BoxCollider>();
             wall.transform.position = new Vector3(0f, 0f, 50f);
 
@@ -125,7 +124,7 @@ namespace FireworksMania.Tests.World
         [Fact]
         public void ZoomNarrowsTheViewPerspectiveCyclesTheCamerasAndMapTogglesTheOverview()
         {
-            SpawnPlayer(typeof(PlayerZoomController), typeof(PlayerPerspectiveController));
+            SpawnPlayer();
             var cameras = CameraManager.Instance;
             Press(Keys[Key.Z]);
             EngineLoop.RunFrames(60);
@@ -153,44 +152,29 @@ namespace FireworksMania.Tests.World
         [Fact]
         public void ChoosingACharacterDressesThePlayerAndIsRemembered()
         {
-            CharacterDefinition Character(string id)
-            {
-                var definition = Asset<CharacterDefinition>(("_id", id), ("_name", id), ("_characterPrefab", EngineLoop.CreatePrefab(id + " model")));
-                Resources.Register("Characters/" + id, definition);
-                return definition;
-            }
-            var robot = Character("robot");
-            var defaultCharacter = Character("default");
-            Make<ModManager>();
-            var player = SpawnPlayer(prefab =>
-            {
-                var customization = prefab.GetComponent<PlayerCustomizationController>();
-                SetField(customization, "_defaultCharacterDefinition", defaultCharacter);
-                SetField(customization, "_playerAnimationController", prefab.GetComponent<PlayerAnimationController>());
-                SetField(customization, "_bodyRootNode", prefab);
-            }, typeof(Animator), typeof(PlayerAnimationController), typeof(PlayerCustomizationController));
+            var robot = Asset<CharacterDefinition>(("_id", "robot"), ("_name", "Robot"), ("_characterPrefab", EngineLoop.CreatePrefab("robot model")));
+            Resources.Register("Characters/robot", robot);
+            var body = SpawnPlayer().transform.Find("Body");
             var button = EngineLoop.CreatePrefab("Button").AddComponent<CharacterItemSlotButton>();
             Make<CharacterUIController>(("_characterButtonPrefab", button.gameObject), ("_characterButtonContainer", new GameObject("Characters")));
             EngineLoop.Step();
-            Assert.NotNull(player.transform.Find("default model(Clone)"));
+            var defaultModel = body.GetChild(0);
 
             Messenger.Broadcast(new MessengerEventLoadSceneCompleted("Map"));
             var buttons = GameObject.Find("Characters").GetComponentsInChildren<CharacterItemSlotButton>();
             Assert.Equal(2, buttons.Length);
             buttons.Single(x => GetField<CharacterDefinition>(x, "_item") == robot).OnClick();
 
-            Assert.NotNull(player.transform.Find("robot model(Clone)"));
-            Assert.Null(player.transform.Find("default model(Clone)"));
+            Assert.True(defaultModel == null && body.GetChild(0).name == "robot model(Clone)");
             Assert.Equal("robot", SettingsManager.Instance.LastUsedCharacterDefinitionId);
         }
 
         [Fact]
         public void OtherPlayersShowTheirNameTagWhenNearby()
         {
-            Hud();
-            var player = SpawnPlayer(typeof(PlayerNameTagController));
+            var player = SpawnPlayer();
             Assert.StartsWith("Unknown Player", player.PlayerName);
-            var other = Object.Instantiate(PlayerPrefab(typeof(PlayerNameTagController)), new Vector3(0f, 0f, 10f), Quaternion.identity);
+            var other = Object.Instantiate(PlayerPrefab(), new Vector3(0f, 0f, 10f), Quaternion.identity);
             other.GetComponent<NetworkObject>().SpawnWithOwnership(7);
             var tag = GetField<UIView>(other.GetComponent<PlayerNameTagController>(), "_uiView");
             tag.Hide();

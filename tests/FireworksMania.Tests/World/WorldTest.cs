@@ -92,13 +92,8 @@ namespace FireworksMania.Tests.World
             return camera;
         }
 
-        /// <summary>The start's player prefab, with the given components added.</summary>
-        protected static GameObject PlayerPrefab(params Type[] extra)
-        {
-            var prefab = NetworkManagerPrefab().NetworkConfig.PlayerPrefab;
-            foreach (var type in extra) prefab.AddComponent(type);
-            return prefab;
-        }
+        /// <summary>The start's player prefab.</summary>
+        protected static GameObject PlayerPrefab() => NetworkManagerPrefab().NetworkConfig.PlayerPrefab;
 
         protected static SharedNetworkManager SharedManager(params string[] lockedIds)
         {
@@ -113,10 +108,8 @@ namespace FireworksMania.Tests.World
             return playerPrefab == null ? null : networkManager.LocalClient.PlayerObject.GetComponent<Player>();
         }
 
-        protected Player SpawnPlayer(params Type[] extra) => SpawnPlayer(null, extra);
-
         /// <summary>Settings, input, cameras, a floor and the local player of a started host.</summary>
-        protected Player SpawnPlayer(Action<GameObject> setup, params Type[] extra)
+        protected Player SpawnPlayer(Action<GameObject> setup = null)
         {
             Make<SettingsManager>();
             Make<AuthManager>();
@@ -125,18 +118,11 @@ namespace FireworksMania.Tests.World
                 ("_playerThirdPersonVirtualCamera", ThirdPersonCamera()), ("_playerThirdPersonReversedVirtualCamera", ThirdPersonCamera()),
                 ("_playerFollowVirtualTarget", new GameObject("Follow target").transform));
             PlayerSceneObjects();
-            var prefab = PlayerPrefab(extra);
+            var prefab = PlayerPrefab();
             setup?.Invoke(prefab);
             var player = StartHost(prefab);
             EngineLoop.Step();
             return player;
-        }
-
-        protected static UI.Play.UIManager Hud()
-        {
-            Make<QFSW.QC.QuantumConsole>();
-            return Make<UI.Play.UIManager>(("_hudCanvas", new GameObject("HUD").AddComponent<Canvas>()),
-                ("_throwingForceView", new GameObject("Throwing force").AddComponent<Doozy.Runtime.UIManager.Containers.UIView>()));
         }
     }
 }
