@@ -68,6 +68,8 @@ namespace Player
         private static GameObject PlayerPrefab()
         {
             var player = Prefab("Player", typeof(NetworkObject), typeof(PlayerNameController), typeof(FMCharacterController), typeof(PlayerFootstepController));
+            player.AddComponent<CapsuleCollider>().center = Vector3.up;
+            player.AddComponent<Rigidbody>().isKinematic = true; // a moving body reports its triggers
             var body = player.GetComponent<FMCharacterController>();
             var cameraRoot = Child(player, "CameraRoot", new Vector3(0f, 1.6f, 0f));
             Set(player.GetComponent<PlayerNameController>(), "_playerNameText", Child(player, "Name", Vector3.up * 2f).AddComponent<TextMeshProUGUI>());

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Physics queries (Ray, RaycastHit): rays, overlaps tested against enabled colliders' world bounds, nearest first, honouring layer masks.
+// Stand-in for Unity's UnityEngine.Physics queries (Ray, RaycastHit): rays, overlaps tested against enabled colliders' world bounds, nearest first, honouring layer masks;
+// and the trigger messages the frame loop sends when colliders' world bounds start or stop overlapping.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -100,11 +101,34 @@ namespace UnityEngine
         private static List<Collider> Overlap(Vector3 position, float radius, int layerMask, QueryTriggerInteraction query)
         {
             return Candidates(layerMask, query)
-                .Select(c => (collider: c, distance: Vector3.Distance(c.bounds.ClosestPoint(position), position)))
+                .Select(c => (collider: c, distance: Distance(c.bounds, position)))
                 .Where(p => p.distance <= radius)
                 .OrderBy(p => p.distance)
                 .Select(p => p.collider)
                 .ToList();
+        }
+
+        private static float Distance(Bounds bounds, Vector3 point) => Vector3.Distance(bounds.ClosestPoint(point), point);
+
+        private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+        // A trigger and another collider, one of them on a Rigidbody, overlap when the first's bounds grown by the second's size reach the second's centre:
+        // each side's scripts get OnTriggerEnter with the other's collider when they start, OnTriggerExit when they stop while both are still enabled and active.
+        internal static void SendTriggerMessages()
+        {
+            List<Collider> live = Candidates(AllLayers, QueryTriggerInteraction.Collide).ToList();
+            var touching = new HashSet<(Collider, Collider)>(live.SelectMany(a => live.Where(b => a.GetInstanceID() < b.GetInstanceID()
+                && (a.isTrigger || b.isTrigger) && (a.attachedRigidbody || b.attachedRigidbody)
+                && Distance(new Bounds(a.bounds.center, a.bounds.size + b.bounds.size), b.bounds.center) <= 0f).Select(b => (a, b))));
+            foreach (var (a, b) in touching.Except(s_Touching)) Send(a, b, "OnTriggerEnter");
+            foreach (var (a, b) in s_Touching.Except(touching).Where(p => live.Contains(p.Item1) && live.Contains(p.Item2))) Send(a, b, "OnTriggerExit");
+            s_Touching = touching;
+        }
+
+        private static void Send(Collider a, Collider b, string message)
+        {
+            foreach (MonoBehaviour mb in a.GetComponents<MonoBehaviour>()) EngineLoop.SendMessage(mb, message, b);
+            foreach (MonoBehaviour mb in b.GetComponents<MonoBehaviour>()) EngineLoop.SendMessage(mb, message, a);
         }
 
         // Slab test; a ray that starts inside a collider does not hit it, as in the engine.

@@ -1,5 +1,5 @@
 // Engine stand-in internals: the frame loop that the host (stubs/Player) and the tests drive, the main-thread SynchronizationContext,
-// and the MonoBehaviour life cycle (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy) found by reflection.
+// and the MonoBehaviour life cycle (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy) found by reflection, with the trigger messages after FixedUpdate.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -105,6 +105,7 @@ namespace UnityEngine
                 }
             }
             ForEachActive(behaviours, "FixedUpdate");
+            Physics.SendTriggerMessages();
             RunCoroutines(2);
             ForEachActive(behaviours, "Update");
             RunCoroutines(0);

@@ -108,5 +108,21 @@ namespace FireworksMania.Tests.Tools
             Assert.True(piece.gameObject.activeSelf);
             Assert.Equal(new Vector3(5f, 0f, 0f), piece.transform.position);
         }
+
+        [Fact]
+        public void AFireworkThatLeavesTheLevelIsCaughtAndRemoved()
+        {
+            Scene();
+            Fireworks();
+            StartHost();
+            var rocket = Place<BaseFireworkBehavior>(RocketPrefab(), Vector3.zero);
+            Make<ObjectCatcher>(Trigger(Vector3.down * 50f, new Vector3(100f, 1f, 100f)));
+            EngineLoop.Step();
+            Assert.True(rocket);
+
+            rocket.GetComponent<Rigidbody>().position = Vector3.down * 50f;
+            EngineLoop.RunFrames(2);
+            Assert.True(rocket == null);
+        }
     }
 }

@@ -12,6 +12,7 @@ using FireworksMania.UI.Inventory;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using Xunit;
@@ -51,8 +52,13 @@ namespace FireworksMania.Tests.World
             EngineLoop.Step();
             Assert.Empty(Shown());
 
-            var pickup = Make<ItemUnlocker>(("_entityToUnlock", cake), ("_unlockType", UnlockTypes.Permanent));
-            EngineLoop.SendMessage(pickup, "OnTriggerEnter", player.gameObject.AddComponent<BoxCollider>());
+            var burst = new GameObject("Pickup effect").AddComponent<ParticleSystem>();
+            var once = burst.main;
+            once.loop = false; // the pickup goes once its one-shot effect has played
+            var pickup = Make<ItemUnlocker>(Trigger(new Vector3(0f, 1f, 3f), Vector3.one), ("_entityToUnlock", cake), ("_unlockType", UnlockTypes.Permanent),
+                ("_pickupEffect", burst));
+            Press(Keyboard.current[Key.W]);
+            Assert.True(EngineLoop.RunUntil(() => Shown().Length > 0, 60));
             Assert.Equal(new[] { "Secret Cake" }, Shown());
             Assert.Contains(Object.FindObjectsOfType<UIPopup>(), p => p.texts.Contains("Unlocked!"));
             Assert.True(EngineLoop.RunUntil(() => pickup == null));

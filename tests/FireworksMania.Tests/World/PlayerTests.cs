@@ -91,15 +91,12 @@ namespace FireworksMania.Tests.World
         public void FallingOffTheMapRespawnsThePlayer()
         {
             var player = SpawnPlayer();
+            Object.FindObjectOfType<BoxCollider>().size = new Vector3(4f, 1f, 4f);
+            Make<ObjectCatcher>(Trigger(Vector3.down * 10f, new Vector3(100f, 1f, 100f)));
             Press(Keys[Key.W]);
-            EngineLoop.RunFrames(30);
+            Assert.True(EngineLoop.RunUntil(() => player.transform.position.y < -1f, 120));
             Press(Keys[Key.W], false);
-            EngineLoop.Step();
-            Assert.True(player.transform.position.z > 1f);
-
-            EngineLoop.SendMessage(Make<ObjectCatcher>(), "OnTriggerEnter", player.gameObject.AddComponent<BoxCollider>());
-            Assert.Equal(Vector3.zero, player.transform.position);
-
+            Assert.True(EngineLoop.RunUntil(() => player.transform.position == Vector3.zero, 120));
         }
 
         [Fact]
