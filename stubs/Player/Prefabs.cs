@@ -73,6 +73,7 @@ namespace Player
             var player = Prefab("Player", typeof(NetworkObject), typeof(PlayerNameController), typeof(FMCharacterController), typeof(PlayerFootstepController),
                 typeof(Animator), typeof(PlayerAnimationController), typeof(AnimatorLODObject), typeof(PlayerZoomController), typeof(PlayerPerspectiveController));
             player.AddComponent<CapsuleCollider>().center = Vector3.up;
+            player.AddComponent<Rigidbody>().isKinematic = true; // a moving body reports its triggers
             var body = player.GetComponent<FMCharacterController>();
             var cameraRoot = Child(player, "CameraRoot", new Vector3(0f, 1.6f, 0f));
             var nameTag = Child(player, "Name", Vector3.up * 2f);
