@@ -5,7 +5,6 @@ using FireworksMania.Common;
 using FireworksMania.Core.Definitions;
 using FireworksMania.Core.Messaging;
 using FireworksMania.Input;
-using FireworksMania.Modding;
 using FireworksMania.UI.Inventory;
 using Unity.Cinemachine;
 using Unity.Netcode;
