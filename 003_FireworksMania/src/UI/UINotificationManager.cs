@@ -78,8 +78,7 @@ namespace FireworksMania.UI
             }
 
             popup.SetTexts(title, message);
-            popup.SetEvents(yesAction);
-            popup.SetEvents(noAction);
+            popup.SetEvents(yesAction, noAction);
             popup.ShowFromQueue();
 
             Messenger.Broadcast(new MessengerEventChangeUIMode(true));
@@ -102,8 +101,7 @@ namespace FireworksMania.UI
                 {
                     saveAsAction?.Invoke(input.text);
                 }
-            });
-            popup.SetEvents(cancelAction);
+            }, cancelAction);
             popup.ShowFromQueue();
 
             Messenger.Broadcast(new MessengerEventChangeUIMode(true));
@@ -126,8 +124,7 @@ namespace FireworksMania.UI
                 {
                     okAction?.Invoke(input.text);
                 }
-            });
-            popup.SetEvents(cancelAction);
+            }, cancelAction);
             popup.ShowFromQueue();
 
             Messenger.Broadcast(new MessengerEventChangeUIMode(true));

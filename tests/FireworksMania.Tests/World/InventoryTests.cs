@@ -134,5 +134,43 @@ namespace FireworksMania.Tests.World
             var rows = GetField<GameObject>(list, "_playerListContainer").GetComponentsInChildren<PlayerListItemUIController>();
             Assert.Equal(new[] { "Host", "Guest" }, rows.Select(r => GetField<TextMeshProUGUI>(r, "_playerNameText").text));
         }
+
+        /// <summary>A mod's firework shell of a given diameter.</summary>
+        private class Shell : MonoBehaviour, FireworksMania.Core.Behaviors.IHaveEntityDiameterDefinition
+        {
+            public EntityDiameterDefinition DiameterDefinition { get; set; }
+        }
+
+        [Fact]
+        public void DiameterFilterKeepsToTheSearchAndTheLockedItems()
+        {
+            var ui = InventoryUI();
+            var search = GetField<TMP_InputField>(ui, "_searchInputField");
+            var threeInch = Asset<EntityDiameterDefinition>(("_id", "3"), ("_diameter", 3f));
+            FireworkEntityDefinition ShellItem(string id, string name)
+            {
+                var prefab = EngineLoop.CreatePrefab(id);
+                prefab.AddComponent<Shell>().DiameterDefinition = threeInch;
+                return Item(id, name, prefab: prefab);
+            }
+            Inventory(new[] { ShellItem("a", "Red Shell"), ShellItem("b", "Blue Shell"), ShellItem("c", "Secret Shell"), Item("d", "Fountain") },
+                Locked("c", false));
+            EngineLoop.Step();
+            var toggle = EngineLoop.CreatePrefab("Toggle").AddComponent<UIToggle>();
+            Child<TextMeshProUGUI>(toggle.gameObject, "Label");
+            var group = Make<UIToggleGroup>();
+            Make<InventoryDiameterFilterUIController>(("_inventoryItemContainer", Slots()[0].transform.parent.gameObject), ("_diameterFilterTabToggleGroup", group),
+                ("_diameterFilterUITogglePrefab", toggle), ("_diameterAllFilterUITogglePrefab", toggle), ("_searchInputField", search));
+            Messenger.Broadcast(new MessengerEventLoadSceneCompleted("Flat"));
+            Assert.Equal(new[] { "Blue Shell", "Fountain", "Red Shell" }, Shown());
+
+            group.toggles[1].isOn = true; // 3"
+            Assert.Equal(new[] { "Blue Shell", "Red Shell" }, Shown());
+            search.text = "red";
+            group.toggles[0].isOn = true; // all
+            Assert.Equal(new[] { "Red Shell" }, Shown());
+            group.toggles[1].isOn = true;
+            Assert.Equal(new[] { "Red Shell" }, Shown());
+        }
     }
 }

@@ -7,11 +7,14 @@ using FireworksMania.Common;
 using FireworksMania.Core.Messaging;
 using FireworksMania.Input;
 using FireworksMania.Interactions;
+using FireworksMania.ScriptableObjects;
 using FireworksMania.UI.Play;
 using FireworksMania.UI.Tooltips;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using UnityEngine.UI;
 using Xunit;
 
 namespace FireworksMania.Tests.World
@@ -111,6 +114,29 @@ namespace FireworksMania.Tests.World
             Object.Destroy(rocket);
             EngineLoop.RunFrames(2);
             Assert.False(dynamic.IsShown);
+        }
+
+        [Fact]
+        public void AReusedDynamicTooltipShowsOnlyItsOwnButtonsAndText()
+        {
+            var item = EngineLoop.CreatePrefab("Tooltip").AddComponent<TooltipUIItem>();
+            SetField(item, "_tooltipUIIconImages", new[] { Child<Image>(item.gameObject, "Icon 1"), Child<Image>(item.gameObject, "Icon 2") });
+            SetField(item, "_textLabel", Child<TextMeshProUGUI>(item.gameObject, "Text"));
+            Make<TooltipUIController>(("_tooltipUIItemPrefab", item), ("_tooltipUIItemDynamicPrefab", item),
+                ("_tooltipItemsSideParent", new GameObject("Side")), ("_tooltipItemsDynamicParent", new GameObject("Dynamic")));
+            EngineLoop.Step();
+            TooltipMetadata Tooltip(string text, int buttons) => Named(Asset<TooltipMetadata>(("Buttons", new TooltipMetadata.TooltipIconMetadata[buttons]),
+                ("LocalizedDescription", new LocalizedString("Tooltips", text))), text);
+            var ignite = Tooltip("Ignite", 2);
+            var rocket = new GameObject("Rocket");
+            Messenger.Broadcast(new MessengerEventTooltipDynamic(ignite, rocket, true));
+            Messenger.Broadcast(new MessengerEventTooltipDynamic(ignite, rocket, false));
+            Messenger.Broadcast(new MessengerEventTooltipDynamic(Tooltip("Open", 1), new GameObject("Door"), true));
+            ignite.LocalizedDescription.TableEntryReference = "Ignite it"; // the language changes
+
+            var dynamic = GameObject.Find("Dynamic").GetComponentInChildren<TooltipUIItem>();
+            Assert.Equal(new[] { true, false }, GetField<Image[]>(dynamic, "_tooltipUIIconImages").Select(x => x.gameObject.activeSelf));
+            Assert.Equal("Open", GetField<TextMeshProUGUI>(dynamic, "_textLabel").text);
         }
     }
 }

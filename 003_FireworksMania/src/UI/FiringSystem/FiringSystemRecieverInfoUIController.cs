@@ -51,6 +51,7 @@ namespace FireworksMania.UI.FiringSystem
         private readonly HashSet<Candidate> _foundCandidatesThisFrame = new HashSet<Candidate>();
         private readonly Collider[] _overlaps = new Collider[MaxOverlaps];
         private readonly RaycastHit[] _lineOfSightRayHits = new RaycastHit[MaxLineOfSightRayHits];
+        private static readonly IComparer<RaycastHit> _nearestHitFirst = Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
 
         private void Awake()
         {
@@ -185,8 +186,11 @@ namespace FireworksMania.UI.FiringSystem
 
                 if (_lineOfSightCheck)
                 {
-                    if (Physics.RaycastNonAlloc(rayOrigin, toTargetDir, _lineOfSightRayHits, dist, providerLayers, QueryTriggerInteraction.Ignore) > 0)
+                    int lineOfSightHitCount = Physics.RaycastNonAlloc(rayOrigin, toTargetDir, _lineOfSightRayHits, dist, providerLayers, QueryTriggerInteraction.Ignore);
+                    if (lineOfSightHitCount > 0)
                     {
+                        // The hits come in no particular order: the nearest one is what the view meets first
+                        Array.Sort(_lineOfSightRayHits, 0, lineOfSightHitCount, _nearestHitFirst);
                         // Accept only if the hit collider is the same as the overlap collider
                         if (_lineOfSightRayHits[0].collider != col)
                         {

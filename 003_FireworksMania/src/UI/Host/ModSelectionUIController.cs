@@ -101,6 +101,7 @@ namespace FireworksMania.UI.Host
             if (_isRefreshingModProfiles)
             {
                 yield return new WaitWhile(() => _isRefreshingModProfiles);
+                _currentRunningCoroutine = null;
                 yield break;
             }
 
@@ -166,6 +167,12 @@ namespace FireworksMania.UI.Host
             _currentRunningCoroutine = null;
         }
 
+        private void OnDisable()
+        {
+            // Disabling stops the refresh coroutine, so the next Refresh may start a new one
+            _currentRunningCoroutine = null;
+        }
+
         public void ClearAllSelection()
         {
             foreach (ModSelectionItemUIController modSelectionItem in GetCurrentModSelectionItems())
@@ -189,7 +196,14 @@ namespace FireworksMania.UI.Host
         public IEnumerable<int> SelectedModIds
         {
             get => GetCurrentModSelectionItems().Where(x => x.IsChecked).Select(x => x.ModId);
-            set => _selectedModIds = value.ToHashSet();
+            set
+            {
+                _selectedModIds = value.ToHashSet();
+                foreach (ModSelectionItemUIController modSelectionItem in GetCurrentModSelectionItems())
+                {
+                    modSelectionItem.IsChecked = _selectedModIds.Contains(modSelectionItem.ModId);
+                }
+            }
         }
 
         private void ModSelectionItem_OnIsCheckedChanged(bool isChecked)

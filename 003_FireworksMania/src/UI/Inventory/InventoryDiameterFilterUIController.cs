@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Doozy.Runtime.UIManager;
@@ -10,6 +11,8 @@ using FireworksMania.Core.Extensions;
 using FireworksMania.Core.Messaging;
 using FireworksMania.Core.UI;
 using FireworksMania.Core.Utilities;
+using FireworksMania.Inventory;
+using FireworksMania.ScriptableObjects.EntityDefinitions;
 using Steamworks.Data;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +25,7 @@ namespace FireworksMania.UI.Inventory
         [Header("General")]
         [SerializeField] private GameObject _inventoryItemContainer;
         [SerializeField] private UIToggleGroup _diameterFilterTabToggleGroup;
+        [SerializeField] private TMP_InputField _searchInputField;
         [Header("Prefabs")]
         [SerializeField] private UIToggle _diameterFilterUITogglePrefab;
         [SerializeField] private UIToggle _diameterAllFilterUITogglePrefab;
@@ -61,7 +65,7 @@ namespace FireworksMania.UI.Inventory
                     {
                         if (slot.OrNull() != null)
                         {
-                            slot.transform.gameObject.SetActive(true);
+                            slot.transform.gameObject.SetActive(slot.Item.OrNull() != null && IsShownByInventory(slot));
                         }
                     }
                 }
@@ -84,12 +88,9 @@ namespace FireworksMania.UI.Inventory
                             {
                                 IHaveEntityDiameterDefinition itemDiameterDef =
                                     slot.Item.PrefabGameObject.GetComponent<IHaveEntityDiameterDefinition>();
-                                if (itemDiameterDef != null)
-                                {
-                                    bool showItemSlot = itemDiameterDef.DiameterDefinition.Diameter ==
-                                                          diameterDefinition.Diameter;
-                                    slot.transform.gameObject.SetActive(showItemSlot);
-                                }
+                                bool showItemSlot = itemDiameterDef != null && itemDiameterDef.DiameterDefinition.Diameter ==
+                                                      diameterDefinition.Diameter;
+                                slot.transform.gameObject.SetActive(showItemSlot && IsShownByInventory(slot));
                             }
                         }
                     }
@@ -97,6 +98,16 @@ namespace FireworksMania.UI.Inventory
                 button.AddToToggleGroup(_diameterFilterTabToggleGroup);
                 button.GetComponentInChildren<TMP_Text>().text = $"{diameterDefinition.Diameter}\"";
             }
+        }
+
+        // The inventory's own rules: a slot shows when its item matches the search and is not a locked item hidden while locked
+        private bool IsShownByInventory(InventoryItemSlotButton slot)
+        {
+            string searchQuery = _searchInputField != null ? _searchInputField.text.Trim() : "";
+            LockedEntityDefinition lockedDefinition = InventoryManager.Instance.GetLockedEntityDefinition(slot.Item.Id);
+            bool isLocked = lockedDefinition != null && !InventoryManager.Instance.IsUnlockedByPlayer(slot.Item.Id);
+            return (!isLocked || lockedDefinition.ShowInInventoryWhenLocked)
+                && slot.Item.ItemName.IndexOf(searchQuery, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private IEnumerable<EntityDiameterDefinition> GetPossibleDiameterDefinitions()

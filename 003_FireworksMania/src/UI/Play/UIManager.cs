@@ -148,6 +148,8 @@ namespace FireworksMania.UI.Play
 
         private void OnDestroy()
         {
+            Messenger.RemoveListener<MessengerEventPickedUpObjectThrowingForceChanged>(PlayerUIManager_PickUpToolThrowingForceChanged);
+
             _chatUIController.OnActivate -= ChatUIController_OnActivate;
             _chatUIController.OnDeactivate -= ChatUIController_OnDeactivate;
 

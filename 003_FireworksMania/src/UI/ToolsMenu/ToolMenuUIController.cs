@@ -44,6 +44,11 @@ namespace FireworksMania.UI.ToolsMenu
             Messenger.AddListener<MessengerEventOwnerPlayerSpawned>(OnOwnerPlayerSpawned);
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<MessengerEventOwnerPlayerSpawned>(OnOwnerPlayerSpawned);
+        }
+
         private void Start()
         {
             var toolMenuButtons = GetComponentsInChildren<ToolMenuButton>();

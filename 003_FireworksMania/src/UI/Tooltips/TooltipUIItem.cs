@@ -40,6 +40,11 @@ namespace FireworksMania.UI.Tooltips
 
         public void Setup(TooltipMetadata tooltip, string customText = "")
         {
+            if (_tooltipMeta?.LocalizedDescription != null)
+            {
+                _tooltipMeta.LocalizedDescription.StringChanged -= LocalizedDescription_StringChanged;
+            }
+
             _tooltipMeta = tooltip;
 
             for(int i = 0; i < _tooltipMeta.Buttons.Length; i++)
@@ -47,6 +52,11 @@ namespace FireworksMania.UI.Tooltips
                 TooltipMetadata.TooltipIconMetadata tooltipIcon = _tooltipMeta.Buttons[i];
                 _tooltipUIIconImages[i].sprite = tooltipIcon.Icon;
                 _tooltipUIIconImages[i].gameObject.SetActive(true);
+            }
+
+            for (int i = _tooltipMeta.Buttons.Length; i < _tooltipUIIconImages.Length; i++)
+            {
+                _tooltipUIIconImages[i].gameObject.SetActive(false);
             }
 
             _tooltipMeta.LocalizedDescription.StringChanged += LocalizedDescription_StringChanged;
