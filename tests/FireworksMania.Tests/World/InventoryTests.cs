@@ -160,7 +160,7 @@ namespace FireworksMania.Tests.World
             Child<TextMeshProUGUI>(toggle.gameObject, "Label");
             var group = Make<UIToggleGroup>();
             Make<InventoryDiameterFilterUIController>(("_inventoryItemContainer", Slots()[0].transform.parent.gameObject), ("_diameterFilterTabToggleGroup", group),
-                ("_diameterFilterUITogglePrefab", toggle), ("_diameterAllFilterUITogglePrefab", toggle), ("_searchInputField", search));
+                ("_diameterFilterUITogglePrefab", toggle), ("_diameterAllFilterUITogglePrefab", toggle));
             Messenger.Broadcast(new MessengerEventLoadSceneCompleted("Flat"));
             Assert.Equal(new[] { "Blue Shell", "Fountain", "Red Shell" }, Shown());
 

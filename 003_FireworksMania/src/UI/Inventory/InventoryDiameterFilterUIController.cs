@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Doozy.Runtime.UIManager;
@@ -11,8 +10,6 @@ using FireworksMania.Core.Extensions;
 using FireworksMania.Core.Messaging;
 using FireworksMania.Core.UI;
 using FireworksMania.Core.Utilities;
-using FireworksMania.Inventory;
-using FireworksMania.ScriptableObjects.EntityDefinitions;
 using Steamworks.Data;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,7 +22,6 @@ namespace FireworksMania.UI.Inventory
         [Header("General")]
         [SerializeField] private GameObject _inventoryItemContainer;
         [SerializeField] private UIToggleGroup _diameterFilterTabToggleGroup;
-        [SerializeField] private TMP_InputField _searchInputField;
         [Header("Prefabs")]
         [SerializeField] private UIToggle _diameterFilterUITogglePrefab;
         [SerializeField] private UIToggle _diameterAllFilterUITogglePrefab;
@@ -53,6 +49,7 @@ namespace FireworksMania.UI.Inventory
         private void Populate()
         {
             IEnumerable<EntityDiameterDefinition> diameters = GetPossibleDiameterDefinitions();
+            InventoryUIController inventoryUIController = FindObjectOfType<InventoryUIController>();
 
             UIToggle allButton = Instantiate(_diameterAllFilterUITogglePrefab, _diameterFilterTabToggleGroup.transform);
             allButton.onToggleValueChangedCallback += (args) =>
@@ -65,7 +62,8 @@ namespace FireworksMania.UI.Inventory
                     {
                         if (slot.OrNull() != null)
                         {
-                            slot.transform.gameObject.SetActive(slot.Item.OrNull() != null && IsShownByInventory(slot));
+                            slot.transform.gameObject.SetActive(slot.Item.OrNull() != null);
+                            inventoryUIController.FilterSingleItem(slot, slot.Item);
                         }
                     }
                 }
@@ -90,7 +88,11 @@ namespace FireworksMania.UI.Inventory
                                     slot.Item.PrefabGameObject.GetComponent<IHaveEntityDiameterDefinition>();
                                 bool showItemSlot = itemDiameterDef != null && itemDiameterDef.DiameterDefinition.Diameter ==
                                                       diameterDefinition.Diameter;
-                                slot.transform.gameObject.SetActive(showItemSlot && IsShownByInventory(slot));
+                                slot.transform.gameObject.SetActive(showItemSlot);
+                                if (showItemSlot)
+                                {
+                                    inventoryUIController.FilterSingleItem(slot, slot.Item);
+                                }
                             }
                         }
                     }
@@ -98,16 +100,6 @@ namespace FireworksMania.UI.Inventory
                 button.AddToToggleGroup(_diameterFilterTabToggleGroup);
                 button.GetComponentInChildren<TMP_Text>().text = $"{diameterDefinition.Diameter}\"";
             }
-        }
-
-        // The inventory's own rules: a slot shows when its item matches the search and is not a locked item hidden while locked
-        private bool IsShownByInventory(InventoryItemSlotButton slot)
-        {
-            string searchQuery = _searchInputField != null ? _searchInputField.text.Trim() : "";
-            LockedEntityDefinition lockedDefinition = InventoryManager.Instance.GetLockedEntityDefinition(slot.Item.Id);
-            bool isLocked = lockedDefinition != null && !InventoryManager.Instance.IsUnlockedByPlayer(slot.Item.Id);
-            return (!isLocked || lockedDefinition.ShowInInventoryWhenLocked)
-                && slot.Item.ItemName.IndexOf(searchQuery, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private IEnumerable<EntityDiameterDefinition> GetPossibleDiameterDefinitions()

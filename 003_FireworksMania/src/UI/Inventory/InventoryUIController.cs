@@ -136,7 +136,7 @@ namespace FireworksMania.UI.Inventory
             UpdateTabVisibility();
         }
         
-        private void FilterSingleItem(InventoryItemSlotButton button, BaseInventoryEntityDefinition item)
+        internal void FilterSingleItem(InventoryItemSlotButton button, BaseInventoryEntityDefinition item)
         {
             if (item == null)
             {
