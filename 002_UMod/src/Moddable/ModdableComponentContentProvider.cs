@@ -42,7 +42,18 @@ namespace UMod.Moddable
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                foreach (var type in assembly.GetTypes())
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // the types that did load are still searched
+                    types = Array.FindAll(e.Types, t => t != null);
+                }
+
+                foreach (var type in types)
                 {
                     if (type.IsDefined(typeof(ModdableComponentAssetProviderAttribute), false))
                     {

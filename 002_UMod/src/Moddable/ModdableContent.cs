@@ -349,6 +349,10 @@ namespace UMod.Moddable
         {
             if (autoApplyContent)
             {
+                host.OnModWillUnload += () => OnModWillUnload(host);
+                // the last loaded mod takes over the content that earlier mods applied
+                if (ConflictBehaviour == ModdableConflictBehaviour.LastLoaded)
+                    RevertModdableContent();
                 ApplyModdableContent(ModHost.AllLoadedModHosts);
             }
         }
@@ -367,11 +371,11 @@ namespace UMod.Moddable
             {
                 // unload revert behaviour. Cycle all mods except the recently unloaded and apply 
                 // whatever mods are still suitable supposed to be applied.
-                // Only mods that have previously been evaluated and failed will be reevaluated and so other mods 
-                // that were previously closed, will remain applied
+                // The content of the unloaded mod is reverted first, so the other mods are evaluated again
                 List<ModHost> loadedModHosts = new List<ModHost>(ModHost.AllLoadedModHosts);
                 if (loadedModHosts.Contains(contentOwner))
                     loadedModHosts.Remove(contentOwner);
+                RevertModdableContent();
                 ApplyModdableContent(loadedModHosts.ToArray());
             }
         }
@@ -456,10 +460,10 @@ namespace UMod.Moddable
                 sharedHostSet.Add(modHost);
             }
             // sort mods by time loaded
-            sharedHostSet.OrderBy((m) => m.LoadResult.LoadTimestamp.Ticks);
+            sharedHostSet = sharedHostSet.OrderBy((m) => m.LoadResult.LoadTimestamp.Ticks).ToList();
         }
 
-        void ApplyModdableContentWithConflictHandling(ICollection<ModHost> hosts, string assetName)
+        void ApplyModdableContentWithConflictHandling(List<ModHost> hosts, string assetName)
         {
             // if last matching mod content gets priority then reverse the order
             if (ConflictBehaviour == ModdableConflictBehaviour.LastLoaded)
@@ -467,18 +471,18 @@ namespace UMod.Moddable
                 hosts.Reverse();
             }
 
-            for (int i = 0; i < sharedHostSet.Count; i++)
+            for (int i = 0; i < hosts.Count; i++)
             {
                 bool hasMatch = false;
 
                 // target asset cannot exist with or without index suffix
                 if (AllowAssetIndexing)
                 {
-                    hasMatch = sharedHostSet[i].Assets.ExistsIndexed(assetName);
+                    hasMatch = hosts[i].Assets.ExistsIndexed(assetName);
                 }
                 else
                 {
-                    hasMatch = sharedHostSet[i].Assets.Exists(assetName);
+                    hasMatch = hosts[i].Assets.Exists(assetName);
                 }
 
                 if (hasMatch)
@@ -486,7 +490,7 @@ namespace UMod.Moddable
                     IModAsset[] destAssets = null;
                     if (AllowAssetIndexing)
                     {
-                        destAssets = sharedHostSet[i].Assets.FindIndexed(assetName);
+                        destAssets = hosts[i].Assets.FindIndexed(assetName);
                     }
                     else
                     {
@@ -496,7 +500,7 @@ namespace UMod.Moddable
                         // Note: applying indexed named mod content to unindexed targets is not allowed.
 
                         // look for unindexed target asset name... E.g MyMaterial
-                        var asset = sharedHostSet[i].Assets.Find(assetName);
+                        var asset = hosts[i].Assets.Find(assetName);
                         destAssets = asset != null ? new IModAsset[] { asset } : new IModAsset[0];
                     }
 
@@ -522,10 +526,14 @@ namespace UMod.Moddable
                             }
                         }
 
+                        // the first mod in conflict order keeps the content it applied
+                        if (ConflictBehaviour != ModdableConflictBehaviour.RevertDefault && GetAppliedContentWithIndex(destAssetData.AssetIndexValue) != null)
+                            continue;
+
                         ModdableComponentContent moddableContent = GetInitialComponentContent(destAssetData.AssetIndexValue);
                         AppliedModdableContent newAppliedContent = new AppliedModdableContent(this, targetModdableComponent, componentContentProvider, moddableContent);
                         appliedContent.Add(newAppliedContent);
-                        LoadAndReplaceModdableContent(sharedHostSet[i], destAssetData, newAppliedContent);
+                        LoadAndReplaceModdableContent(hosts[i], destAssetData, newAppliedContent);
                     }
                 }
             }

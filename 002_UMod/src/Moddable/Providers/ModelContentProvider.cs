@@ -74,6 +74,11 @@ namespace UMod.Moddable.Providers
                 foreach (var rend in component.GetComponentsInChildren<Renderer>())
                     rend.enabled = false;
 
+                // replace any previously added model
+                var prevModel = component.Find(moddableModelName);
+                if (prevModel != null)
+                    GameObject.Destroy(prevModel.gameObject);
+
                 GameObject instance = GameObject.Instantiate(sourceObject);
                 instance.name = moddableModelName;
                 instance.transform.SetParent(component, false);

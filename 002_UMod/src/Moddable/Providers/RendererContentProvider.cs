@@ -48,7 +48,10 @@ namespace UMod.Moddable.Providers
                     else
                     {
                         // applies to specified material only (by index)
-                        component.material.SetTexture(content.ContentIndex, targetTexture);
+                        Material[] currMaterials = component.materials;
+                        if (content.ContentIndex >= currMaterials.Length)
+                            return false;
+                        currMaterials[content.ContentIndex].mainTexture = targetTexture;
                     }
                     return true;
                 }

@@ -130,6 +130,7 @@ namespace UMod.Scripting.Runtime
 
         public void OnDestroy()
         {
+            ScriptProxy.OnWillDispose -= RemoveScript;
             SceneManager.activeSceneChanged -= OnSceneWillChange;
             RemoveScripts();
         }
