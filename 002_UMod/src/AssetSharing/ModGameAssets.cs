@@ -60,6 +60,8 @@ namespace UMod.AssetSharing
     public void Clear()
     {
       gameAssetInfos.Clear();
+      assetLookup = null;
+      guidGameAssetLookup = null;
     }
 
     public IGameAsset AddGameAsset(string assetRelativePath, string assetGUID)
@@ -72,6 +74,8 @@ namespace UMod.AssetSharing
       int nextIndex = gameAssetInfos.Count;
       ModGameAssetInfo newAssetInfo = new ModGameAssetInfo(new GameAssetReference(assetGUID), assetRelativePath, nextIndex);
       gameAssetInfos.Add(newAssetInfo);
+      assetLookup = null;
+      guidGameAssetLookup = null;
       return newAssetInfo;
     }
 

@@ -39,6 +39,7 @@ namespace UMod.Debugging
                 if (value != logLocation)
                 {
                     logLocation = value;
+                    ioError = false;
                     Dispose();
                 }
             }

@@ -83,7 +83,7 @@ namespace UMod.Moddable
             if (!owningHost.IsModLoaded)
                 throw new ArgumentException("The specified mod host does not have a valid mod loaded and cannot be referenced as a moddable content owner");
 
-            if (moddedContent.IsValid && this.owningHost != null)
+            if (this.owningHost != null)
             {
                 this.owningHost.OnModWillUnload -= OnHostWillUnload;
             }

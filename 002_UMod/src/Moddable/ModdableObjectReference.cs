@@ -65,12 +65,15 @@ namespace UMod.Moddable
         {
             long referenceID = -1;
             byte[] buffer = new byte[sizeof(long)];
-            while (referenceID == -1 || usedReferenceIDs.Contains(referenceID))
+            lock (usedReferenceIDs)
             {
-                rand.NextBytes(buffer);
-                referenceID = BitConverter.ToInt64(buffer, 0);
+                while (referenceID == -1 || usedReferenceIDs.Contains(referenceID))
+                {
+                    rand.NextBytes(buffer);
+                    referenceID = BitConverter.ToInt64(buffer, 0);
+                }
+                usedReferenceIDs.Add(referenceID);
             }
-            usedReferenceIDs.Add(referenceID);
             // special case since we need a uniqie indentifier
             return new ModdableObjectReference() { referenceID = referenceID };
         }

@@ -567,6 +567,11 @@ namespace UMod.Scripting
 
                 foreach (var x in e.LoaderExceptions)
                     UnityEngine.Debug.LogException(x);
+
+                if (throwOnError)
+                    throw;
+                else
+                    return false;
             }
             catch (Exception e)
             {
@@ -593,6 +598,8 @@ namespace UMod.Scripting
 
             if (activeDomains.Contains(this))
                 activeDomains.Remove(this);
+
+            sandbox = null;
         }
 
 
