@@ -49,13 +49,13 @@ namespace FireworksMania
 			yield return ModManager.Instance.RefreshMapModDataItems();
 			_mapButtonListScrollview.SetActive(true);
 			_mapLoadingPanel.SetActive(false);
-			_currentRunningCoroutine = null;
 
 			foreach(var mapDefinition in ModManager.Instance.MapDataItems.Where(x => x.BuildIn != null).Select(x => x.BuildIn.MapDefinition))
 			{
 				Instantiate(_mapSelectButtonPrefab, _mapButtonListContainer.transform).Setup(mapDefinition);
 				yield return new WaitForSeconds(0.05f);
 			}
+			_currentRunningCoroutine = null;
 		}
 	}
 }

@@ -85,6 +85,12 @@ public class PlayerCharacterController : NetworkBehaviour
     {
         _lockRotation = args.LockRotation;
     }
+
+    public override void OnDestroy()
+    {
+        Messenger.RemoveListener<MessengerEventPlayerLockRotationRequest>(OnLockRotationRequest);
+        base.OnDestroy();
+    }
     
     public override void OnNetworkSpawn()
     {

@@ -51,7 +51,7 @@ namespace FireworksMania.Common
                 return;
             }
 
-            _currentlySpawned.OnDestroyed += x => OnFireworkDestroyed(x);
+            _currentlySpawned.OnDestroyed += OnFireworkDestroyed;
             StartCoroutine(SpawnFireworkAnimated(_currentlySpawned.transform));
         }
 
@@ -69,7 +69,7 @@ namespace FireworksMania.Common
         {
             if (_currentlySpawned != null)
             {
-                _currentlySpawned.OnDestroyed -= x => OnFireworkDestroyed(x);
+                _currentlySpawned.OnDestroyed -= OnFireworkDestroyed;
                 // Clearing the reference stops OnDestroy from touching the destroyed firework.
                 _currentlySpawned = null;
             }
@@ -105,7 +105,7 @@ namespace FireworksMania.Common
         {
             if (_currentlySpawned != null)
             {
-                _currentlySpawned.OnDestroyed -= x => OnFireworkDestroyed(x);
+                _currentlySpawned.OnDestroyed -= OnFireworkDestroyed;
             }
 
             // Cancels a respawn that is still waiting out its delay.

@@ -438,6 +438,13 @@ namespace FireworksMania.Common
 
                 yield return new WaitUntil(() => getLobbyTask.IsCompleted);
 
+                if (getLobbyTask.IsFaulted)
+                {
+                    Debug.LogException(getLobbyTask.Exception);
+                    yield return delay;
+                    continue;
+                }
+
                 var lobby = getLobbyTask.Result;
 
                 var unityAuthIdentifiers = _clientDataDictionary.Values.Select(x => x.UnityPlayerId.ToString()).ToHashSet();

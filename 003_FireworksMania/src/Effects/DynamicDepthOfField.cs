@@ -53,7 +53,7 @@ namespace FireworksMania.Effects
 
         private void Update()
         {
-            if (_rigidness <= 0f)
+            if (_rigidness <= 0f || float.IsInfinity(_targetFocusDistance) || float.IsInfinity(_depthOfField.focusDistance.value))
             {
                 _depthOfField.focusDistance.value = _targetFocusDistance;
             }
@@ -63,7 +63,7 @@ namespace FireworksMania.Effects
                     Mathf.Lerp(_depthOfField.focusDistance.value, _targetFocusDistance, _rigidness * Time.deltaTime);
             }
 
-            if (Mathf.Approximately(_targetFocusDistance, _maxDistance))
+            if (_targetFocusDistance == _maxDistance || Mathf.Approximately(_targetFocusDistance, _maxDistance))
             {
                 _depthOfField.aperture.value = Mathf.Lerp(_depthOfField.aperture.value, _maxAperture, _rigidness * Time.deltaTime);
             }
@@ -72,7 +72,7 @@ namespace FireworksMania.Effects
                 _depthOfField.aperture.value = Mathf.Lerp(_depthOfField.aperture.value, _minAperture, _rigidness * Time.deltaTime);
             }
 
-            _depthOfField.active = !Mathf.Approximately(_maxDistance, _depthOfField.focusDistance.value);
+            _depthOfField.active = _maxDistance != _depthOfField.focusDistance.value && !Mathf.Approximately(_maxDistance, _depthOfField.focusDistance.value);
         }
 
         private void SettingsManagerOnSettingChanged(OnSettingChangedArgs args)

@@ -109,7 +109,7 @@ namespace FireworksMania.Interactions
             b = Vector3.Lerp(a, b, 0.6f);
             for (var i = 0; i < _arcResolution - 1; i++)
             {
-                var t = (float)i / _arcResolution;
+                var t = (float)i / (_arcResolution - 1);
                 _inputPoints[i] = Vector3.Lerp(Vector3.Lerp(a, b, t), Vector3.Lerp(b, c, t), t);
             }
             _inputPoints[_arcResolution - 1] = c;

@@ -37,6 +37,11 @@ namespace FireworksMania.Interactions
                 Messenger.AddListener<MessengerEventToolItemChanged>(OnToolItemChanged);
             }
         }
+        public override void OnDestroy()
+        {
+            Messenger.RemoveListener<MessengerEventToolItemChanged>(OnToolItemChanged);
+            base.OnDestroy();
+        }
         private void Update()
         {
             if (!IsOwner)

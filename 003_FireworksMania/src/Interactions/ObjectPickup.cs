@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using DG.Tweening;
 using FireworksMania.Common;
 using FireworksMania.Core.Behaviors;
@@ -41,6 +42,7 @@ namespace FireworksMania.Interactions
 
         private Quaternion _grabbedRigidbodyRotationDifference;
         private int _grabbedRigidbodyOriginalLayerMaskInteger;
+        private readonly Dictionary<GameObject, int> _grabbedRigidbodyOriginalLayers = new Dictionary<GameObject, int>();
 
         private Coroutine _pickUpCoroutine;
         private Camera _camera;
@@ -232,6 +234,8 @@ namespace FireworksMania.Interactions
             _grabbedRigidbodyRotationDifference = Quaternion.Inverse(_camera.transform.rotation) * _grabbedRigidbody.rotation;
 
             _grabbedRigidbodyOriginalLayerMaskInteger = _grabbedRigidbody.gameObject.layer;
+            _grabbedRigidbodyOriginalLayers.Clear();
+            foreach (Transform part in _grabbedRigidbody.GetComponentsInChildren<Transform>(true)) _grabbedRigidbodyOriginalLayers[part.gameObject] = part.gameObject.layer;
 
             _grabbedRigidbody.useGravity = false;
             _grabbedRigidbody.freezeRotation = true;
@@ -397,6 +401,7 @@ namespace FireworksMania.Interactions
             _grabbedRigidbody.isKinematic = false;
             _grabbedRigidbody.interpolation = _grabbedRigidbodyInitialInterpolationSetting;
             SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _grabbedRigidbodyOriginalLayerMaskInteger);
+            foreach (var part in _grabbedRigidbodyOriginalLayers) if (part.Key != null) part.Key.layer = part.Value;
         }
     }
 }

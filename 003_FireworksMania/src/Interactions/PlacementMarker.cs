@@ -51,6 +51,7 @@ namespace FireworksMania.Interactions
                     Vector3.down,
                     10,
                     _collisionLayers);
+                System.Array.Sort(hitColliders, (x, y) => x.distance.CompareTo(y.distance));
 
                 for (int i = 0; i < hitColliders.Length; i++)
                 {

@@ -915,8 +915,8 @@ namespace FireworksMania.Modding
 
             while (modAsyncOperation.IsDone == false)
             {
-                Messenger.Broadcast(new MessengerEventLoadSceneProgress(_loadingModsLocalizedString.GetLocalizedString(), 1 - modAsyncOperation.Progress));
-                Messenger.Broadcast(new MessengerEventModLoadingProgress(_loadingModsLocalizedString.GetLocalizedString(), 1 - modAsyncOperation.Progress));
+                Messenger.Broadcast(new MessengerEventLoadSceneProgress(_loadingModsLocalizedString.GetLocalizedString(), modAsyncOperation.Progress));
+                Messenger.Broadcast(new MessengerEventModLoadingProgress(_loadingModsLocalizedString.GetLocalizedString(), modAsyncOperation.Progress));
                 yield return null;
             }
             yield return null;
@@ -1205,7 +1205,7 @@ namespace FireworksMania.Modding
         {
             if (inventoryItem.PrefabGameObject.GetComponent<NetworkObject>() == null)
             {
-                if (string.CompareOrdinal(modHost.CurrentMod.ModToolsVersion, "2023.1.6") <= 0)
+                if (Version.TryParse(modHost.CurrentMod.ModToolsVersion, out Version modToolsVersion) ? modToolsVersion <= new Version(2023, 1, 6) : string.CompareOrdinal(modHost.CurrentMod.ModToolsVersion, "2023.1.6") <= 0)
                 {
                     var nt = (NetworkTransform) inventoryItem.PrefabGameObject.AddComponent<ClientNetworkTransform>();
                     nt.SyncScaleX = false;

@@ -92,7 +92,7 @@ namespace FireworksMania.UI
 
         private string ReplaceBadWord(string text, string badword)
         {
-            return text.Replace(badword, "****");
+            return Regex.Replace(text, $@"\b{Regex.Escape(badword)}\b", "****");
         }
     }
 }

@@ -13,7 +13,7 @@ namespace FireworksMania.UI
 
         private void Start()
         {
-            _netStatsMonitor.enabled = false;
+            _netStatsMonitor.enabled = Application.isEditor && _visibleOnStartInEditor;
         }
 
         public enum Position

@@ -6,6 +6,7 @@ using FireworksMania.Persistance;
 using FireworksMania.UI.Host;
 using Newtonsoft.Json;
 using Unity.Netcode;
+using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 using UnityEngine;
 using Xunit;
@@ -192,6 +193,27 @@ namespace FireworksMania.Tests.Session
             EngineLoop.Step();
 
             Assert.True(firework == null);
+        }
+
+        [Fact]
+        public void PlayersWhoLeftAreStillRemovedFromTheLobbyAfterAFailedLobbyFetch()
+        {
+            StartManagers();
+            StartHost(Config(ConnectionTypes.SteamRelay));
+            var lobby = GetField<System.Collections.IList>(LobbyService.Instance, "_lobbies").Cast<Lobby>().Single(x => x.LobbyCode == SharedNetworkManager.Instance.JoinCode);
+            string lobbyId = lobby.Id;
+            void RunSeconds(int seconds)
+            {
+                for (int i = 0; i < seconds && lobby.Players.Any(x => x.Id == "left"); i++) { EngineLoop.Step(1f); System.Threading.Thread.Sleep(10); }
+            }
+
+            lobby.Id = "unreachable"; // the lobby service fails to find the lobby for a while
+            lobby.Players.Add(new Unity.Services.Lobbies.Models.Player { Id = "left", LastUpdated = System.DateTime.UtcNow.AddMinutes(-5) });
+            RunSeconds(20);
+            lobby.Id = lobbyId;
+            RunSeconds(60);
+
+            Assert.DoesNotContain(lobby.Players, x => x.Id == "left");
         }
     }
 }

@@ -144,6 +144,7 @@ namespace FireworksMania.Tests.Tools
             var player = Player();
             var rocket = Rocket(0f, 0f, 1.5f);
             var body = rocket.GetComponent<Rigidbody>();
+            FuseOf(rocket).gameObject.layer = 9; // a part on a layer of its own
             EngineLoop.Step();
             void PickUp()
             {
@@ -167,6 +168,7 @@ namespace FireworksMania.Tests.Tools
             Tap(Slot(4));
             Assert.Null(rocket.GetComponent<IsPickedUp>());
             Assert.Equal(Vector3.zero, body.linearVelocity);
+            Assert.Equal((0, 9), (rocket.gameObject.layer, FuseOf(rocket).gameObject.layer));
 
             Tap(Slot(4));
             PickUp();

@@ -6,6 +6,7 @@ using Doozy.Runtime.UIManager.Containers;
 using FireworksMania.Common;
 using FireworksMania.Core.Definitions.EntityDefinitions;
 using FireworksMania.Core.Persistence;
+using FireworksMania.Input;
 using FireworksMania.Persistance;
 using FireworksMania.UI;
 using FireworksMania.UI.Inventory;
@@ -85,6 +86,7 @@ namespace FireworksMania.Tests.World
 
             Assert.True(WaitFor(() => _loadingView.isVisible));
             Assert.True(WaitFor(() => !_loadingView.isVisible && Rows().Length == 1));
+            Assert.Equal(InputContext.GamePlay, InputManager.Instance.CurrentContext);
             var folder = Path.Combine(DataPath, "Blueprints");
             var saved = JsonConvert.DeserializeObject<SaveableBlueprintData>(File.ReadAllText(Path.Combine(folder, "My show.json")));
             Assert.Equal("Amazing show, containing 2 items!", saved.Description);
@@ -122,6 +124,33 @@ namespace FireworksMania.Tests.World
             var after = Entities();
             Assert.Equal(before, after.Select(x => (x.transform.position, x.GetComponent<Rigidbody>().isKinematic)));
             Assert.All(after, x => Assert.True(x.GetComponent<NetworkObject>().IsSpawned));
+        }
+
+        [Fact]
+        public void SaveAsWithAnEmptyNameGivesTheInputBack()
+        {
+            _ui.SaveAs();
+            Assert.Equal(InputContext.TextInputGeneral, InputManager.Instance.CurrentContext);
+            new GameObject("Name").AddComponent<TMP_InputField>().transform.SetParent(Popup().transform);
+            Popup().buttons[0].Click();
+
+            Assert.Equal(InputContext.GamePlay, InputManager.Instance.CurrentContext);
+        }
+
+        [Fact]
+        public void OverwritingTheSelectedBlueprintGivesTheInputBack()
+        {
+            Make<ToolMenuUIController>().QuickSave();
+            Assert.True(WaitFor(() => _loadingView.isVisible) && WaitFor(() => !_loadingView.isVisible));
+            _ui.RefreshBlueprintList();
+            Assert.True(WaitFor(() => Rows().Length == 1));
+            Rows()[0].GetComponent<UIToggle>().isOn = true;
+
+            _ui.SaveSelected();
+            Popup().buttons[0].Click();
+            Assert.True(WaitFor(() => _loadingView.isVisible) && WaitFor(() => !_loadingView.isVisible));
+
+            Assert.Equal(InputContext.GamePlay, InputManager.Instance.CurrentContext);
         }
     }
 }

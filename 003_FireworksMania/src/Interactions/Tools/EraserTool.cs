@@ -126,6 +126,8 @@ namespace FireworksMania.Interactions.Tools
 			else
 			{
 				Debug.LogWarning($"Only earasing '{_currentLookingAtGameObject.name}' locally as it's not an networkobject");
+				_currentLookingAtRemoveable.Erase();
+				_currentLookingAtGameObject.DestroyOrDespawn();
 			}
 			
 			Messenger.Broadcast(new MessengerEventPlaySoundAtVector3(

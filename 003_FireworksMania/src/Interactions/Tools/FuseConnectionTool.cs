@@ -114,6 +114,7 @@ namespace FireworksMania.Interactions.Tools {
         private void OnLookingAtGameObjectsChanged(GameObject[] lookingAtObjects) {
             if (lookingAtObjects == null || lookingAtObjects.Length == 0) {
                 ResetTarget();
+                UpdateTooltips();
                 return;
             }
 
@@ -128,7 +129,7 @@ namespace FireworksMania.Interactions.Tools {
                     Messenger.Broadcast(
                         new MessengerEventStartHighlightObject(lookAtGameObject,
                             ObjectHighlightManager.HighlightColor.White));
-                    return;
+                    break;
                 }
 
                 ResetTarget();
@@ -154,6 +155,9 @@ namespace FireworksMania.Interactions.Tools {
 
                 if (GetFuseConnections(_currentLookingAtFuseConnectionPoint.Fuse).Any()) {
                     DetachConnectedFusesToolTip.Show();
+                }
+                else {
+                    DetachConnectedFusesToolTip.Hide();
                 }
             }
             else {

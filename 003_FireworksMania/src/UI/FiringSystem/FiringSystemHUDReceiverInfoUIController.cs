@@ -81,6 +81,7 @@ namespace FireworksMania.UI.FiringSystem
         {
             _moduleText.text = string.Empty;
             _cueText.text = string.Empty;
+            _timeText.text = string.Empty;
             SetAlpha(0f);
         }
 

@@ -123,6 +123,7 @@ namespace FireworksMania.UI.Inventory
           string.Empty,
           async () =>
           {
+            InputManager.Instance.SetContext(previousContext);
             OnLoading?.Invoke();
             Signal.Send(StreamId.UI.SceneTransitioning, string.Empty);
             await FireworksManager.Instance.BlueprintManager.SaveAsAsync(_selectedBlueprintButton.Data.FileNameWithoutExtension, _cancellationToken);
@@ -145,6 +146,7 @@ namespace FireworksMania.UI.Inventory
         "Save as...", "Give your blueprint a name so you can identify it later",
         async fileName =>
         {
+          InputManager.Instance.SetContext(previousContext);
           if (string.IsNullOrEmpty(fileName) || string.IsNullOrWhiteSpace(fileName))
           {
             return;

@@ -109,7 +109,7 @@ namespace FireworksMania.UI.Join
                     await Cysharp.Threading.Tasks.UniTask.Yield();
                 }
 
-                if (lobbies.Results.Count == 0)
+                if (validServerList.Count == 0)
                 {
                     _noServersFoundFallback.SetActive(true);
                 }
