@@ -42,7 +42,7 @@ namespace UMod
         {
             foreach (ModHost host in ModHost.AllModHosts)
             {
-                if (host.Assets.Exists(name))
+                if (host.IsModActivated && host.Assets.Exists(name))
                     return host;
             }
             return null;

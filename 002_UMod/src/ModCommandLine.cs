@@ -17,7 +17,8 @@ namespace UMod
         {
             get
             {
-                Parse();
+                if (!preparsed)
+                    Parse();
                 return paths.Length != 0;
             }
         }
@@ -25,7 +26,8 @@ namespace UMod
         {
             get
             {
-                Parse();
+                if (!preparsed)
+                    Parse();
                 return paths.Length > 0 ? paths[0] : null;
             }
         }
@@ -33,7 +35,8 @@ namespace UMod
         {
             get
             {
-                Parse();
+                if (!preparsed)
+                    Parse();
                 foreach (var path in paths)
                     yield return path;
             }

@@ -87,7 +87,7 @@ namespace UMod
 		ModHost owner = null;
 		Uri path = null;
 		ModIdentity identity = null;
-		ModAssets assets = null;
+		Bridge.ModAssets assets = null;
 		ModSharedAssets sharedAssets = null;
 		ModScenes scenes = null;
 		ModScenesBridge sharedScenes = null;
@@ -129,7 +129,7 @@ namespace UMod
 			}
 
 			// Initialize regular local assets
-			assets = new ModAssets(owner, bundle, modFolderLocation, metaPaths);
+			assets = new Bridge.ModAssets(owner, bundle, modFolderLocation, metaPaths);
 
 			// Initialize shared local asset accessor
 			var sharedAccessors = new List<IModAssets>();

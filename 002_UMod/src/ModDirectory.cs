@@ -192,8 +192,11 @@ namespace UMod
 					if (mod == null)
 						continue;
 
-					return string.Compare(mod.NameInfo.ModVersion, version) == 0;
+					if (string.Compare(mod.NameInfo.ModVersion, version) == 0)
+						return true;
 				}
+
+				return false;
 			}
 
 			return cachedResults.Count > 0;
@@ -232,8 +235,8 @@ namespace UMod
 				if (mod.GetModUniqueIdentifier() != identifier)
 					continue;
 
-				if (string.IsNullOrEmpty(version) == false)
-					return string.Compare(mod.NameInfo.ModVersion, version) == 0;
+				if (string.IsNullOrEmpty(version) == false && string.Compare(mod.NameInfo.ModVersion, version) != 0)
+					continue;
 
 				return true;
 			}
@@ -571,6 +574,8 @@ namespace UMod
 		static IEnumerable<FileInfo> EnumerateFilesInDirectory(DirectoryInfo info, bool reccursive)
 		{
 			SearchOption option = reccursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
+			if (!Directory.Exists(info.FullName))
+				return new FileInfo[0];
 			return info.GetFiles("*" + ModScriptableAsset<UModSharedSettings>.Active.ModFileExtension, option);
 		}
 

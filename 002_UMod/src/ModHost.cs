@@ -578,6 +578,11 @@ namespace UMod
 
 			context = null;
 
+			sharedAssetsResource?.Dispose();
+			sceneAssetsResource?.Dispose();
+			sharedAssetsResource = null;
+			sceneAssetsResource = null;
+
 			isLoaded = false;
 			isLoading = false;
 			isActivated = false;
@@ -761,6 +766,8 @@ namespace UMod
 						}
 
 						hostDependencies.Add(deps[i]);
+						// Hook into the unload so we can receive a callback when the mod is going to be unloaded
+						deps[i].OnModWillUnload += OnModDependencyWillUnload;
 					}
 
 
@@ -1346,7 +1353,7 @@ namespace UMod
 			}
 
 			if (IsModLoaded)
-				UnloadMod();
+				UnloadMod(false);
 
 			isLoading = true;
 

@@ -1,8 +1,13 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using FireworksMania.Tests.Mods;
+using Newtonsoft.Json.Linq;
 using UMod;
+using UMod.AssetSharing;
+using UMod.Moddable;
+using UMod.Settings;
 using UMod.Interface;
 using UMod.Interface.Runtime;
 using UMod.Scripting;
@@ -124,6 +129,146 @@ namespace FireworksMania.Tests
         private static int ProbeCount(ScriptAssembly assembly, string counter)
         {
             return (int)assembly.RawAssembly.GetType(typeof(ProbeModScript).FullName).GetField(counter, BindingFlags.Public | BindingFlags.Static).GetValue(null);
+        }
+
+        [Fact]
+        public void UnloadingADependencyUnloadsTheModsUsingIt()
+        {
+            WriteMod("BaseKit", "01c4");
+            ModHost rocketPack = Mod.Load(new Uri(WriteMod("RocketPack", "01a2", dependency: "BaseKit")));
+            Assert.True(rocketPack.IsModLoaded);
+
+            Assert.Single(rocketPack.HostDependencies).UnloadMod(true);
+
+            Assert.False(rocketPack.IsModLoaded);
+        }
+
+        [Fact]
+        public void LoadingIntoAHostReplacesItsMod()
+        {
+            ModHost host = Mod.Load(new Uri(WriteMod("RocketPack", "01a2")));
+
+            host.Load(new Uri(WriteMod("BaseKit", "01c4")), true);
+            EngineLoop.Step();
+
+            Assert.True(host.IsModLoaded);
+            Assert.Equal("BaseKit", host.CurrentMod.NameInfo.ModName);
+        }
+
+        [Fact]
+        public void ReclaimedHostHoldsOnlyTheAssetsOfItsMod()
+        {
+            // Declares scripts but holds none: it fails after its assets were read.
+            var rocket = new ModFile.Asset("Defs/Rocket.asset", typeof(ProbeDefinition));
+            ModHost host = Mod.Load(new Uri(ModFile.Write(ModsDirectory, "Broken", "01d5", new[] { "Assets", "Scripts" }, new[] { rocket })));
+            Assert.Equal(ModLoadError.MissingResources, host.LoadResult.Error);
+
+            ModHost reclaimed = Mod.Load(new Uri(ModFile.Write(ModsDirectory, "Empty", "01e6", new string[0], new ModFile.Asset[0])));
+
+            Assert.Same(host, reclaimed);
+            Assert.Empty(reclaimed.Assets.FindAll());
+        }
+
+        [Fact]
+        public void ModDirectoryFindsEachInstalledVersion()
+        {
+            foreach (string version in new[] { "1.0.0", "2.0.0" })
+                PutEntry(ModFile.Write(Path.Combine(ModsDirectory, version), "RocketPack", "01a2", new[] { "Assets" }, new ModFile.Asset[0]),
+                    "ModInfo", info => { JObject json = JObject.Parse(info); json["version"] = version; return json.ToString(); });
+            ModDirectory directory = new ModDirectory(ModsDirectory, true);
+            ModIdentifier identifier = directory.GetMods()[0].GetModUniqueIdentifier();
+
+            foreach (string version in new[] { "1.0.0", "2.0.0" })
+            {
+                Assert.True(directory.IsModInstalled("RocketPack", version));
+                Assert.True(directory.IsModInstalled(identifier, version));
+            }
+            Assert.False(directory.IsModInstalled("RocketPack", "3.0.0"));
+            Assert.False(new ModDirectory(Path.Combine(ModsDirectory, "Missing")).HasMods);
+        }
+
+        [Fact]
+        public void PersistentDataWithANullStringKeepsItsSave()
+        {
+            Mod.PersistentDataDirectory = new DirectoryInfo(Path.Combine(_dataPath, "Data"));
+            Uri path = new Uri(WriteMod("RocketPack", "01a2"));
+            ModHost host = Mod.Load(path);
+            host.Context.PersistentData.SaveString("best", "Big Rocket");
+            host.UnloadMod(false);
+
+            host = Mod.Load(path);
+            host.Context.PersistentData.SaveString("note", null);
+            host.UnloadMod(false);
+
+            host = Mod.Load(path);
+            Assert.Equal("Big Rocket", host.Context.PersistentData.LoadString("best", null));
+            Assert.Equal("", host.Context.PersistentData.LoadString("note", null));
+        }
+
+        [Fact]
+        public void UnusedGameAssetsAreReleasedWhenOneIsMissing()
+        {
+            string file = WriteMod("RocketPack", "01a2");
+            PutEntry(file, "GameAssetReferences", _ => "0f0e\n0d0c");
+            ModHost host = Mod.Load(new Uri(file));
+            Assert.True(host.IsModLoaded);
+            host.UnloadMod(true);
+
+            Mod.UnloadUnusedAssets();
+
+            Assert.False(ModGameAssets.AssetResources.LoadedResources.ContainsKey("0f0e"));
+            Assert.False(ModGameAssets.AssetResources.LoadedResources.ContainsKey("0d0c"));
+        }
+
+        [Fact]
+        public void CommandLineModsAreAnnouncedOnce()
+        {
+            int announced = 0;
+            Action<Uri> count = _ => announced++;
+            ModCommandLine.OnModCommandLine += count;
+            try
+            {
+                Mod.CommandLine.Parse();
+                Mod.CommandLine.ParseString("+mod=file:///mods/RocketPack.mod");
+
+                Assert.True(Mod.CommandLine.HasMods);
+                Assert.Equal(new Uri("file:///mods/RocketPack.mod"), Mod.CommandLine.SingleMod);
+                Assert.Single(Mod.CommandLine.AllMods);
+                Assert.Equal(1, announced);
+            }
+            finally
+            {
+                ModCommandLine.OnModCommandLine -= count;
+                Mod.CommandLine.ParseString(" ");
+            }
+        }
+
+        [Fact]
+        public void NamingOverrideStaysWithItsSettings()
+        {
+            var settings = new NamingSettings();
+            settings.SetOverrideAssetTypeNamingScheme(ModdableContent.ModdableAssetType.Material, "paint");
+
+            Assert.Equal("paint", settings.GetOverrideAssetTypeNamingScheme(ModdableContent.ModdableAssetType.Material));
+            Assert.Equal("material", settings.GetDefaultNamingSchemeForAssetType(ModdableContent.ModdableAssetType.Material));
+            Assert.Equal("material", new NamingSettings().GetOverrideAssetTypeNamingScheme(ModdableContent.ModdableAssetType.Material));
+        }
+
+        /// <summary>
+        /// Replaces (or adds) an entry of a mod file with the text made from its old one (null when it had none).
+        /// </summary>
+        private static void PutEntry(string file, string entry, Func<string, string> text)
+        {
+            using ZipArchive zip = ZipFile.Open(file, ZipArchiveMode.Update);
+            string old = null;
+            if (zip.GetEntry(entry) is ZipArchiveEntry existing)
+            {
+                using (var reader = new StreamReader(existing.Open()))
+                    old = reader.ReadToEnd();
+                existing.Delete();
+            }
+            using var writer = new StreamWriter(zip.CreateEntry(entry).Open());
+            writer.Write(text(old));
         }
     }
 

@@ -101,9 +101,10 @@ namespace UMod.AssetSharing
       {
         string guid = removeQueue.Pop();
         ModGameAsset gameAsset = loadedResources[guid];
-        UnityEngine.Object unityObject = gameAsset.GameAsset;
+        UnityEngine.Object unityObject = gameAsset != null ? gameAsset.GameAsset : null;
         loadedResources.Remove(guid);
-        Resources.UnloadAsset(gameAsset);
+        if (gameAsset != null)
+          Resources.UnloadAsset(gameAsset);
       }
     }
 

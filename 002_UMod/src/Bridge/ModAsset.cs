@@ -449,7 +449,8 @@ namespace UMod.Bridge
                 {
                     var subAssetName = assetName.Substring(idxBegin, idxEnd - idxBegin + 1);
                     var indexText = subAssetName.Trim(new char[] { '[', ']' });
-                    int.TryParse(indexText, out arrayIndex);
+                    if (!int.TryParse(indexText, out arrayIndex))
+                        arrayIndex = -1;
                 }
             }
             catch

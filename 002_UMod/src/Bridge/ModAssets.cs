@@ -39,10 +39,13 @@ namespace UMod.Bridge
                 try
                 {
                     // Removes the folder plus its separator: folder "Assets/MyMod" and
-                    // "Assets/MyMod/Props/Crate.prefab" give "Props/Crate". If Remove throws, the
-                    // full path with its extension is kept.
-                    relativeName = asset.Remove(0, modFolderRelative.Length + 1);
-                    relativeName = Path.ChangeExtension(relativeName, null);
+                    // "Assets/MyMod/Props/Crate.prefab" give "Props/Crate". A path outside the
+                    // folder keeps its full path with its extension.
+                    if (asset.StartsWith(modFolderRelative + "/", StringComparison.OrdinalIgnoreCase))
+                    {
+                        relativeName = asset.Remove(0, modFolderRelative.Length + 1);
+                        relativeName = Path.ChangeExtension(relativeName, null);
+                    }
                 }
                 catch { /* Don't care */ }
 

@@ -204,7 +204,8 @@ namespace UMod.Bridge
                             writer.Write((float)value.Value.value);
                             break;
                         case ModPersistentType.String:
-                            writer.Write((string)value.Value.value);
+                            // A null string is stored as empty; it reads back as "".
+                            writer.Write((string)value.Value.value ?? string.Empty);
                             break;
                     }
                 }

@@ -243,7 +243,7 @@ namespace UMod.Settings
 		public IList<ObjectNamingData> AssetNamingSchemes { get { return assetNamingSchemes; } }
 		
 		[SerializeField, HideInInspector]
-		List<AssetNamingData> overrideAssetTypeNamingScheme = new List<AssetNamingData> (defaultAssetTypeNamingScheme);
+		List<AssetNamingData> overrideAssetTypeNamingScheme = defaultAssetTypeNamingScheme.ConvertAll (d => new AssetNamingData () { moddableAssetType = d.moddableAssetType, moddableAssetName = d.moddableAssetName });
 
 		[SerializeField, HideInInspector]
 		List<ObjectNamingData> assetNamingSchemes = new List<ObjectNamingData> ();

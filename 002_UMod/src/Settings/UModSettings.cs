@@ -28,10 +28,7 @@ namespace UMod.Settings
         [SerializeField] [HideInInspector]
         private string commandLineFormat = "+mod=$(PATH)";
 
-        /// <summary>
-        /// This field has no [SerializeField], so Unity does not store it with the asset. It reads
-        /// as true again each time the asset is loaded.
-        /// </summary>
+        [SerializeField] [HideInInspector]
         private bool allowLoadAssets = true;
 
         [SerializeField] [HideInInspector]

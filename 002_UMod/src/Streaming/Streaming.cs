@@ -318,10 +318,18 @@ namespace UMod.Streaming
 
 		public void DownloadImmediatley (FileInfo targetFile = null)
 		{
+			// Without a context the completion event comes on a pool thread, not on this spinning one
+			var context = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext (null);
 			var enumerator = WaitForDownload (targetFile);
 			
-			while (enumerator.MoveNext ())
-				;
+			try {
+				while (enumerator.MoveNext ())
+					;
+			}
+			finally {
+				System.Threading.SynchronizationContext.SetSynchronizationContext (context);
+			}
 		}
 
 		public System.Collections.IEnumerator WaitForDownload (FileInfo targetFile = null)
@@ -340,9 +348,9 @@ namespace UMod.Streaming
 			
 			remote.DownloadFileCompleted += (object sender, System.ComponentModel.AsyncCompletedEventArgs args) =>
 			{
+				success = args.Error == null && !args.Cancelled;
 				isDone = true;
 				isDownloading = false;
-				success = args.Error == null && !args.Cancelled;
 			};
 			
 			remote.DownloadProgressChanged += (object sender, DownloadProgressChangedEventArgs args) =>
@@ -358,7 +366,7 @@ namespace UMod.Streaming
 			while (!isDone)
 				yield return null;
 			
-			if (targetFile.Exists)
+			if (success && targetFile.Exists)
 				local = new LocalInputStream (targetFile);
 		}
 		
