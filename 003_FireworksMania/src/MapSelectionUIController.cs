@@ -39,6 +39,12 @@ namespace FireworksMania
 			_currentRunningCoroutine = StartCoroutine(InternalRefresh());
 		}
 
+		private void OnDisable()
+		{
+			// Disabling stops the refresh coroutine, so the next Refresh may start a new one
+			_currentRunningCoroutine = null;
+		}
+
 		private IEnumerator InternalRefresh()
 		{		
 			foreach (Transform transform in _mapButtonListContainer.transform)
