@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Cysharp.Threading.Tasks;
@@ -14,7 +18,7 @@ namespace FireworksMania.Persistance
                 return default;
             }
             
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveTypesBinder() };
             T returnValue;
             using (FileStream stream = new FileStream(filePath, FileMode.Open))
             {
@@ -42,6 +46,35 @@ namespace FireworksMania.Persistance
         public async UniTask SaveToFileAsync(object state, string filePath, CancellationToken token)
         {
             await UniTask.RunOnThreadPool(() => SaveToFile(state, filePath), cancellationToken: token);
+        }
+
+        /// <summary>
+        /// Reads only the types saves hold: the game's own data classes, lists and arrays of them, and plain values.
+        /// </summary>
+        private class SaveTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsSaveType(type))
+                {
+                    throw new SerializationException($"'{typeName}' is not a type saves hold");
+                }
+                return type;
+            }
+
+            private static bool IsSaveType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsSaveType(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    return type.GetGenericTypeDefinition() == typeof(List<>) && type.GetGenericArguments().All(IsSaveType);
+                }
+                return type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || type.Assembly == typeof(BinaryPersistenceService).Assembly;
+            }
         }
     }
 }
