@@ -210,14 +210,17 @@ namespace FireworksMania.Common
                 await UniTask.Yield();
 
                 await SceneManager.UnloadSceneAsync(_loadingSceneName).ToUniTask();
+                _isBusyLoadingScene = false;
             }
             catch (TermsNotAcceptedException)
             {
+                _isBusyLoadingScene = false;
                 UINotificationManager.Instance.ShowAcceptModIoTermsPopup();
                 LoadMainMenu(useLoadingScene: false);
             }
             catch (GameVersionMismatchException versionMismatchException)
             {
+                _isBusyLoadingScene = false;
                 UINotificationManager.Instance.ShowOkModalPopup("Error", $"Unable to join game with different version. Host game version '" + versionMismatchException.MismatchGameVersion + "', your game version '" + Application.version + "'", "Ok");
                 LoadMainMenu(useLoadingScene: false);
             }
@@ -232,8 +235,6 @@ namespace FireworksMania.Common
             {
                 if (keepAliveRoutine != null)
                     StopCoroutine(keepAliveRoutine);
-
-                _isBusyLoadingScene = false;
             }
         }
 
@@ -281,6 +282,7 @@ namespace FireworksMania.Common
                 await UniTask.Yield();
 
                 await SceneManager.UnloadSceneAsync(_loadingSceneName).ToUniTask();
+                _isBusyLoadingScene = false;
             }
             catch (Exception ex)
             {
@@ -288,10 +290,6 @@ namespace FireworksMania.Common
                 UINotificationManager.Instance.ShowOkModalPopup("Error", ex.Message, "Ok");
                 Debug.LogException(ex);
                 LoadMainMenu();
-            }
-            finally
-            {
-                _isBusyLoadingScene = false;
             }
         }
 
@@ -311,45 +309,50 @@ namespace FireworksMania.Common
                 return;
             }
 
-            _isBusyLoadingScene = true;
-            CoreSettings.IsMultiplayer = true;
-            await SceneManager.LoadSceneAsync(_loadingSceneName, LoadSceneMode.Single);
+            try
+            {
+                _isBusyLoadingScene = true;
+                CoreSettings.IsMultiplayer = true;
+                await SceneManager.LoadSceneAsync(_loadingSceneName, LoadSceneMode.Single);
 
-            await UniTask.Delay(500);
+                await UniTask.Delay(500);
 
-            Messenger.Cleanup();
+                Messenger.Cleanup();
 
-            MasterAudio.StopEverything();
+                MasterAudio.StopEverything();
 
-            DOTween.Clear(false);
+                DOTween.Clear(false);
 
-            ModManager.Instance.SetEnabledMods(config.GameConfig.Mods);
+                ModManager.Instance.SetEnabledMods(config.GameConfig.Mods);
 
-            await ModManager.Instance.CheckForModUpdates(LocalUser.EnabledModIds);
+                await ModManager.Instance.CheckForModUpdates(LocalUser.EnabledModIds);
 
-            await ModManager.Instance.RefreshMapModDataItems().ToUniTask(this);
+                await ModManager.Instance.RefreshMapModDataItems().ToUniTask(this);
 
-            var mapData = ModManager.Instance.TryGetMapData(config.GameConfig.Map);
-            if (mapData == null)
-                throw new UnityException($"Unable to find map '{config.GameConfig.Map}'");
+                var mapData = ModManager.Instance.TryGetMapData(config.GameConfig.Map);
+                if (mapData == null)
+                    throw new UnityException($"Unable to find map '{config.GameConfig.Map}'");
 
-            await LoadMapCoroutine(mapData).ToUniTask(this);
+                await LoadMapCoroutine(mapData).ToUniTask(this);
 
-            Instantiate(_hostNetworkManagerPrefab);
-            await HostNetworkManager.Instance.StartServerAsync(config);
+                Instantiate(_hostNetworkManagerPrefab);
+                await HostNetworkManager.Instance.StartServerAsync(config);
 
-            await ModManager.Instance.InstansiateModStartupPrefabs().ToUniTask(this);
+                await ModManager.Instance.InstansiateModStartupPrefabs().ToUniTask(this);
 
-            Messenger.Broadcast(new MessengerEventLoadSceneCompleted(_currentLoadedSceneName));
+                Messenger.Broadcast(new MessengerEventLoadSceneCompleted(_currentLoadedSceneName));
 
-            await UniTask.Yield();
+                await UniTask.Yield();
 
-            await SceneManager.UnloadSceneAsync(_loadingSceneName).ToUniTask();
+                await SceneManager.UnloadSceneAsync(_loadingSceneName).ToUniTask();
 
-            await Resources.UnloadUnusedAssets();
-            GC.Collect();
-
-            _isBusyLoadingScene = false;
+                await Resources.UnloadUnusedAssets();
+                GC.Collect();
+            }
+            finally
+            {
+                _isBusyLoadingScene = false;
+            }
         }
 
         private IEnumerator LoadSingleSceneCoroutine(string sceneName)

@@ -101,27 +101,33 @@ namespace FireworksMania.Persistance
         {
             if (!string.IsNullOrEmpty(blueprintFilePath) && !_isBusy && System.IO.File.Exists(blueprintFilePath))
             {
-                _isBusy = true;
-                OnBeginProgress?.Invoke();
+                try
+                {
+                    _isBusy = true;
+                    OnBeginProgress?.Invoke();
 
-                NotifyOnProgressChanged(0.01f, false);
+                    NotifyOnProgressChanged(0.01f, false);
 
-                await UniTask.Delay(150, false, PlayerLoopTiming.Update);
+                    await UniTask.Delay(150, false, PlayerLoopTiming.Update);
 
-                token.ThrowIfCancellationRequested();
-                var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
+                    token.ThrowIfCancellationRequested();
+                    var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
 
-                token.ThrowIfCancellationRequested();
-                await LoadBlueprintAsync(blueprintData, _ownerPlayerTransform, token);
-                token.ThrowIfCancellationRequested();
+                    token.ThrowIfCancellationRequested();
+                    await LoadBlueprintAsync(blueprintData, _ownerPlayerTransform, token);
+                    token.ThrowIfCancellationRequested();
 
 
-                NotifyOnProgressChanged(1f, false);
-                await UniTask.Delay(150, false, PlayerLoopTiming.Update);
+                    NotifyOnProgressChanged(1f, false);
+                    await UniTask.Delay(150, false, PlayerLoopTiming.Update);
 
-                token.ThrowIfCancellationRequested();
-                OnEndProgress?.Invoke();
-                _isBusy = false;
+                    token.ThrowIfCancellationRequested();
+                }
+                finally
+                {
+                    OnEndProgress?.Invoke();
+                    _isBusy = false;
+                }
             }
         }
 
@@ -162,7 +168,7 @@ namespace FireworksMania.Persistance
             finally
             {
                 NotifyOnProgressChanged(1f, false);
-                await UniTask.Delay(450, false, PlayerLoopTiming.Update, token);
+                await UniTask.Delay(450, false, PlayerLoopTiming.Update);
                
                 _isBusy = false;
                 OnEndProgress?.Invoke();

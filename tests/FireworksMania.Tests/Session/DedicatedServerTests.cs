@@ -31,5 +31,20 @@ namespace FireworksMania.Tests.Session
             var member = JsonConvert.DeserializeObject<MemberLobbyData>(lobby.Data[MemberLobbyData.MemberLobbyDataKey].Value);
             Assert.Equal((ConnectionTypes.Direct, (ushort)7788), (member.ConnectionType, member.Port));
         }
+
+        [Fact]
+        public void ADedicatedServerWhoseMapIsMissingLeavesLaterScenesFreeToLoad()
+        {
+            StartManagers();
+            var config = Config(ConnectionTypes.Direct);
+            config.GameConfig.Map = "Nowhere";
+
+            var loading = SceneLoadingManager.Instance.LoadGameAsServerAsync(config).AsTask();
+            Assert.True(WaitFor(() => loading.IsCompleted));
+            SceneLoadingManager.Instance.LoadMainMenu();
+
+            Assert.True(loading.IsFaulted);
+            Assert.True(WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName("MainMenu").isLoaded));
+        }
     }
 }

@@ -123,5 +123,26 @@ namespace FireworksMania.Tests.World
             Assert.Equal(before, after.Select(x => (x.transform.position, x.GetComponent<Rigidbody>().isKinematic)));
             Assert.All(after, x => Assert.True(x.GetComponent<NetworkObject>().IsSpawned));
         }
+
+        [Fact]
+        public void ASaveCutShortOrAShowThatFailsToLoadEndsTheProgressAndLaterSavesWork()
+        {
+            SpawnRockets();
+            var menu = Make<ToolMenuUIController>();
+            menu.QuickSave();
+            Assert.True(WaitFor(() => _loadingView.isVisible));
+            Object.Destroy(menu.gameObject); // closing the menu cancels the save
+            Assert.True(WaitFor(() => !_loadingView.isVisible));
+
+            var quickSave = Path.Combine(DataPath, "Blueprints", "quicksave.json");
+            File.WriteAllText(quickSave, "not a show");
+            menu = Make<ToolMenuUIController>();
+            menu.QuickLoad();
+            Assert.True(WaitFor(() => _loadingView.isVisible));
+            Assert.True(WaitFor(() => !_loadingView.isVisible));
+
+            menu.QuickSave();
+            Assert.True(WaitFor(() => File.ReadAllText(quickSave).Contains("rocket")));
+        }
     }
 }
