@@ -62,7 +62,7 @@ namespace FireworksMania.Common
                 var bannedClientsData = _persistenceService.LoadFromFile<List<BannedClientData>>(_bannedPlayersFilePath);
                 foreach (var bannedClientData in bannedClientsData)
                 {
-                    _bannedClientsData.Add(bannedClientData.UniqueIdentifier, bannedClientData);
+                    _bannedClientsData.TryAdd(bannedClientData.UniqueIdentifier, bannedClientData);
                 }
             }
 

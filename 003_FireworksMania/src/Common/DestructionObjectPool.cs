@@ -69,7 +69,10 @@ namespace FireworksMania.Common
 
             _pooledObjects?.Clear();
             _prefabs?.Clear();
-            Instance = null;
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
 
         public async UniTask PopulateObjectPoolAsync(CancellationToken token)

@@ -123,7 +123,7 @@ namespace FireworksMania.Common
             if (_instance != null && _instance != this)
             {
                 Destroy(_instance.gameObject);
-                return;
+                _instance = null;
             }
 
             _instance = this;

@@ -244,5 +244,18 @@ namespace FireworksMania.Tests.Session
 
             Assert.Contains("JoinCode:" + SharedNetworkManager.Instance.JoinCode, sent);
         }
+
+        [Fact]
+        public void ABanFileNamingAPlayerTwiceInOtherCaseKeepsEveryBan()
+        {
+            Directory.CreateDirectory(DataPath);
+            File.WriteAllText(Path.Combine(DataPath, "Banned_clients.json"),
+                "[{\"UniqueIdentifier\":\"anna\"},{\"UniqueIdentifier\":\"ANNA\"},{\"UniqueIdentifier\":\"ben\",\"Reason\":\"spam\"}]");
+            HostGame();
+
+            var ben = Join("ben");
+
+            Assert.Equal((false, "spam"), (ben.IsClient, ben.DisconnectReason));
+        }
     }
 }

@@ -124,5 +124,31 @@ namespace FireworksMania.Tests.Tools
             EngineLoop.RunFrames(2);
             Assert.True(rocket == null);
         }
+
+        [Fact]
+        public void AFireworksManagerWakingWhileAnotherIsRegisteredTakesOverAndSpawns()
+        {
+            var rocket = Item(RocketPrefab());
+            Scene();
+            Fireworks(rocket);
+            var manager = Make<FireworksManager>(Networked("FireworksManager")); // the map's objects made again
+            EngineLoop.Step();
+            StartHost();
+
+            FireworksManager.Instance.Spawn(rocket, Vector3.zero, Quaternion.identity, Vector3.zero);
+
+            Assert.Same(manager, FireworksManager.Instance);
+            Assert.Equal(1, manager.transform.childCount);
+        }
+
+        [Fact]
+        public void ASecondDestructionPoolGivesWayToTheFirst()
+        {
+            var pool = Make<DestructionObjectPool>();
+            Make<DestructionObjectPool>();
+            EngineLoop.Step();
+
+            Assert.Same(pool, DestructionObjectPool.Instance);
+        }
     }
 }
