@@ -179,6 +179,7 @@ namespace FireworksMania
                     _currentAudioListener.enabled = false;
                 }
                 _currentAudioListener = arg.AudioListener;
+                _currentAudioListener.enabled = true;
                 _fallBackAudioListener.enabled = false;
 
                 MasterAudio.AudioListenerChanged(_currentAudioListener);

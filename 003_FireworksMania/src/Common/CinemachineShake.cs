@@ -36,6 +36,11 @@ namespace FireworksMania.Common
             Messenger.AddListener<MessengerEventApplyShakeEffect>(OnApplyShakeEffect);
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<MessengerEventApplyShakeEffect>(OnApplyShakeEffect);
+        }
+
         private void OnApplyShakeEffect(MessengerEventApplyShakeEffect arg)
         {
             var distanceToExplosion = Vector3.Distance(transform.position, arg.EffectPosition);

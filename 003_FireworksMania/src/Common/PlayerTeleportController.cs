@@ -35,9 +35,9 @@ namespace FireworksMania.Common
         {
             base.OnNetworkSpawn();
 
-            if (!IsHost)
+            if (!IsHost || !IsOwner)
             {
-                // Teleport is host only
+                // Teleport is the host's own player only
                 enabled = false;
             }
         }

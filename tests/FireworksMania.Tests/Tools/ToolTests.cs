@@ -318,5 +318,17 @@ namespace FireworksMania.Tests.Tools
             Assert.True(Tool<UseTool>(player).IsEnabled);
             Assert.True(rocket.GetComponent<Rigidbody>().useGravity);
         }
+
+        [Fact]
+        public void AfterLeavingAndHostingAgainTheSlotKeysSelectTheNewPlayersTools()
+        {
+            Player();
+            NetworkManager.Singleton.Shutdown();
+            EngineLoop.Step();
+            var player = StartHost(NetworkManagerPrefab().NetworkConfig.PlayerPrefab);
+
+            Tap(Slot(3));
+            Assert.True(Tool<FuseConnectionTool>(player).IsEnabled);
+        }
     }
 }

@@ -77,5 +77,24 @@ namespace FireworksMania.Tests.World
             EngineLoop.Step();
             Assert.True(fallback.enabled);
         }
+
+        [Fact]
+        public void AListenerRegisteredAgainHearsAgain()
+        {
+            Make<SettingsManager>();
+            Make<MasterAudio>();
+            var fallback = new GameObject("Fallback").AddComponent<AudioListener>();
+            Make<MasterAudioManager>(("_fallBackAudioListener", fallback));
+            var ears = new GameObject("Ears").AddComponent<AudioListener>();
+            var other = new GameObject("Other ears").AddComponent<AudioListener>();
+
+            foreach (var listener in new[] { ears, other, ears })
+            {
+                Make<RegisterActiveAudioListener>(("_audioListener", listener));
+                EngineLoop.Step();
+            }
+
+            Assert.Equal((true, false, false), (ears.enabled, other.enabled, fallback.enabled));
+        }
     }
 }

@@ -181,5 +181,19 @@ namespace FireworksMania.Tests.World
             EngineLoop.RunFrames(70);
             Assert.False(tag.isVisible);
         }
+
+        [Fact]
+        public void TeleportMovesOnlyTheHostsOwnPlayer()
+        {
+            SpawnPlayer();
+            new GameObject("Wall").AddComponent<BoxCollider>().transform.position = new Vector3(0f, 0f, 50f);
+            var other = Object.Instantiate(PlayerPrefab(), new Vector3(10f, 0f, 0f), Quaternion.identity);
+            other.GetComponent<NetworkObject>().SpawnWithOwnership(7);
+            EngineLoop.Step();
+
+            Tap(Keys[Key.T]);
+
+            Assert.Equal(new Vector3(10f, 0f, 0f), other.transform.position);
+        }
     }
 }

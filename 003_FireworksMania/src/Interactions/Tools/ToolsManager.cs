@@ -52,10 +52,25 @@ namespace FireworksMania.Interactions.Tools
                 Messenger.AddListener<MessengerEventSpawnToolActivate>(ToolsManager_SpawnToolActivated);
                 Messenger.AddListener<MessengerEventPhysicsToolDroppedGameObject>(ToolsManager_PhysicsToolDroppedGameObject);
                 Messenger.AddListener<MessengerEventPhysicsToolGrabbedGameObject>(ToolsManager_PhysicsToolGrabbedGameObject);
-                InputManager.Instance.OnFlashlightToggled.AddListener(() => { ToggleFlashlight(); });
-                InputManager.Instance.OnInputContextChanged += ctx => { OnInputContextChanged(ctx); };
-                InputManager.Instance.OnSlotItemButtonTriggered += ctx => { OnSlotItemChanged(ctx); };
+                InputManager.Instance.OnFlashlightToggled.AddListener(ToggleFlashlight);
+                InputManager.Instance.OnInputContextChanged += OnInputContextChanged;
+                InputManager.Instance.OnSlotItemButtonTriggered += OnSlotItemChanged;
             }
+        }
+
+        public override void OnNetworkDespawn()
+        {
+            if (IsOwner)
+            {
+                Messenger.RemoveListener<MessengerEventToolMenuItemSelected>(ToolsManager_ToolMenuItemSelected);
+                Messenger.RemoveListener<MessengerEventSpawnToolActivate>(ToolsManager_SpawnToolActivated);
+                Messenger.RemoveListener<MessengerEventPhysicsToolDroppedGameObject>(ToolsManager_PhysicsToolDroppedGameObject);
+                Messenger.RemoveListener<MessengerEventPhysicsToolGrabbedGameObject>(ToolsManager_PhysicsToolGrabbedGameObject);
+                InputManager.Instance.OnFlashlightToggled.RemoveListener(ToggleFlashlight);
+                InputManager.Instance.OnInputContextChanged -= OnInputContextChanged;
+                InputManager.Instance.OnSlotItemButtonTriggered -= OnSlotItemChanged;
+            }
+            base.OnNetworkDespawn();
         }
 
         private void OnSlotItemChanged(int slotItemIndex)
