@@ -152,5 +152,26 @@ namespace FireworksMania.Tests.World
 
             Assert.Equal(InputContext.GamePlay, InputManager.Instance.CurrentContext);
         }
+
+        [Fact]
+        public void ASaveCutShortOrAShowThatFailsToLoadEndsTheProgressAndLaterSavesWork()
+        {
+            SpawnRockets();
+            var menu = Make<ToolMenuUIController>();
+            menu.QuickSave();
+            Assert.True(WaitFor(() => _loadingView.isVisible));
+            Object.Destroy(menu.gameObject); // closing the menu cancels the save
+            Assert.True(WaitFor(() => !_loadingView.isVisible));
+
+            var quickSave = Path.Combine(DataPath, "Blueprints", "quicksave.json");
+            File.WriteAllText(quickSave, "not a show");
+            menu = Make<ToolMenuUIController>();
+            menu.QuickLoad();
+            Assert.True(WaitFor(() => _loadingView.isVisible));
+            Assert.True(WaitFor(() => !_loadingView.isVisible));
+
+            menu.QuickSave();
+            Assert.True(WaitFor(() => File.ReadAllText(quickSave).Contains("rocket")));
+        }
     }
 }
