@@ -202,16 +202,12 @@ namespace FireworksMania.Tests.Session
             StartHost(Config(ConnectionTypes.SteamRelay));
             var lobby = GetField<System.Collections.IList>(LobbyService.Instance, "_lobbies").Cast<Lobby>().Single(x => x.LobbyCode == SharedNetworkManager.Instance.JoinCode);
             string lobbyId = lobby.Id;
-            void RunSeconds(int seconds)
-            {
-                for (int i = 0; i < seconds && lobby.Players.Any(x => x.Id == "left"); i++) { EngineLoop.Step(1f); System.Threading.Thread.Sleep(10); }
-            }
-
-            lobby.Id = "unreachable"; // the lobby service fails to find the lobby for a while
+            lobby.Id = "unreachable"; // the lobby service fails to find the lobby for 30 seconds, two of the fetches made every 15 seconds
             lobby.Players.Add(new Unity.Services.Lobbies.Models.Player { Id = "left", LastUpdated = System.DateTime.UtcNow.AddMinutes(-5) });
-            RunSeconds(20);
+            for (int i = 0; i < 30; i++) { EngineLoop.Step(1f); System.Threading.Thread.Sleep(20); }
             lobby.Id = lobbyId;
-            RunSeconds(60);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (lobby.Players.Any(x => x.Id == "left") && clock.Elapsed.TotalSeconds < 10) { EngineLoop.Step(1f); System.Threading.Thread.Sleep(10); }
 
             Assert.DoesNotContain(lobby.Players, x => x.Id == "left");
         }
