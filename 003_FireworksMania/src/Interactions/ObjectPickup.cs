@@ -235,7 +235,10 @@ namespace FireworksMania.Interactions
 
             _grabbedRigidbodyOriginalLayerMaskInteger = _grabbedRigidbody.gameObject.layer;
             _grabbedRigidbodyOriginalLayers.Clear();
-            foreach (Transform part in _grabbedRigidbody.GetComponentsInChildren<Transform>(true)) _grabbedRigidbodyOriginalLayers[part.gameObject] = part.gameObject.layer;
+            foreach (Transform part in _grabbedRigidbody.GetComponentsInChildren<Transform>(true))
+            {
+                _grabbedRigidbodyOriginalLayers[part.gameObject] = part.gameObject.layer;
+            }
 
             _grabbedRigidbody.useGravity = false;
             _grabbedRigidbody.freezeRotation = true;
@@ -401,7 +404,13 @@ namespace FireworksMania.Interactions
             _grabbedRigidbody.isKinematic = false;
             _grabbedRigidbody.interpolation = _grabbedRigidbodyInitialInterpolationSetting;
             SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _grabbedRigidbodyOriginalLayerMaskInteger);
-            foreach (var part in _grabbedRigidbodyOriginalLayers) if (part.Key != null) part.Key.layer = part.Value;
+            foreach (var part in _grabbedRigidbodyOriginalLayers)
+            {
+                if (part.Key != null)
+                {
+                    part.Key.layer = part.Value;
+                }
+            }
         }
     }
 }
