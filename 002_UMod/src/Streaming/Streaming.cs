@@ -214,12 +214,12 @@ namespace UMod.Streaming
 			if (bytesPerSecond > DownloadSpeed.megaByteUnit)
 			{
 				unit = DownloadUnit.MegaBytes;
-				speed /= 1048576;
+				speed /= DownloadSpeed.megaByteUnit;
 			}
 			else if (bytesPerSecond > DownloadSpeed.kiloByteUnit)
 			{
 				unit = DownloadUnit.KiloBytes;
-				speed /= 1024;
+				speed /= DownloadSpeed.kiloByteUnit;
 			}
 
 			return new DownloadSpeed(speed, unit);
