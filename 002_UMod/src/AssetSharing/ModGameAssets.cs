@@ -256,7 +256,7 @@ namespace UMod.AssetSharing
     {
       if (assetLookup == null)
       {
-        assetLookup = new ModAssetsLookup<IGameAsset>(gameAssetInfos.ToArray(), true);
+        assetLookup = new ModAssetsLookup<IGameAsset>(gameAssetInfos.ToArray(), ignoreCase);
       }
     }
   }

@@ -169,7 +169,7 @@ namespace UMod.Bridge
             {
                 // Built once and cached, so later changes to SceneSources are not seen by any
                 // query.
-                sceneLookup = new ModAssetsLookup<IModScene>(SceneSources, true);
+                sceneLookup = new ModAssetsLookup<IModScene>(SceneSources, ignoreCase);
             }
         }
 
