@@ -101,8 +101,7 @@ namespace UMod
             if (commandLine.HasMods)
             {
                 List<Uri> paths = new List<Uri>(commandLine.AllMods);
-                ModHost[] modHosts = LoadBatch(paths.ToArray(), true);
-                return modHosts;
+                return LoadBatch(paths.ToArray(), true);
             }
             else
             {
@@ -115,8 +114,7 @@ namespace UMod
             if (commandLine.HasMods)
             {
                 List<Uri> paths = new List<Uri>(commandLine.AllMods);
-                ModAsyncOperation<ModHost[]> async = LoadBatchAsync(paths.ToArray(), true);
-                return async;
+                return LoadBatchAsync(paths.ToArray(), true);
             }
             else
             {

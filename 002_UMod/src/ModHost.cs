@@ -534,9 +534,8 @@ namespace UMod
 			}
 
 			// Create an new mod host
-			GameObject whoseHost = new GameObject(defaultHostName);
-			var newHost = whoseHost.AddComponent<ModHost>();
-			return newHost;
+			GameObject hostObject = new GameObject(defaultHostName);
+			return hostObject.AddComponent<ModHost>();
 		}
 
 		/// <summary>

@@ -101,7 +101,6 @@ namespace UMod.AssetSharing
       {
         string guid = removeQueue.Pop();
         ModGameAsset gameAsset = loadedResources[guid];
-        UnityEngine.Object unityObject = gameAsset != null ? gameAsset.GameAsset : null;
         loadedResources.Remove(guid);
         if (gameAsset != null)
           Resources.UnloadAsset(gameAsset);

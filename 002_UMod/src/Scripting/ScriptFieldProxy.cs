@@ -25,9 +25,7 @@ namespace UMod.Scripting
                     // With no owner the target is null, which reflection accepts only for static
                     // fields.
                     object instReference = (owner != null) ? owner.Instance : null;
-                    object retResult = resultInfo.GetValue(instReference);
-
-                    return retResult;
+                    return resultInfo.GetValue(instReference);
                 }
                 catch (Exception e)
                 {
