@@ -70,9 +70,9 @@ namespace UMod.AssetSharing
         internal Object GetLoadedAsset(out ModGameAssetLoadRequest loadRequest)
         {
             loadRequest = new ModGameAssetLoadRequest(assetReference);
-            ModGameAsset request = loadRequest.RequestAssetLoad();
-            if (request != null)
-                return request.GameAsset;
+            ModGameAsset gameAsset = loadRequest.RequestAssetLoad();
+            if (gameAsset != null)
+                return gameAsset.GameAsset;
             return null;
         }
 
@@ -83,9 +83,9 @@ namespace UMod.AssetSharing
             // so this call adds no hold on the asset.
             using (ModGameAssetLoadRequest request = new ModGameAssetLoadRequest(assetReference, false))
             {
-                ModGameAsset loadRequest = request.RequestAssetLoad();
-                if (loadRequest != null)
-                    return loadRequest.GameAsset;
+                ModGameAsset gameAsset = request.RequestAssetLoad();
+                if (gameAsset != null)
+                    return gameAsset.GameAsset;
                 return null;
             }
         }

@@ -183,29 +183,29 @@ namespace UMod.Bridge
                 writer.Write(UMODDATAHEADER);
                 writer.Write(data.Count);
 
-                foreach (var value in data)
+                foreach (var entry in data)
                 {
                     // store data names and types
-                    writer.Write(value.Key);
+                    writer.Write(entry.Key);
                     // The type is stored in one byte, so ModPersistentType values must stay within
                     // 0–255 to read back unchanged.
-                    writer.Write((byte)value.Value.type);
+                    writer.Write((byte)entry.Value.type);
 
                     // store data
-                    switch (value.Value.type)
+                    switch (entry.Value.type)
                     {
                         case ModPersistentType.Bool:
-                            writer.Write((bool)value.Value.value);
+                            writer.Write((bool)entry.Value.value);
                             break;
                         case ModPersistentType.Int:
-                            writer.Write((int)value.Value.value);
+                            writer.Write((int)entry.Value.value);
                             break;
                         case ModPersistentType.Float:
-                            writer.Write((float)value.Value.value);
+                            writer.Write((float)entry.Value.value);
                             break;
                         case ModPersistentType.String:
                             // A null string is stored as empty; it reads back as "".
-                            writer.Write((string)value.Value.value ?? string.Empty);
+                            writer.Write((string)entry.Value.value ?? string.Empty);
                             break;
                     }
                 }

@@ -109,8 +109,8 @@ namespace UMod.Streaming
 		public override bool Equals(object obj)
 		{
 			if (obj is DownloadSpeed) {
-				var memoryObj = (DownloadSpeed)obj;
-				return Equals(memoryObj);
+				var otherSpeed = (DownloadSpeed)obj;
+				return Equals(otherSpeed);
 			}
 			else {
 				return base.Equals(obj);

@@ -56,7 +56,7 @@ namespace UMod.Scripting.Runtime
         public ScriptProxy[] ActivateAssembly(ScriptAssembly assembly)
         {
             var types = assembly.FindAllSubTypesOf<IMod>(true);
-            var array = new System.Collections.Generic.List<ScriptProxy>();
+            var proxies = new System.Collections.Generic.List<ScriptProxy>();
 
             foreach (var type in types)
             {
@@ -68,10 +68,10 @@ namespace UMod.Scripting.Runtime
                 if (instance == null)
                     continue;
 
-                array.Add(instance);
+                proxies.Add(instance);
             }
 
-            return array.ToArray();
+            return proxies.ToArray();
         }
 
         /// <summary>
@@ -83,17 +83,17 @@ namespace UMod.Scripting.Runtime
         /// <returns>Script proxy for the class instance.</returns>
         public ScriptProxy ActivateType(ScriptType type, GameObject parent = null)
         {
-            var behaviour = type.CreateInstance(parent, null);
+            var proxy = type.CreateInstance(parent, null);
 
-            if (behaviour == null)
+            if (proxy == null)
                 return null;
          
             if(parent == null || parent.scene.name != null)
             {
-                CurrentExecution.AddScript(behaviour); // Only add if no parameter or parent is scene object
+                CurrentExecution.AddScript(proxy); // Only add if no parameter or parent is scene object
             }
 
-            return behaviour;
+            return proxy;
         }
 
         /// <summary>
