@@ -82,8 +82,7 @@ namespace FireworksMania.Common
         {
             await Setup(config);
 
-            MessengerEventLoadSceneProgress msgEnteringLobbyMessage = new("Starting host...", 0.8f);
-            Messenger.Broadcast(msgEnteringLobbyMessage);
+            Messenger.Broadcast(new MessengerEventLoadSceneProgress("Starting host...", 0.8f));
             await UniTask.Yield();
 
             NetworkManager.Singleton.NetworkConfig.ConnectionData = Encoding.ASCII.GetBytes(AuthManager.Instance.GetClientPayloadAsJson());
@@ -233,8 +232,7 @@ namespace FireworksMania.Common
                 throw new ArgumentException($"Unable to handle ConnectionType '{config.HostConfig.ConnectionType}'");
             }
 
-            var lobby = await CreateUnityLobby(config, publicLobbyData, memberLobbyData);
-            _unityLobby = lobby;
+            _unityLobby = await CreateUnityLobby(config, publicLobbyData, memberLobbyData);
 
             if (_steamLobby != null)
             {
@@ -646,8 +644,7 @@ namespace FireworksMania.Common
 
         private async UniTask<string> CreateRelayAndSetupNetworkManager(int maxPlayers)
         {
-            MessengerEventLoadSceneProgress msgCreatingRelayMessage = new("Creating relay...", 0.4f);
-            Messenger.Broadcast(msgCreatingRelayMessage);
+            Messenger.Broadcast(new MessengerEventLoadSceneProgress("Creating relay...", 0.4f));
 
             Allocation allocation = await RelayService.Instance.CreateAllocationAsync(maxPlayers);
             string relayJoinCode = await RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
@@ -662,8 +659,7 @@ namespace FireworksMania.Common
 
         private async UniTask<Steamworks.SteamId> CreateSteamLobbyAndSetupNetworkManager(int maxPlayers, bool isPrivate)
         {
-            MessengerEventLoadSceneProgress msgCreatingLobbyMessage = new("Creating Steam lobby...", 0.4f);
-            Messenger.Broadcast(msgCreatingLobbyMessage);
+            Messenger.Broadcast(new MessengerEventLoadSceneProgress("Creating Steam lobby...", 0.4f));
 
             _steamLobby = await Steamworks.SteamMatchmaking.CreateLobbyAsync(maxPlayers);
             if (_steamLobby == null)
@@ -689,12 +685,11 @@ namespace FireworksMania.Common
 
         private async UniTask<Lobby> CreateUnityLobby(GameHostConfig config, PublicLobbyData publicLobbyData, MemberLobbyData memberLobbyData)
         {
-            MessengerEventLoadSceneProgress msgCreatingLobbyMessage = new("Creating lobby...", 0.6f);
-            Messenger.Broadcast(msgCreatingLobbyMessage);
+            Messenger.Broadcast(new MessengerEventLoadSceneProgress("Creating lobby...", 0.6f));
 
             var memberLobbyDataJson = JsonConvert.SerializeObject(memberLobbyData, Formatting.None);
             var publicLobbyDataJson = JsonConvert.SerializeObject(publicLobbyData, Formatting.None);
-            Lobby lobby = await LobbyService.Instance.CreateLobbyAsync(config.HostConfig.Name, config.HostConfig.MaxPlayers, new CreateLobbyOptions()
+            return await LobbyService.Instance.CreateLobbyAsync(config.HostConfig.Name, config.HostConfig.MaxPlayers, new CreateLobbyOptions()
             {
                 IsPrivate = config.HostConfig.IsPrivate,
                 Data = new()
@@ -705,8 +700,6 @@ namespace FireworksMania.Common
                     { MemberLobbyData.MemberLobbyDataKey, new DataObject(DataObject.VisibilityOptions.Member, memberLobbyDataJson)}
                 }
             });
-
-            return lobby;
         }
 
         private PublicLobbyData CreatePublicLobbyData(GameHostConfig config)
