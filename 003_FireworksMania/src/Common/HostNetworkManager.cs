@@ -304,7 +304,7 @@ namespace FireworksMania.Common
                     Debug.LogError(ex);
                 }
 
-                if (_clientDataDictionary.TryGetValue(clientId, out var myValue))
+                if (_clientDataDictionary.TryGetValue(clientId, out _))
                 {
                     _clientDataDictionary.Remove(clientId);
                 }
