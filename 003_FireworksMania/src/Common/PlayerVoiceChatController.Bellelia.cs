@@ -18,7 +18,7 @@ namespace FireworksMania.Common
                }
 
                _participant = participant;
-               _participant.ParticipantMuteStateChanged += ase;
+               _participant.ParticipantMuteStateChanged += OnParticipantMuteStateChanged;
 
                var tapAudioSource = _participant.ParticipantTapAudioSource;
                if (tapAudioSource.OrNull() != null)
@@ -33,7 +33,7 @@ namespace FireworksMania.Common
                     }
                }
 
-               ase();
+               OnParticipantMuteStateChanged();
           }
      }
 }

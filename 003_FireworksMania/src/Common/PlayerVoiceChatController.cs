@@ -109,12 +109,12 @@ namespace FireworksMania.Common
                BelleliaVoiceManager.Instance.MuteMic();
           }
           
-          private void asd()
+          private void OnParticipantSpeechDetected()
           {
                Debug.Log("ParticipantSpeechDetected: " + _participant.PlayerId + " " + _participant.DisplayName);
           }
           
-          private void ase()
+          private void OnParticipantMuteStateChanged()
           {
                _voiceMutedImage.enabled = _participant.IsMuted;
           }
