@@ -619,10 +619,10 @@ namespace FireworksMania.Common
             var loadingScene = SceneManager.GetSceneByName(_loadingSceneName);
             var targetScene = SceneManager.GetSceneByName(targetSceneName);
 
-            foreach (var obj in loadingScene.GetRootGameObjects())
+            foreach (var rootGameObject in loadingScene.GetRootGameObjects())
             {
-                if (obj.name != "Root")
-                    obj.transform.parent = dynamicGameObjectContainer.transform;
+                if (rootGameObject.name != "Root")
+                    rootGameObject.transform.parent = dynamicGameObjectContainer.transform;
             }
 
             SceneManager.MoveGameObjectToScene(dynamicGameObjectContainer, targetScene);
