@@ -126,8 +126,7 @@ namespace FireworksMania.Common
 
         private void OnToolMenuItemSelected(MessengerEventToolMenuItemSelected arg)
         {
-            MessengerEventToolMenuItemSelected.ToolMenuItemType itemType = arg.Type;
-            switch (itemType)
+            switch (arg.Type)
             {
                  case MessengerEventToolMenuItemSelected.ToolMenuItemType.FuseConnectionTool:
                  case MessengerEventToolMenuItemSelected.ToolMenuItemType.DayNightTimeTool:
