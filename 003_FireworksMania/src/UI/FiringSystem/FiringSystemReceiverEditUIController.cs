@@ -1,4 +1,5 @@
 using Doozy.Runtime.UIManager.Input;
+using FireworksMania.Common;
 using FireworksMania.Core;
 using FireworksMania.Core.Behaviors.Fireworks.Parts;
 using FireworksMania.Core.Common;
@@ -94,7 +95,7 @@ namespace FireworksMania.UI.FiringSystem
         public void IncreaseCueIndex()
         {
             var data = _currentFiringSystemReceiver.FiringSystemReceiverData;
-            data.CueIndex = ClampByte(data.CueIndex + 1, 1, 36);
+            data.CueIndex = ClampByte(data.CueIndex + 1, 1, SettingsManager.MAX_CUE_INDEX);
 
             if (data.ModuleIndex <= 0)
             {
@@ -107,14 +108,14 @@ namespace FireworksMania.UI.FiringSystem
         public void DecreaseCueIndex()
         {
             var data = _currentFiringSystemReceiver.FiringSystemReceiverData;
-            data.CueIndex = ClampByte(data.CueIndex - 1, 1, 36);
+            data.CueIndex = ClampByte(data.CueIndex - 1, 1, SettingsManager.MAX_CUE_INDEX);
             _currentFiringSystemReceiver.FiringSystemReceiverData = data;
         }
 
         public void IncreaseModuleIndex()
         {
             var data = _currentFiringSystemReceiver.FiringSystemReceiverData;
-            data.ModuleIndex = ClampByte(data.ModuleIndex + 1, 1, 12);
+            data.ModuleIndex = ClampByte(data.ModuleIndex + 1, 1, SettingsManager.MAX_MODULE_INDEX);
 
             if (data.CueIndex <= 0)
             {
@@ -127,7 +128,7 @@ namespace FireworksMania.UI.FiringSystem
         public void DecreaseModuleIndex()
         {
             var data = _currentFiringSystemReceiver.FiringSystemReceiverData;
-            data.ModuleIndex = ClampByte(data.ModuleIndex - 1, 1, 12);
+            data.ModuleIndex = ClampByte(data.ModuleIndex - 1, 1, SettingsManager.MAX_MODULE_INDEX);
             _currentFiringSystemReceiver.FiringSystemReceiverData = data;
         }
 
