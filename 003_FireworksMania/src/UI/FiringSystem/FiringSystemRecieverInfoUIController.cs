@@ -91,8 +91,7 @@ namespace FireworksMania.UI.FiringSystem
         {
             _pool = new ObjectPool<FiringSystemHUDReceiverInfoUIController>(
                 createFunc: () => {
-                    FiringSystemHUDReceiverInfoUIController receiverInfoUIItem = Instantiate(_firingSystemHUDReceiverInfoPrefab, _receiverInfoView.transform);
-                    return receiverInfoUIItem;
+                    return Instantiate(_firingSystemHUDReceiverInfoPrefab, _receiverInfoView.transform);
                 },
                 actionOnGet: (FiringSystemHUDReceiverInfoUIController receiverInfoUIItemToGet) => {
                     receiverInfoUIItemToGet.ResetBackToPool();
