@@ -207,21 +207,21 @@ namespace FireworksMania.UI.Chat
 
         private ChatMessageUIController GetChatMessageObjectFromPool()
         {
-            ChatMessageUIController obj = null;
+            ChatMessageUIController chatMessageObj = null;
             if (_messageObjPool.Count >= _maxChatHistorySize)
             {
-                obj = _messageObjPool.First();
-                obj.transform.SetParent(null);
-                _messageObjPool.Remove(obj);
+                chatMessageObj = _messageObjPool.First();
+                chatMessageObj.transform.SetParent(null);
+                _messageObjPool.Remove(chatMessageObj);
             }
             else
             {
-                obj = Instantiate(_chatMessagePrefab, _chatMessageParent.transform);
+                chatMessageObj = Instantiate(_chatMessagePrefab, _chatMessageParent.transform);
             }
 
-            _messageObjPool.Add(obj);
-            obj.transform.SetParent(_chatMessageParent.transform);
-            return obj;
+            _messageObjPool.Add(chatMessageObj);
+            chatMessageObj.transform.SetParent(_chatMessageParent.transform);
+            return chatMessageObj;
         }
 
         private void OnIsReadyToChatChanged(bool isReadyToChat)

@@ -76,9 +76,9 @@ namespace FireworksMania.UI.Host
             {
                 instances.Add(_mapsSelectionItemPool.Get());
             }
-            foreach (var obj in instances)
+            foreach (var instance in instances)
             {
-                _mapsSelectionItemPool.Release(obj);
+                _mapsSelectionItemPool.Release(instance);
             }
         }
 

@@ -37,9 +37,9 @@ namespace FireworksMania.UI.Host
             _toggle.onToggleValueChangedCallback -= OnToggleValueChangedCallback;
         }
 
-        private void OnToggleValueChangedCallback(Doozy.Runtime.UIManager.Events.ToggleValueChangedEvent arg0)
+        private void OnToggleValueChangedCallback(Doozy.Runtime.UIManager.Events.ToggleValueChangedEvent args)
         {
-            OnIsCheckedChanged?.Invoke(arg0.newValue);
+            OnIsCheckedChanged?.Invoke(args.newValue);
         }
 
         public void SetIsCheckedNoTriggerEvents(bool isChecked)

@@ -74,10 +74,10 @@ namespace FireworksMania.UI.Inventory
 
         private void AddPlayerItem(ConnectedPlayerData playerData)
         {
-            var go = CreatePlayerItemUIControllerItem();
-            go.Setup(playerData);
+            var item = CreatePlayerItemUIControllerItem();
+            item.Setup(playerData);
             
-            _playerListItemDictionary.Add(playerData.ClientNetworkId, go);
+            _playerListItemDictionary.Add(playerData.ClientNetworkId, item);
         }
         
         private void RemovePlayerItem(ConnectedPlayerData playerData)

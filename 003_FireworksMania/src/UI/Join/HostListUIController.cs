@@ -126,9 +126,9 @@ namespace FireworksMania.UI.Join
             }
         }
 
-        private void ServerItem_OnServerLobbySelected(ServerListItemData obj)
+        private void ServerItem_OnServerLobbySelected(ServerListItemData serverListItemData)
         {
-            OnServerLobbySelected?.Invoke(obj);
+            OnServerLobbySelected?.Invoke(serverListItemData);
         }
     }
 

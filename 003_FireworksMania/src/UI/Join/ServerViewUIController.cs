@@ -59,11 +59,11 @@ namespace FireworksMania.UI.Join
       }
     }
 
-    private void HostListOnHostLobbySelected(ServerListItemData obj)
+    private void HostListOnHostLobbySelected(ServerListItemData serverListItemData)
     {
-      _selectedServerListItemData = obj;
+      _selectedServerListItemData = serverListItemData;
       _hostDetails.gameObject.SetActive(true);
-      _hostDetails.Show(obj);
+      _hostDetails.Show(serverListItemData);
     }
 
     public async void RefreshServerList()
