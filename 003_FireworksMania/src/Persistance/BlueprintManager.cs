@@ -85,16 +85,12 @@ namespace FireworksMania.Persistance
 
         public async UniTask<SaveableBlueprintData> LoadBlueprintDataAsync(string blueprintFilePath, CancellationToken token)
         {
-            var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
-
-            return blueprintData;
+            return await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
         }
 
         public async UniTask<SaveableBlueprintMetaData> LoadBlueprintMetaDataAsync(string blueprintFilePath, CancellationToken token)
         {
-            var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintMetaData>(blueprintFilePath, token);
-
-            return blueprintData;
+            return await _persistenceService.LoadFromFileAsync<SaveableBlueprintMetaData>(blueprintFilePath, token);
         }
 
         public async UniTask LoadAndSpawnAsync(string blueprintFilePath, CancellationToken token)
@@ -330,9 +326,7 @@ namespace FireworksMania.Persistance
 
             try
             {
-                MessengerEventBlueprintStartLoading arg = new();
-
-                Messenger.Broadcast(arg);
+                Messenger.Broadcast(new MessengerEventBlueprintStartLoading());
 
                 // First destroy everything that is in the way (if it was respawned during load)
                 var allExistingSaveableEntitiesAsDictionairy = FireworksManager.Instance.GetComponentsInChildren<SaveableEntity>().ToDictionary(x => x.EntityInstanceId, x => x);
@@ -490,8 +484,7 @@ namespace FireworksMania.Persistance
             finally
             {
                 spawnEffectInstance.gameObject.DestroyOrDespawn();
-                MessengerEventBlueprintCompletedLoading arg2 = new();
-                Messenger.Broadcast(arg2);
+                Messenger.Broadcast(new MessengerEventBlueprintCompletedLoading());
             }
         }
 

@@ -44,8 +44,7 @@ namespace FireworksMania.Persistance
             }
             catch (System.Exception ex)
             {
-                System.Type type = typeof(GameHostConfig);
-                Debug.LogError($"Unable to save {type.Name} to '{_hostConfigFilePath}': {ex}");
+                Debug.LogError($"Unable to save {typeof(GameHostConfig).Name} to '{_hostConfigFilePath}': {ex}");
             }
         }
 
@@ -58,8 +57,7 @@ namespace FireworksMania.Persistance
             }
             catch (System.Exception ex)
             {
-                System.Type type = typeof(GameHostConfig);
-                Debug.LogError($"Unable to load {type.Name} from '{_hostConfigFilePath}', Exception: '{ex}'");
+                Debug.LogError($"Unable to load {typeof(GameHostConfig).Name} from '{_hostConfigFilePath}', Exception: '{ex}'");
 
                 return null;
             }
@@ -73,8 +71,7 @@ namespace FireworksMania.Persistance
             }
             catch (System.Exception ex)
             {
-                System.Type type = typeof(GameHostConfig);
-                Debug.LogError($"Unable to save {type.Name} to '{_singleplayerConfigFilePath}': {ex}");
+                Debug.LogError($"Unable to save {typeof(GameHostConfig).Name} to '{_singleplayerConfigFilePath}': {ex}");
             }
         }
 
@@ -87,8 +84,7 @@ namespace FireworksMania.Persistance
             }
             catch (System.Exception ex)
             {
-                System.Type type = typeof(GameHostConfig);
-                Debug.LogError($"Unable to load {type.Name} from '{_singleplayerConfigFilePath}', Exception: '{ex}'");
+                Debug.LogError($"Unable to load {typeof(GameHostConfig).Name} from '{_singleplayerConfigFilePath}', Exception: '{ex}'");
 
                 return null;
             }
