@@ -787,10 +787,10 @@ namespace FireworksMania.Modding
                     continue;
                 }
 
-                if (modHostDictionary.TryGetValue(new Uri(modFilePath), out ModHost output))
+                if (modHostDictionary.TryGetValue(new Uri(modFilePath), out ModHost modHost))
                 {
-                    Debug.Log($"Unloading mod '{output.CurrentMod.NameInfo.ModName}' due to detected changes ('{modFilePath}')");
-                    output.UnloadMod(true);
+                    Debug.Log($"Unloading mod '{modHost.CurrentMod.NameInfo.ModName}' due to detected changes ('{modFilePath}')");
+                    modHost.UnloadMod(true);
                     yield return null;
                 }
 
@@ -847,9 +847,9 @@ namespace FireworksMania.Modding
         private void DisableUModDebugUILoggers()
         {
             ModHost[] allModHosts = ModHost.AllLoadedModHosts;
-            foreach (ModHost hostHost in allModHosts)
+            foreach (ModHost modHost in allModHosts)
             {
-                MonoBehaviour modDebugBehaviour = hostHost.GetComponent<IModDebugReceiver>() as MonoBehaviour;
+                MonoBehaviour modDebugBehaviour = modHost.GetComponent<IModDebugReceiver>() as MonoBehaviour;
                 if (modDebugBehaviour != null)
                 {
                     modDebugBehaviour.enabled = false;
@@ -1207,7 +1207,7 @@ namespace FireworksMania.Modding
             {
                 if (Version.TryParse(modHost.CurrentMod.ModToolsVersion, out Version modToolsVersion) ? modToolsVersion <= new Version(2023, 1, 6) : string.CompareOrdinal(modHost.CurrentMod.ModToolsVersion, "2023.1.6") <= 0)
                 {
-                    var nt = (NetworkTransform) inventoryItem.PrefabGameObject.AddComponent<ClientNetworkTransform>();
+                    var nt = inventoryItem.PrefabGameObject.AddComponent<ClientNetworkTransform>();
                     nt.SyncScaleX = false;
                     nt.SyncScaleY = false;
                     nt.SyncScaleZ = false;
