@@ -108,10 +108,10 @@ namespace FireworksMania
             {
                 _realtimeCommandCurrent = 0;
             }
-            var obj = _realtimeCommandDummyGameObjects[_realtimeCommandCurrent];
-            obj.SetActive(true);
+            var dummy = _realtimeCommandDummyGameObjects[_realtimeCommandCurrent];
+            dummy.SetActive(true);
             _realtimeCommandCurrent++;
-            return obj;
+            return dummy;
         }
         /// <summary>
         /// Order matters: build all child groups, delete same-named groups already in Master Audio,
@@ -358,14 +358,14 @@ namespace FireworksMania
                     variationGroup.VarAudio.maxDistance = gameSoundDef.MaxDistance;
                     variationGroup.VarAudio.RealisticRolloff();
 
-                    (float random, float min) = (gameSoundDef.RandomPitchMin, gameSoundDef.RandomPitchMax);
+                    (float pitchMin, float pitchMax) = (gameSoundDef.RandomPitchMin, gameSoundDef.RandomPitchMax);
                     // Random pitch is used only when a bound is non-zero. With both at 0 the clip
                     // keeps its pitch.
-                    if (random != 0f || min != 0f)
+                    if (pitchMin != 0f || pitchMax != 0f)
                     {
                         variationGroup.useRandomPitch = true;
-                        variationGroup.randomPitchMin = random;
-                        variationGroup.randomPitchMax = min;
+                        variationGroup.randomPitchMin = pitchMin;
+                        variationGroup.randomPitchMax = pitchMax;
                     }
                     (float fadeIn, float fadeOut) = (gameSoundDef.FadeInTime, gameSoundDef.FadeOutTime);
                     // Fades are likewise turned on only when a fade time is non-zero.
