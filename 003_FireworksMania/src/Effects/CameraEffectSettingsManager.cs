@@ -6,15 +6,15 @@ namespace FireworksMania.Effects
 {
     public class CameraEffectSettingsManager : MonoBehaviour
     {
-        private PostProcessVolume _cc;
+        private PostProcessVolume _postProcessVolume;
         private PostProcessEffectSettings _motionBlurEffectSettings;
 
         private void Start()
         {
-            _cc = GetComponentInChildren<PostProcessVolume>();
+            _postProcessVolume = GetComponentInChildren<PostProcessVolume>();
 
             _motionBlurEffectSettings =
-                _cc.profile.settings.Find(p => p is MotionBlur);
+                _postProcessVolume.profile.settings.Find(p => p is MotionBlur);
 
             SettingsManager.Instance.OnSettingChanged += SettingsManagerOnSettingChanged;
             SettingsManagerOnSettingChanged(new OnSettingChangedArgs(SettingsManager.Instance, null));
