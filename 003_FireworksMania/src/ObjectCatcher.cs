@@ -49,10 +49,10 @@ public class ObjectCatcher : MonoBehaviour
             return;
         }
 
-        var fireworkTool = catchedGameObject.GetComponent<BaseFireworkBehavior>().OrNull();
-        if (fireworkTool != null)
+        var fireworkBehavior = catchedGameObject.GetComponent<BaseFireworkBehavior>().OrNull();
+        if (fireworkBehavior != null)
         {
-            Destroy(fireworkTool.gameObject);
+            Destroy(fireworkBehavior.gameObject);
             return;
         }
             
@@ -112,13 +112,13 @@ public class ObjectCatcher : MonoBehaviour
     private void ListCatchedDebris()
     {
         // Loop through each GameObject in the _catchedNetworkDebris list
-        foreach (var network in _catchedNetworkDebris)
+        foreach (var debris in _catchedNetworkDebris)
         {      
             // Check if the GameObject is not null
-            if (network.OrNull() != null)
+            if (debris.OrNull() != null)
             {
                 // Debug log the name of the GameObject
-                Debug.Log($"Catched '{network.name}'", network);
+                Debug.Log($"Catched '{debris.name}'", debris);
             }
         }
     }   

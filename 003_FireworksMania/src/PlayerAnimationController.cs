@@ -33,10 +33,10 @@ public class PlayerAnimationController : MonoBehaviour
         // Velocity is projected onto the player's own axes, so the animator receives forward and
         // strafe speed whatever the facing. Example: moving along transform.right at 3 gives
         // VelocityX 3 and VelocityY 0.
-        var horizontalVelocity = Vector3.Dot(_characterController.Velocity, transform.forward);
+        var forwardVelocity = Vector3.Dot(_characterController.Velocity, transform.forward);
         var strafeVelocity = Vector3.Dot(_characterController.Velocity, transform.right);
         _animator.SetFloat("VelocityX", strafeVelocity);
-        _animator.SetFloat("VelocityY", horizontalVelocity);
+        _animator.SetFloat("VelocityY", forwardVelocity);
         
         _animator.SetBool("InAir", _characterController.IsJumping);
     }
