@@ -54,8 +54,8 @@ namespace FireworksMania.Interactions
         {
             var ray = CenterRay();
             var count = Physics.RaycastNonAlloc(ray, _raycastHitBuffer, _interactDistance, _mask);
-            var arr = _raycastHitBuffer.Take(count).Select(x => x.collider.gameObject).ToArray();
-            Messenger.Broadcast(new MessengerEventPlayerLookAtObjects(arr, _playerGameObject));
+            var lookAtGameObjects = _raycastHitBuffer.Take(count).Select(x => x.collider.gameObject).ToArray();
+            Messenger.Broadcast(new MessengerEventPlayerLookAtObjects(lookAtGameObjects, _playerGameObject));
             if (Physics.Raycast(ray, out var hitInfo, _interactDistance, _mask))
             {
                 var newObject = hitInfo.collider.gameObject;

@@ -63,11 +63,11 @@ namespace FireworksMania.Interactions.Tools
 				return;
 			}
 			
-			foreach (GameObject obj in lookingAtObjects)
+			foreach (GameObject lookingAtObject in lookingAtObjects)
 			{
-				var attachedRigidBody = obj?.GetComponent<Collider>()?.attachedRigidbody;
+				var attachedRigidBody = lookingAtObject?.GetComponent<Collider>()?.attachedRigidbody;
 				var removable = attachedRigidBody?.GetComponent<IErasable>();
-				if (removable != null && IsWithinReach(obj))
+				if (removable != null && IsWithinReach(lookingAtObject))
 				{
 					_currentLookingAtRemoveable = removable;
 					_currentLookingAtGameObject = attachedRigidBody.gameObject;
