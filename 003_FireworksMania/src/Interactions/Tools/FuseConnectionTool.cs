@@ -312,8 +312,7 @@ namespace FireworksMania.Interactions.Tools {
             GetFuseConnections(IFuse fuse) {
             var allFuseConnections = FireworksManager.Instance.transform
                 .GetComponentsInChildren<FireworksMania.Fireworks.Parts.FuseConnection>();
-            var foundFuseConnections = allFuseConnections.Where(x => x.FuseA == fuse || x.FuseB == fuse);
-            return foundFuseConnections;
+            return allFuseConnections.Where(x => x.FuseA == fuse || x.FuseB == fuse);
         }
     }
 }

@@ -165,9 +165,8 @@ namespace FireworksMania.Interactions.Tools
 
         private bool CanBeIgnited(GameObject objectToTryIgnite, out IIgnitable ignitable)
         {
-            IIgnitable ignitableComponent = objectToTryIgnite.GetComponent<IIgnitable>();
-            ignitable = ignitableComponent;
-            return ignitableComponent is not null;
+            ignitable = objectToTryIgnite.GetComponent<IIgnitable>();
+            return ignitable is not null;
         }
 
         private bool CanPickUpObject(GameObject objectToTryPickUp, out Rigidbody objectRigidBody)
