@@ -394,12 +394,12 @@ namespace FireworksMania
                 }
                 const float minX = 0.0f;
                 const float midX = 600f;
-                const float maxX = 22000f;
+                const float maxY = 22000f;
                 const float minY = 650;
                 // Keys sit at distances 0, 150, 600 and 20000 with values 22000, 8800, 650 and
                 // 195. For example, 150 = 0 + (600 - 0) / 4, 8800 = 22000 * 0.4 and 195 = 650 *
                 // 0.3.
-                var curve = new AnimationCurve(new Keyframe(minX, maxX), new Keyframe(minX + (midX - minX) / 4f, maxX * 0.4f),
+                var curve = new AnimationCurve(new Keyframe(minX, maxY), new Keyframe(minX + (midX - minX) / 4f, maxY * 0.4f),
                     new Keyframe(midX, minY), new Keyframe(20000f, minY * 0.3f));
                 // Flattens the tangents of the first two keys only.
                 curve.SmoothTangents(0, 0f);
