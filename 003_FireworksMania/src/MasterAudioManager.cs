@@ -108,10 +108,10 @@ namespace FireworksMania
             {
                 _realtimeCommandCurrent = 0;
             }
-            var obj = _realtimeCommandDummyGameObjects[_realtimeCommandCurrent];
-            obj.SetActive(true);
+            var dummy = _realtimeCommandDummyGameObjects[_realtimeCommandCurrent];
+            dummy.SetActive(true);
             _realtimeCommandCurrent++;
-            return obj;
+            return dummy;
         }
         /// <summary>
         /// Order matters: build all child groups, delete same-named groups already in Master Audio,
@@ -358,14 +358,14 @@ namespace FireworksMania
                     variationGroup.VarAudio.maxDistance = gameSoundDef.MaxDistance;
                     variationGroup.VarAudio.RealisticRolloff();
 
-                    (float random, float min) = (gameSoundDef.RandomPitchMin, gameSoundDef.RandomPitchMax);
+                    (float pitchMin, float pitchMax) = (gameSoundDef.RandomPitchMin, gameSoundDef.RandomPitchMax);
                     // Random pitch is used only when a bound is non-zero. With both at 0 the clip
                     // keeps its pitch.
-                    if (random != 0f || min != 0f)
+                    if (pitchMin != 0f || pitchMax != 0f)
                     {
                         variationGroup.useRandomPitch = true;
-                        variationGroup.randomPitchMin = random;
-                        variationGroup.randomPitchMax = min;
+                        variationGroup.randomPitchMin = pitchMin;
+                        variationGroup.randomPitchMax = pitchMax;
                     }
                     (float fadeIn, float fadeOut) = (gameSoundDef.FadeInTime, gameSoundDef.FadeOutTime);
                     // Fades are likewise turned on only when a fade time is non-zero.
@@ -394,12 +394,12 @@ namespace FireworksMania
                 }
                 const float minX = 0.0f;
                 const float midX = 600f;
-                const float maxX = 22000f;
+                const float maxY = 22000f;
                 const float minY = 650;
                 // Keys sit at distances 0, 150, 600 and 20000 with values 22000, 8800, 650 and
                 // 195. For example, 150 = 0 + (600 - 0) / 4, 8800 = 22000 * 0.4 and 195 = 650 *
                 // 0.3.
-                var curve = new AnimationCurve(new Keyframe(minX, maxX), new Keyframe(minX + (midX - minX) / 4f, maxX * 0.4f),
+                var curve = new AnimationCurve(new Keyframe(minX, maxY), new Keyframe(minX + (midX - minX) / 4f, maxY * 0.4f),
                     new Keyframe(midX, minY), new Keyframe(20000f, minY * 0.3f));
                 // Flattens the tangents of the first two keys only.
                 curve.SmoothTangents(0, 0f);
