@@ -1,3 +1,4 @@
+using FireworksMania.Common;
 using FireworksMania.Core.Messaging;
 using System;
 using UnityEngine;
@@ -21,25 +22,25 @@ namespace FireworksMania.FiringSystem
 
         public void IncreaseModuleIndex()
         {
-            ModuleIndex = Mathf.Clamp(ModuleIndex + 1, 1, 12);
+            ModuleIndex = Mathf.Clamp(ModuleIndex + 1, 1, SettingsManager.MAX_MODULE_INDEX);
             OnUpdated?.Invoke();
         }
  
         public void DecreaseModuleIndex()
         {
-            ModuleIndex = Mathf.Clamp(ModuleIndex - 1, 1, 12);
+            ModuleIndex = Mathf.Clamp(ModuleIndex - 1, 1, SettingsManager.MAX_MODULE_INDEX);
             OnUpdated?.Invoke();
         }
 
         public void IncreaseCueIndex()
         {
-            CueIndex = Mathf.Clamp(CueIndex + 1, 1, 36);
+            CueIndex = Mathf.Clamp(CueIndex + 1, 1, SettingsManager.MAX_CUE_INDEX);
             OnUpdated?.Invoke();
         }
 
         public void DecreaseCueIndex()
         {
-            CueIndex = Mathf.Clamp(CueIndex - 1, 1, 36);
+            CueIndex = Mathf.Clamp(CueIndex - 1, 1, SettingsManager.MAX_CUE_INDEX);
             OnUpdated?.Invoke();
         }
 
